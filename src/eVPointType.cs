@@ -1,0 +1,16 @@
+/// <summary>
+/// VPT_SIZE follows VPT_UNKNOWN and counts every member before it.
+/// </summary>
+public enum eVPointType
+{
+	VPT_TERRAIN_NONE,
+	VPT_TERRAIN_SEA,
+	VPT_TERRAIN_PLAINS,
+	VPT_TERRAIN_HILLS, 
+	VPT_TERRAIN_FOOTHILLS,
+	VPT_TERRAIN_MOUNTAIN,
+	VPT_TERRAIN_PEAKS,
+	VPT_TERRAIN_FLAT,
+	VPT_UNKNOWN, 
+	VPT_SIZE
+}
