@@ -98,7 +98,7 @@ public class NearPartList : System.Collections.IEnumerable
 		foreach(WorldObject o in parts.Values) {
 			if( o.avatar == null) {
 				bool didCreate = false;
-				o.InstantiateGameObject(out didCreate);
+				o.InstantiateGameObject(ref didCreate);
 				// Only objects that were really created count toward the limit; failed attempts
 				// don't use it up.
 				if(didCreate) {

@@ -361,7 +361,7 @@ public class PlayerInventory : IEnumerable
         int dx = l.inventoryGridWidth - 1;
         int dy = l.inventoryGridHeight - 1;
 
-        if (BackpackPopupDialog.gridSize == eBackpackDisplaySize.eBackpackDisplaySize_None)
+        if (BackpackPopupDialog.gridSize == eBackpackDisplaySize.eBackpackDisplaySize_Pockets)
         {
             for (int yn=0; yn<4-dy; yn++)
                 for (int xn=0; xn<3-dx; xn++)
@@ -703,7 +703,7 @@ public class PlayerInventory : IEnumerable
     {
         foreach (PlayerInventoryItem i in items)
             if (i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON || i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT || i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_LEFT)
-                if (i.entity.chop!=eChopLevel.NoChop)
+                if (i.entity.chop!=eChopStyle.CHOP_NONE)
                     return i;
         return null;
     }
@@ -948,7 +948,7 @@ public class PlayerInventory : IEnumerable
         if (x1 < 0 || y1 < 0)
             return false;
 
-        if (check == eBackpackDisplaySize.eBackpackDisplaySize_None)
+        if (check == eBackpackDisplaySize.eBackpackDisplaySize_Pockets)
         {
             if (x2 >= 3)
                 return false;

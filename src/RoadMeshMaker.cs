@@ -85,7 +85,7 @@ public class RoadMeshMaker
 
 			if(!firstTime) {
 				// We don't have back "fat" right / left until we've done one firstTime
-				QuadCutter.cutQuad(lRB,rRB,rRF,lRF, out someTriangles);
+				QuadCutter.cutQuad(lRB,rRB,rRF,lRF, ref someTriangles);
 
 				TriangleCutter.resolveUVs(someTriangles, u);
 
@@ -157,7 +157,7 @@ public class RoadMeshMaker
 			u.vU = ((rRB - lRB).normalized) / segs[i].width;
 			u.vV = ((lRF - lRB).normalized) / segs[i].depth;
 
-			QuadCutter.cutQuad(lRB,rRB,rRF,lRF, out someTriangles);
+			QuadCutter.cutQuad(lRB,rRB,rRF,lRF, ref someTriangles);
 
 			TriangleCutter.resolveUVs(someTriangles, u);
 

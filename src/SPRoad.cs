@@ -177,12 +177,12 @@ public class SPRoad : WorldObject
 		// globalGameObjectCount once, matching the increments made in InstantiateGameObject.
 		if(avatar != null)
 		{
-			Destroy(avatar);
+			UnityEngine.Object.Destroy(avatar);
 			globalGameObjectCount--;
 			avatar = null;
 			if(intersectionsGameObject != null)
 			{
-				Destroy(intersectionsGameObject);
+				UnityEngine.Object.Destroy(intersectionsGameObject);
 				globalGameObjectCount--;
 				intersectionsGameObject = null;
 			}

@@ -29,7 +29,7 @@ public class Scenario {
 	
 	public static readonly int SCENARIO_REVISION = 1;
 	
-	public eWeatherStyle lastXmitWeatherStyle = eWeatherStyle.Clear;
+	public eWeatherStyle lastXmitWeatherStyle = eWeatherStyle.eWeatherStyle_None;
 	public float weatherMaxDelayCountDown = 5;
 	
 	Dictionary<ulong, WorldPosition> lastKnownPositions = new Dictionary<ulong, WorldPosition>();
@@ -744,13 +744,13 @@ public class Scenario {
 	
 	public string scenarioDirectory {
 		get {
-			return FileOperations.getWorldStoragePathPrefix() + "\\" + this.scenarioName;
+			return FileOperations.getWorldStoragePathPrefix() + "/" + this.scenarioName;
 		}
 	}
 	
 	public string scenarioFileName {
 		get {
-			return scenarioDirectory + "\\scn.tdb";
+			return scenarioDirectory + "/scn.tdb";
 		}
 	}
 	

@@ -408,10 +408,10 @@ public class TheDeadLinger : MonoBehaviour
     {
         DateTime now = DateTime.Now;
 
-        Directory.CreateDirectory(Application.persistentDataPath + "\\ScreenShots");
+        Directory.CreateDirectory(Application.persistentDataPath + "/ScreenShots");
         // The name is built from the date and the short time with ':' replaced by '-', so two
         // shots taken in the same minute share a name.
-        Application.CaptureScreenshot(Application.persistentDataPath + "\\ScreenShots\\TDL" + now.Year + "-" + now.Month.ToString("00") + "-" + now.Day.ToString("00") + "-" + now.ToShortTimeString().Replace(':', '-') + ".png");
+        Application.CaptureScreenshot(Application.persistentDataPath + "/ScreenShots/TDL" + now.Year + "-" + now.Month.ToString("00") + "-" + now.Day.ToString("00") + "-" + now.ToShortTimeString().Replace(':', '-') + ".png");
         Debug.Log("Screen Printed.");
     }
 

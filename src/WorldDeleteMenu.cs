@@ -130,11 +130,11 @@ private static WorldDeleteMenu thisInstance = null;
 
 			if (GUILayout.Button (s,  tempStyle) && isEnabled) {
 				SfxScripts.PlaySfx ("menu_click");
-				deleteWorldName = FileOperations.getWorldStoragePathPrefix() + "\\" + s;
+				deleteWorldName = FileOperations.getWorldStoragePathPrefix() + "/" + s;
    
 				// The popup and the wait flag are only set when the folder still exists, so a
 				// stale list entry does nothing.
-				if (System.IO.Directory.Exists (FileOperations.getWorldStoragePathPrefix () + "\\" + s)) {
+				if (System.IO.Directory.Exists (FileOperations.getWorldStoragePathPrefix () + "/" + s)) {
 					PopupDialog.showMessageOkCancel ("Ok to delete world " + s + "?\n\nDANGER - Can not be undone!");
 					waitingOnDeleteOk = true;
 				}								

@@ -70,7 +70,7 @@ public class WorldNearContentChunkNetMsg : NetMsg {
         sbZIdx = readShort();
         
         ushort uIdx = readUShort();
-        if ( uIdx >= Entity.entities.Length) {
+        if ( !Entity.entities.ContainsKey(uIdx)) {
             DebugConsole.Log("WorldNearContentChunkNetMsg: Illegal entity index. "+uIdx);
             return;
         }

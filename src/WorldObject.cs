@@ -2,12 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum eWorldObjectGroup {
-	eWorldObjectGroup_FarStatic,
-	eWorldObjectGroup_NearDynamic,
-	eWorldObjectGroup_NearStatic,
-}
-
 public class WorldObject {
 	/// <summary>
 	/// Starts at 1 so issued uids are never 0, the value the default constructor uses for "no uid".

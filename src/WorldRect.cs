@@ -1,28 +1,6 @@
 using System;
 using UnityEngine;
 
-public enum eWorldRectUseFlags
-{
-    WorldRectUseFlag_Invalid = -1,
-    WorldRectUseFlag_NoneAll = 0,
-
-    WorldRectUseFlag_R1 = 1,		// Speicific use
-    WorldRectUseFlag_R2 = 2,		// Another specific use
-
-    WorldRectUseFlag_RE0 = 4,		// Reserved extension
-    WorldRectUseFlag_RE1 = 8,		// Reserved extension2
-
-    WorldRectUseFlag_Empty = 16,
-    WorldRectUseFlags_Debug_Filler = 65535
-};
-
-public enum eWorldRectProcessingBits
-{
-    eWorldRectProcessingBits_None                  = 0,
-    eWorldRectProcessingBits_Level                 = 1,
-    eWorldRectProcessingBits_MarkUsed              = 2
-};
-
 /// <summary>
 /// Rotated rectangle on the terrain, centered at (m_x, m_z) with unrotated size m_w by m_h. Cos/sin
 /// of the rotation, the half sizes and the altitude at the center are cached by

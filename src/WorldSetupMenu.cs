@@ -142,7 +142,7 @@ private static WorldSetupMenu thisInstance = null;
  
 			if (isEnabled) {
 				SfxScripts.PlaySfx ("menu_click");
-			string testPath = FileOperations.getWorldStoragePathPrefix () + "\\" + newScenarioName;
+			string testPath = FileOperations.getWorldStoragePathPrefix () + "/" + newScenarioName;
 		        if (System.IO.Directory.Exists (testPath)) {
 			        // An existing folder with this name is never overwritten.
 			        PopupDialog.showMessageNoButtonsTimed ("That scenario name is already in use.", 3.0f);

@@ -1,14 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum eZombieType
-{
-    Zed_Slow,
-    Zed_Medium,
-    Zed_Fast,
-    Zed_UNUSED_COUNT,
-}
-
 /// <summary>
 /// Undead enemy. Every constructed instance with a type is registered in allZombies; removal
 /// happens only in the finalizer.

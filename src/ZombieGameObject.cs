@@ -889,7 +889,7 @@ public class ZombieGameObject : MonoBehaviour
 			AnimationChoices choices = zombieWorldObject.entity.animationMap[key];
 			// Picks a variant seeded by uid, so every peer should pick the same clip for the same
 			// zed.
-			TDLEntityAnimationElem elem = choices.getRandomChoice(zombieWorldObject.uid);
+			AnimationChoice elem = choices.getRandomChoice(zombieWorldObject.uid);
 			res = elem.mecanimStateNumber;
 		}
 		return res;

@@ -1,0 +1,161 @@
+// The start: builds what the game's scene holds (one GameObject per menu and service, with the
+// fields the scene assigns) on the engine stand-in. Used by Program and by the tests.
+using System;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+public static class HostScene
+{
+	public static string dataFolder { get { return Path.Combine(Application.dataPath, "data"); } }
+
+	public static TextAsset loadText(string fileName)
+	{
+		TextAsset ta = new TextAsset(File.ReadAllText(Path.Combine(dataFolder, fileName)));
+		ta.name = Path.GetFileNameWithoutExtension(fileName);
+		return ta;
+	}
+
+	// The scene's blank art: every Texture, GUIStyle and GUISkin field the scene would assign.
+	static void fillArt(Component c)
+	{
+		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
+			if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object && !(UnityEngine.Object)f.GetValue(c)))
+				continue;
+			if (typeof(Texture).IsAssignableFrom(f.FieldType))
+				f.SetValue(c, new Texture2D(64, 64));
+			else if (f.FieldType == typeof(GUIStyle))
+				f.SetValue(c, new GUIStyle());
+			else if (f.FieldType == typeof(GUISkin))
+				f.SetValue(c, GUI.skin);
+		}
+	}
+
+	static T service<T>(string name, Action<T> assign = null) where T : Component
+	{
+		GameObject go = new GameObject(name);
+		go.SetActive(false);
+		T c = go.AddComponent<T>();
+		fillArt(c);
+		if (assign != null)
+			assign(c);
+		go.SetActive(true);
+		return c;
+	}
+
+	public static void build()
+	{
+		// Data loaders first: LootTable before EntityTable, which the categories and config name.
+		service<LootTable>("LootTable", c => c.lootTableFile = loadText("loot_table.csv"));
+		service<EntityTable>("EntityTable", c => c.entityFile = loadText("entity.xml"));
+		service<CategoryReader>("CategoryReader", c => c.categoryFiles = new TextAsset[] { loadText("categories.xml") });
+		service<DeathReasonsLoader>("DeathReasonsLoader", c => c.DeathReasonsFile = loadText("death_reasons.xml"));
+		service<ContentGenConfig>("ContentGenConfig", c => {
+			c.contentGenConfig = loadText("contentGenConfig.xml");
+			c.grassDefsFile = loadText("grass_defs.xml");
+			c.treeDefsFile = loadText("tree_defs.xml");
+		});
+		service<TerrainBiomeDefLoader>("TerrainBiomeDefLoader", c => c.terrainBiomeDefinitions = loadText("terrain_biome_defs.xml"));
+
+		// World and weather.
+		GameObject terrainObject = new GameObject("Terrain");
+		Terrain terrain = terrainObject.AddComponent<Terrain>();
+		terrain.terrainData = new TerrainData();
+		terrainObject.AddComponent<TerrainCollider>();
+		service<UniStormWeatherSystem_C>("UniStorm", c => {
+			c.fogScript = new GameObject("Fog").AddComponent<GlobalFog>();
+			c.cameraThing = new GameObject("Sun Camera");
+			c.cameraThing.AddComponent<Camera>();
+			c.cameraThing.AddComponent<SunShafts>();
+		});
+		foreach (string marker in new string[] { "ZedGoalMarkerPosition", "ZedGoalMarkerWaypoint" }) {
+			GameObject m = new GameObject(marker);
+			m.tag = "ZombieGoalMarker";
+		}
+
+		// The player rig.
+		GameObject rig = new GameObject("TDLPlayerControllerGameObject");
+		rig.tag = "Player";
+		rig.SetActive(false);
+		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject = rig;
+		rig.AddComponent<CharacterController>();
+		rig.AddComponent<TDLCharacterMotor>();
+		rig.AddComponent<TDLInputController>();
+		rig.AddComponent<TDLCollisionHandler>();
+		GameObject joint = new GameObject("FreeLookJoint");
+		joint.transform.parent = rig.transform;
+		GameObject mainCamera = new GameObject("Main Camera");
+		mainCamera.transform.parent = joint.transform;
+		mainCamera.AddComponent<Camera>();
+		mainCamera.AddComponent<TDLMouseLook>();
+		mainCamera.AddComponent<TDLRadialBlur>();
+		GameObject weatherCamera = new GameObject("Camera Weather");
+		weatherCamera.transform.parent = mainCamera.transform;
+		weatherCamera.AddComponent<Camera>();
+		rig.AddComponent<FreeLookScript>().FreeLookJoint = joint;
+		GameObject flashlight = new GameObject("Flashlight");
+		flashlight.transform.parent = mainCamera.transform;
+		flashlight.AddComponent<Light>();
+		flashlight.AddComponent<FlashlightScript>();
+		GameObject spring = new GameObject("CarrySpring");
+		spring.transform.parent = mainCamera.transform;
+		spring.AddComponent<Rigidbody>().isKinematic = true;
+		spring.AddComponent<SpringJoint>();
+		spring.AddComponent<TDLCarryObjectSpringScript>();
+		GameObject arms = new GameObject("FPArms");
+		arms.transform.parent = mainCamera.transform;
+		arms.AddComponent<Animator>();
+		FPArmsManager armsManager = arms.AddComponent<FPArmsManager>();
+		GameObject hand = new GameObject("RightHandBone");
+		hand.transform.parent = arms.transform;
+		armsManager.rightHandBone = hand;
+		GameObject armsCamera = new GameObject("ArmsCamera");
+		armsCamera.transform.parent = mainCamera.transform;
+		armsManager.ArmsCamera = armsCamera.AddComponent<Camera>();
+		rig.SetActive(true);
+
+		// Services, in the order their Awake needs: LocalPlayerManager before SteamScript.
+		service<DebugConsole>("__Debug Console__");
+		service<LocalPlayerManager>("LocalPlayerManager");
+		service<SteamScript>("SteamScript");
+		service<SfxScripts>("SfxScripts");
+		service<TDLNetScript>("TDLNetScript");
+		service<KeyMapDefinitions>("KeyMapDefinitions");
+		service<ScreenShotScript>("ScreenShotScript");
+		service<GrassBubbleManager>("GrassBubbleManager");
+		service<TDLMenuCommon>("TDLMenuCommon");
+		service<PopupDialog>("PopupDialog");
+		service<CameraFade>("CameraFade");
+		service<InGameHud>("InGameHud");
+		service<ChatGuiScript>("ChatGuiScript");
+		service<debug_text_script>("debug_text_script");
+		service<LoadingScreen>("LoadingScreen", c => {
+			c.loadingFunnysFile = loadText("loading_funnys.txt");
+			c.advicesFile = loadText("advices.txt");
+		});
+		service<BackpackPopupDialog>("BackpackPopupDialog");
+
+		// One GameObject per menu: activateGUI and deactivateGUI toggle it.
+		service<Loginmenu>("Loginmenu");
+		service<MainMenu>("MainMenu");
+		service<SettingsMenu>("SettingsMenu");
+		service<GraphicOptionsMenu>("GraphicOptionsMenu");
+		service<AdvancedGraphicOptionsMenu>("AdvancedGraphicOptionsMenu");
+		service<AudioOptionsMenu>("AudioOptionsMenu");
+		service<KeyBindingMenu>("KeyBindingMenu");
+		service<MultiplayerMenu>("MultiplayerMenu");
+		service<ServerListMenu>("ServerListMenu");
+		service<WorldSetupMenu>("WorldSetupMenu");
+		service<WorldDeleteMenu>("WorldDeleteMenu");
+		service<InGameMainMenu>("InGameMainMenu");
+
+		// The game itself, last: its Start makes the placeholder Scenario.
+		GameObject main = new GameObject("TheDeadLinger");
+		main.SetActive(false);
+		NetworkView view = main.AddComponent<NetworkView>();
+		TheDeadLinger tdl = main.AddComponent<TheDeadLinger>();
+		tdl.netView = view;
+		tdl.globalTerrain = terrain;
+		main.SetActive(true);
+	}
+}
