@@ -16,7 +16,8 @@ public static class HostScene
 		return ta;
 	}
 
-	// The scene's blank art: every Texture, GUIStyle and GUISkin field the scene would assign.
+	// What the scene's deserialisation gives each component: blank art for every Texture, GUIStyle
+	// and GUISkin field, and an instance for every serialisable class field.
 	static void fillArt(Component c)
 	{
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
@@ -28,7 +29,16 @@ public static class HostScene
 				f.SetValue(c, new GUIStyle());
 			else if (f.FieldType == typeof(GUISkin))
 				f.SetValue(c, GUI.skin);
+			else if (f.FieldType.IsClass && f.FieldType.IsSerializable && !f.IsNotSerialized && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+				f.SetValue(c, Activator.CreateInstance(f.FieldType));
 		}
+	}
+
+	static T add<T>(GameObject go) where T : Component
+	{
+		T c = go.AddComponent<T>();
+		fillArt(c);
+		return c;
 	}
 
 	static T service<T>(string name, Action<T> assign = null) where T : Component
@@ -77,41 +87,40 @@ public static class HostScene
 		GameObject rig = new GameObject("TDLPlayerControllerGameObject");
 		rig.tag = "Player";
 		rig.SetActive(false);
-		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject = rig;
-		rig.AddComponent<CharacterController>();
-		rig.AddComponent<TDLCharacterMotor>();
-		rig.AddComponent<TDLInputController>();
-		rig.AddComponent<TDLCollisionHandler>();
+		add<CharacterController>(rig);
+		add<TDLCharacterMotor>(rig);
+		add<TDLInputController>(rig);
+		add<TDLCollisionHandler>(rig);
 		GameObject joint = new GameObject("FreeLookJoint");
 		joint.transform.parent = rig.transform;
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.transform.parent = joint.transform;
-		mainCamera.AddComponent<Camera>();
-		mainCamera.AddComponent<TDLMouseLook>();
-		mainCamera.AddComponent<TDLRadialBlur>();
+		add<Camera>(mainCamera);
+		add<TDLMouseLook>(mainCamera);
+		add<TDLRadialBlur>(mainCamera);
 		GameObject weatherCamera = new GameObject("Camera Weather");
 		weatherCamera.transform.parent = mainCamera.transform;
-		weatherCamera.AddComponent<Camera>();
-		rig.AddComponent<FreeLookScript>().FreeLookJoint = joint;
+		add<Camera>(weatherCamera);
+		add<FreeLookScript>(rig).FreeLookJoint = joint;
 		GameObject flashlight = new GameObject("Flashlight");
 		flashlight.transform.parent = mainCamera.transform;
-		flashlight.AddComponent<Light>();
-		flashlight.AddComponent<FlashlightScript>();
+		add<Light>(flashlight);
+		add<FlashlightScript>(flashlight);
 		GameObject spring = new GameObject("CarrySpring");
 		spring.transform.parent = mainCamera.transform;
-		spring.AddComponent<Rigidbody>().isKinematic = true;
-		spring.AddComponent<SpringJoint>();
-		spring.AddComponent<TDLCarryObjectSpringScript>();
+		add<Rigidbody>(spring).isKinematic = true;
+		add<SpringJoint>(spring);
+		add<TDLCarryObjectSpringScript>(spring);
 		GameObject arms = new GameObject("FPArms");
 		arms.transform.parent = mainCamera.transform;
-		arms.AddComponent<Animator>();
-		FPArmsManager armsManager = arms.AddComponent<FPArmsManager>();
+		add<Animator>(arms);
+		FPArmsManager armsManager = add<FPArmsManager>(arms);
 		GameObject hand = new GameObject("RightHandBone");
 		hand.transform.parent = arms.transform;
 		armsManager.rightHandBone = hand;
 		GameObject armsCamera = new GameObject("ArmsCamera");
 		armsCamera.transform.parent = mainCamera.transform;
-		armsManager.ArmsCamera = armsCamera.AddComponent<Camera>();
+		armsManager.ArmsCamera = add<Camera>(armsCamera);
 		rig.SetActive(true);
 
 		// Services, in the order their Awake needs: LocalPlayerManager before SteamScript.

@@ -332,11 +332,11 @@ public class TheDeadLinger : MonoBehaviour
 
             if (TDLMenuCommon.thisInstance.isPoppedOver())
                 InGameHud.thisInstance.SetCursor(eCursorStyle.CursorStyle_Menu);
-            else if ((gunCapable != null) && (gunCapable.lootEntry.scope != eScopeType.None))  //Combat
+            else if ((gunCapable != null) && ((eScopeType)gunCapable.lootEntry.scope != eScopeType.None))  //Combat
             {
-                if (gunCapable.lootEntry.scope == eScopeType.Iron)
+                if ((eScopeType)gunCapable.lootEntry.scope == eScopeType.Iron)
                     InGameHud.thisInstance.SetCursor(eCursorStyle.CursorStyle_Scope);
-                else if (gunCapable.lootEntry.scope == eScopeType.Iron)
+                else if ((eScopeType)gunCapable.lootEntry.scope == eScopeType.Tactical)
                     InGameHud.thisInstance.SetCursor(eCursorStyle.CursorStyle_ScopeTactical);
             }
             else if (LocalPlayerManager.p.cursorTarget == null)  //World

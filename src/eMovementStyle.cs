@@ -1,0 +1,43 @@
+/// <summary>
+/// Animation styles: L_ the lower body (base layer), U_ the upper body override layer. Persona's
+/// map names them for the entity files; TDLPlayer sends them as bytes, so keep the order.
+/// </summary>
+public enum eMovementStyle
+{
+	eMovementStyle_None = 0,
+	eMovementStyle_L_Idle = 1,
+	eMovementStyle_U_IdleOneHandRight = 2,
+	eMovementStyle_U_IdleOneHandLeft = 3,
+	eMovementStyle_U_IdleTwoHands = 4,
+	eMovementStyle_L_Walk = 5,
+	eMovementStyle_L_Sprint = 6,
+	eMovementStyle_L_StrafeLeft = 7,
+	eMovementStyle_L_StrafeRight = 8,
+	eMovementStyle_L_BackPedal = 9,
+	eMovementStyle_L_Kick = 10,
+	eMovementStyle_L_Crawl = 11,
+	eMovementStyle_L_Climb = 12,
+	eMovementStyle_L_JumpStart = 13,
+	eMovementStyle_L_Fall = 14,
+	eMovementStyle_L_JumpEnd = 15,
+	eMovementStyle_L_RollOut = 16,
+	eMovementStyle_U_OneHandRightPunch = 17,
+	eMovementStyle_U_OneHandLeftPunch = 18,
+	eMovementStyle_U_OneHandRightUppercut = 19,
+	eMovementStyle_U_OneHandLeftUppercut = 20,
+	eMovementStyle_U_OneHandRightHammer = 21,
+	eMovementStyle_U_OneHandLeftHammer = 22,
+	eMovementStyle_U_OneHandLeftShoot = 23,
+	eMovementStyle_U_OneHandRightShoot = 24,
+	eMovementStyle_U_TwoHandShoot = 25,
+	eMovementStyle_U_OneHandLeftReload = 26,
+	eMovementStyle_U_OneHandRightReload = 27,
+	eMovementStyle_U_TwoHandReload = 28,
+	eMovementStyle_U_OneHandLeftEquip = 29,
+	eMovementStyle_U_OneHandRightEquip = 30,
+	eMovementStyle_U_TwoHandEquip = 31,
+	eMovementStyle_U_OneHandLeftUnEquip = 32,
+	eMovementStyle_U_OneHandRightUnEquip = 33,
+	eMovementStyle_U_TwoHandUnEquip = 34,
+	eMovementStyle_Die = 35,
+}

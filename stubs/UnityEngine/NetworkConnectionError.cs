@@ -1,0 +1,15 @@
+// Stands in for the Unity engine (legacy networking): UnityEngine.NetworkConnectionError.
+namespace UnityEngine
+{
+	public enum NetworkConnectionError
+	{
+		NoError = 0,
+		ConnectionFailed = 15,
+		AlreadyConnectedToServer = 16,
+		TooManyConnectedPlayers = 18,
+		AlreadyConnectedToAnotherServer = -1,
+		CreateSocketOrThreadFailure = -2,
+		EmptyConnectTarget = -4,
+		NATTargetNotConnected = 69
+	}
+}

@@ -1,0 +1,15 @@
+// Stands in for the Unity engine (legacy networking): UnityEngine.NetworkMessageInfo, handed to
+// an [RPC] method with the sender, the sender's Network.time when it sent, and the view.
+namespace UnityEngine
+{
+	public struct NetworkMessageInfo
+	{
+		internal NetworkPlayer m_Sender;
+		internal double m_TimeStamp;
+		internal NetworkView m_View;
+
+		public NetworkPlayer sender { get { return m_Sender; } }
+		public double timestamp { get { return m_TimeStamp; } }
+		public NetworkView networkView { get { return m_View; } }
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using Xunit;
+
+public class BootTests : SceneTest
+{
+	[Fact]
+	public void mainMenuFollowsTheLoginScreen()
+	{
+		run("frames 3");
+		Assert.NotNull(control("Solo Mode"));
+		run("click Settings", "frames 2");
+		Assert.NotNull(control("Key Bindings"));
+	}
+}

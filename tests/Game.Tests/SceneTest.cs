@@ -1,0 +1,65 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Base of the tests that run the game: a fresh scene as the host builds it, in a temporary
+/// GAME_DATA_DIR, driven with the host's own commands.
+/// </summary>
+public abstract class SceneTest : IDisposable
+{
+	protected readonly string dataDir;
+
+	protected SceneTest()
+	{
+		PlayerLoop.Reset();
+		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataDir);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		HostScene.build();
+	}
+
+	/// <summary>Runs host commands, one a line, as a player types them.</summary>
+	protected void run(params string[] commands)
+	{
+		foreach (string c in commands)
+			Program.run(c);
+	}
+
+	protected GUIControlRecord control(string text)
+	{
+		return GUIHost.Controls.FirstOrDefault(c => c.text == text);
+	}
+
+	protected bool shows(string text)
+	{
+		return GUIHost.Controls.Any(c => c.text != null && c.text.Contains(text));
+	}
+
+	protected int indexOf(string kind, string controlName)
+	{
+		return GUIHost.Controls.First(c => c.kind == kind && c.controlName == controlName).index;
+	}
+
+	/// <summary>From the boot to a world made in Solo Mode, with the player standing in it.</summary>
+	protected void enterSoloWorld(string name = "testworld", string seed = "seed1")
+	{
+		run("frames 3", "click Solo Mode", "frames 2");
+		int nameField = GUIHost.Controls.First(c => c.kind == "TextField").index;
+		run("type " + nameField + " " + name, "type " + (nameField + 2) + " " + seed, "click Create");
+		for (int i = 0; i < 120 && LoadingScreen.visible == false; i++)
+			run("frames 1");
+		for (int i = 0; i < 3000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
+			run("frames 1");
+	}
+
+	public virtual void Dispose()
+	{
+		PlayerLoop.Reset();
+		try { Directory.Delete(dataDir, true); } catch (IOException) { }
+	}
+}
