@@ -113,7 +113,9 @@ public static class Program
 				Console.WriteLine("bad arguments: " + line);
 			}
 		}
+		// As the engine does on quit: tell the scripts, then keep the prefs.
 		PlayerLoop.SendMessageToAll("OnApplicationQuit");
+		PlayerPrefs.Save();
 		return 0;
 	}
 }

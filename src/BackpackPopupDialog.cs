@@ -437,11 +437,12 @@ public class BackpackPopupDialog : MonoBehaviour
 	/// </summary>
 	private static string itemLabel(PlayerInventoryItem i)
 	{
-		string name = i.lootEntry != null ? i.lootEntry.itemName : i.entityName;
-		if (i.ammo != null)
-			return name + " (" + i.ammoSum() + " rounds)";
-		if (i.lootEntry != null && i.lootEntry.isAmmo)
-			return name + " x" + (int)i.var1;
-		return name;
+		if (i.lootEntry == null)
+			return i.entityName;
+		if (i.lootEntry.isGun)
+			return i.lootEntry.itemName + " (" + i.ammoSum() + " rounds)";
+		if (i.lootEntry.isAmmo)
+			return i.lootEntry.itemName + " x" + (int)i.var1;
+		return i.lootEntry.itemName;
 	}
 }

@@ -64,7 +64,7 @@ namespace UnityEngine
 
 		public int childCount { get { return m_children.Count; } }
 		public Transform GetChild(int index) { return m_children[index]; }
-		public bool IsChildOf(Transform p)
+		internal bool IsChildOf(Transform p)
 		{
 			for (Transform t = this; t != null; t = t.m_parent)
 				if (ReferenceEquals(t, p)) return true;
@@ -90,12 +90,12 @@ namespace UnityEngine
 		/// Enumerates a copy of the children, so the loop body may reparent or destroy them.
 		public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
 
-		public Vector3 TransformPoint(Vector3 p)
+		internal Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 q = m_localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
 			return m_parent == null ? q : m_parent.TransformPoint(q);
 		}
-		public Vector3 InverseTransformPoint(Vector3 p)
+		internal Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 q = m_parent == null ? p : m_parent.InverseTransformPoint(p);
 			q = Quaternion.Inverse(m_localRotation) * (q - m_localPosition);

@@ -38,14 +38,14 @@ namespace UnityEngine
 		{
 			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), float.Epsilon * 8f);
 		}
-		public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
+		static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
 		public static float DeltaAngle(float current, float target)
 		{
 			float d = Repeat(target - current, 360f);
 			if (d > 180f) d -= 360f;
 			return d;
 		}
-		public static float MoveTowards(float current, float target, float maxDelta)
+		static float MoveTowards(float current, float target, float maxDelta)
 		{
 			if (Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
@@ -163,14 +163,14 @@ namespace UnityEngine
 		public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
 		public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
 
-		public void SetMinMax(Vector3 min, Vector3 max) { m_extents = (max - min) * 0.5f; m_center = min + m_extents; }
-		public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-		public bool Intersects(Bounds b)
+		internal void SetMinMax(Vector3 min, Vector3 max) { m_extents = (max - min) * 0.5f; m_center = min + m_extents; }
+		internal void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
+		internal bool Intersects(Bounds b)
 		{
 			Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
 			return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
 		}
-		public float SqrDistance(Vector3 p)
+		internal float SqrDistance(Vector3 p)
 		{
 			Vector3 lo = min, hi = max;
 			float dx = Math.Max(Math.Max(lo.x - p.x, 0f), p.x - hi.x);
@@ -181,7 +181,7 @@ namespace UnityEngine
 
 		/// Slab test. Distance is along the ray (its direction is normalised); a ray that starts inside
 		/// gives a negative distance.
-		public bool IntersectRay(Ray ray, out float distance)
+		internal bool IntersectRay(Ray ray, out float distance)
 		{
 			float tmax;
 			return slab(ray, out distance, out tmax);
@@ -221,7 +221,7 @@ namespace UnityEngine
 
 		public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
 		public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
-		public Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
+		internal Vector3 GetPoint(float distance) { return m_origin + m_direction * distance; }
 		public override string ToString() { return "Origin: " + m_origin + ", Dir: " + m_direction; }
 	}
 

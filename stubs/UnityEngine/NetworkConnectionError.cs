@@ -5,7 +5,6 @@ namespace UnityEngine
 	{
 		NoError = 0,
 		ConnectionFailed = 15,
-		AlreadyConnectedToServer = 16,
 		TooManyConnectedPlayers = 18,
 		AlreadyConnectedToAnotherServer = -1,
 		CreateSocketOrThreadFailure = -2,

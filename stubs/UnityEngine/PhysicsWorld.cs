@@ -9,25 +9,14 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 1 << 2;
-		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
+		internal const int DefaultRaycastLayers = ~(1 << 2);
 
-		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
+		internal static readonly Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 
 		internal static readonly List<Collider> s_colliders = new List<Collider>();
 		internal static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
 
-		public static bool Raycast(Vector3 origin, Vector3 direction) { RaycastHit h; return Raycast(new Ray(origin, direction), out h, Mathf.Infinity, DefaultRaycastLayers); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance) { RaycastHit h; return Raycast(new Ray(origin, direction), out h, distance, DefaultRaycastLayers); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, float distance, int layerMask) { RaycastHit h; return Raycast(new Ray(origin, direction), out h, distance, layerMask); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(new Ray(origin, direction), out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance) { return Raycast(new Ray(origin, direction), out hitInfo, distance, DefaultRaycastLayers); }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask) { return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask); }
-		public static bool Raycast(Ray ray) { RaycastHit h; return Raycast(ray, out h, Mathf.Infinity, DefaultRaycastLayers); }
-		public static bool Raycast(Ray ray, float distance) { RaycastHit h; return Raycast(ray, out h, distance, DefaultRaycastLayers); }
-		public static bool Raycast(Ray ray, float distance, int layerMask) { RaycastHit h; return Raycast(ray, out h, distance, layerMask); }
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, Mathf.Infinity, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers); }
 		/// The nearest hit.
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
@@ -39,10 +28,7 @@ namespace UnityEngine
 			return found;
 		}
 
-		public static RaycastHit[] RaycastAll(Ray ray) { return RaycastAll(ray, Mathf.Infinity, DefaultRaycastLayers); }
 		public static RaycastHit[] RaycastAll(Ray ray, float distance) { return RaycastAll(ray, distance, DefaultRaycastLayers); }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance) { return RaycastAll(new Ray(origin, direction), distance, DefaultRaycastLayers); }
-		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance, int layerMask) { return RaycastAll(new Ray(origin, direction), distance, layerMask); }
 		/// Every collider the ray enters within distance (a ray that starts inside a collider does not
 		/// hit it), in no particular order.
 		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
@@ -57,12 +43,11 @@ namespace UnityEngine
 			return r.ToArray();
 		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius) { return OverlapSphere(position, radius, AllLayers); }
-		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask)
+		public static Collider[] OverlapSphere(Vector3 position, float radius)
 		{
 			List<Collider> r = new List<Collider>();
 			foreach (Collider c in s_colliders.ToArray())
-				if (c.live && (layerMask & (1 << c.m_gameObject.layer)) != 0 && c.overlapsSphere(position, radius)) r.Add(c);
+				if (c.live && c.overlapsSphere(position, radius)) r.Add(c);
 			return r.ToArray();
 		}
 
@@ -81,7 +66,6 @@ namespace UnityEngine
 		{
 			s_colliders.Clear();
 			s_bodies.Clear();
-			gravity = new Vector3(0f, -9.81f, 0f);
 		}
 	}
 
@@ -103,7 +87,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		internal bool m_enabled = true;
-		public bool isTrigger;
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 
@@ -285,7 +268,6 @@ namespace UnityEngine
 		internal Collider m_collider;
 		internal Vector3 m_point;
 		internal Vector3 m_moveDirection;
-		internal float m_moveLength;
 
 		public CharacterController controller { get { return m_controller; } }
 		public Collider collider { get { return m_collider; } }
@@ -294,7 +276,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_collider.transform; } }
 		public Vector3 point { get { return m_point; } }
 		public Vector3 moveDirection { get { return m_moveDirection; } }
-		public float moveLength { get { return m_moveLength; } }
 	}
 
 	/// Move() moves the transform and stands the capsule on the ground under it; other colliders its
@@ -304,18 +285,14 @@ namespace UnityEngine
 		public Vector3 center;
 		public float radius = 0.5f;
 		public float height = 2f;
-		public float slopeLimit = 45f;
-		public float stepOffset = 0.3f;
-		public float skinWidth = 0.08f;
+		internal float stepOffset = 0.3f;
+		internal float skinWidth = 0.08f;
 		public bool detectCollisions = true;
 		Vector3 m_velocity;
 		bool m_isGrounded;
-		CollisionFlags m_flags;
 		float m_fallSpeed;
 
 		public Vector3 velocity { get { return m_velocity; } }
-		public bool isGrounded { get { return m_isGrounded; } }
-		public CollisionFlags collisionFlags { get { return m_flags; } }
 
 		internal override Bounds localBox() { return CapsuleCollider.capsuleBox(center, radius, height, 1); }
 
@@ -335,35 +312,34 @@ namespace UnityEngine
 			RaycastHit ground = new RaycastHit();
 			bool onGround = false;
 			foreach (RaycastHit h in Physics.RaycastAll(new Ray(c, Vector3.down), half + skinWidth, Physics.DefaultRaycastLayers))
-				if (!h.collider.isTrigger && !isOwn(h.collider) && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
+				if (!isOwn(h.collider) && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
 			if (onGround)
 			{
 				float lift = ground.point.y - bottom;
 				if (lift > 0f && lift <= stepOffset + Math.Max(0f, -motion.y) + skinWidth) t.position += Vector3.up * lift;
 				flags |= CollisionFlags.Below;
-				hits.Add(makeHit(ground.collider, ground.point, dir, motion.magnitude));
+				hits.Add(makeHit(ground.collider, ground.point, dir));
 			}
 
 			box = bounds;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
-				if (!other.live || other.isTrigger || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
+				if (!other.live || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
 				Bounds ob = other.bounds;
 				if (!box.Intersects(ob)) continue;
 				flags |= ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
 				Vector3 p = new Vector3(Mathf.Clamp(box.center.x, ob.min.x, ob.max.x), Mathf.Clamp(box.center.y, ob.min.y, ob.max.y), Mathf.Clamp(box.center.z, ob.min.z, ob.max.z));
-				hits.Add(makeHit(other, p, dir, motion.magnitude));
+				hits.Add(makeHit(other, p, dir));
 			}
 
 			float dt = Time.deltaTime;
 			m_velocity = dt > 0f ? (t.position - before) / dt : Vector3.zero;
 			m_isGrounded = (flags & CollisionFlags.Below) != 0;
-			m_flags = flags;
 			foreach (ControllerColliderHit hit in hits)
 				foreach (Component comp in m_gameObject.m_components.ToArray())
 				{
 					MonoBehaviour mb = comp as MonoBehaviour;
-					if (mb != null && mb.isActiveAndEnabled && !mb.m_destroyed) PlayerLoop.send(mb, "OnControllerColliderHit", new object[] { hit });
+					if (mb != null && mb.m_enabled && !mb.m_destroyed && m_gameObject.activeInHierarchy) PlayerLoop.send(mb, "OnControllerColliderHit", new object[] { hit });
 				}
 			return flags;
 		}
@@ -381,19 +357,16 @@ namespace UnityEngine
 
 		bool isOwn(Collider c) { return c.transform.IsChildOf(transform); }
 
-		ControllerColliderHit makeHit(Collider c, Vector3 p, Vector3 dir, float len)
+		ControllerColliderHit makeHit(Collider c, Vector3 p, Vector3 dir)
 		{
 			ControllerColliderHit h = new ControllerColliderHit();
 			h.m_controller = this;
 			h.m_collider = c;
 			h.m_point = p;
 			h.m_moveDirection = dir;
-			h.m_moveLength = len;
 			return h;
 		}
 	}
-
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
 	/// Integrates velocity, forces, drag and gravity each fixed step unless kinematic; nothing collides.
 	public class Rigidbody : Component
@@ -405,7 +378,6 @@ namespace UnityEngine
 		public float angularDrag = 0.05f;
 		public bool useGravity = true;
 		public bool isKinematic;
-		public bool freezeRotation;
 		public bool detectCollisions = true;
 		Vector3 m_force;
 		bool m_sleeping;
@@ -413,19 +385,13 @@ namespace UnityEngine
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
-		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
-		public void AddForce(Vector3 force, ForceMode mode)
+		public void AddForce(Vector3 force)
 		{
 			m_sleeping = false;
-			if (mode == ForceMode.Force) m_force += force;
-			else if (mode == ForceMode.Acceleration) m_force += force * mass;
-			else if (mode == ForceMode.Impulse) velocity += force / mass;
-			else velocity += force;
+			m_force += force;
 		}
 
 		public bool IsSleeping() { return m_sleeping; }
-		public void Sleep() { m_sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-		public void WakeUp() { m_sleeping = false; }
 
 		internal override void attached() { Physics.s_bodies.Add(this); }
 
@@ -441,13 +407,12 @@ namespace UnityEngine
 			angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
 			Transform t = transform;
 			t.position += velocity * dt;
-			if (!freezeRotation && angularVelocity.sqrMagnitude > 0f)
+			if (angularVelocity.sqrMagnitude > 0f)
 				t.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * t.rotation;
 			m_sleeping = velocity.magnitude < 0.14f && angularVelocity.magnitude < 0.14f;
 		}
 
 		/// Sweeps the box around this body's colliders along direction; the nearest other collider hit.
-		public bool SweepTest(Vector3 direction, out RaycastHit hitInfo) { return SweepTest(direction, out hitInfo, Mathf.Infinity); }
 		public bool SweepTest(Vector3 direction, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
@@ -461,7 +426,7 @@ namespace UnityEngine
 			bool found = false;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
-				if (!other.live || other.isTrigger || own.Contains(other)) continue;
+				if (!other.live || own.Contains(other)) continue;
 				float d;
 				Ray ray;
 				if (other is TerrainCollider)

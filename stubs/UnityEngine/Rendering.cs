@@ -76,9 +76,7 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
-		public Shader shader;
-
-		public Material(Shader shader) { this.shader = shader; }
+		public Material(Shader shader) { }
 	}
 
 	public class Texture : Object
@@ -86,8 +84,8 @@ namespace UnityEngine
 		internal int m_width;
 		internal int m_height;
 
-		public virtual int width { get { return m_width; } set { m_width = value; } }
-		public virtual int height { get { return m_height; } set { m_height = value; } }
+		public int width { get { return m_width; } }
+		public int height { get { return m_height; } }
 	}
 
 	/// Keeps its pixels (made on first use, clear).
@@ -166,7 +164,7 @@ namespace UnityEngine
 		public Vector2[] uv = new Vector2[0];
 		public Color[] colors = new Color[0];
 		public Vector3[] normals = new Vector3[0];
-		public MeshTopology topology = MeshTopology.Triangles;
+		internal MeshTopology topology = MeshTopology.Triangles;
 		public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
 
 		public void SetIndices(int[] indices, MeshTopology topology, int submesh)

@@ -91,7 +91,7 @@ namespace UnityEngine
 						m_heights[yBase + y, xBase + x] = Mathf.Clamp01(heights[y, x]);
 		}
 		/// Height in metres at normalised coordinates (0..1 across the terrain), bilinear.
-		public float GetInterpolatedHeight(float x, float y)
+		internal float GetInterpolatedHeight(float x, float y)
 		{
 			float fx = Mathf.Clamp01(x) * (m_resolution - 1), fy = Mathf.Clamp01(y) * (m_resolution - 1);
 			int x0 = (int)fx, y0 = (int)fy;
@@ -108,7 +108,6 @@ namespace UnityEngine
 
 		public int detailWidth { get { return m_detailResolution; } }
 		public int detailHeight { get { return m_detailResolution; } }
-		public int detailResolution { get { return m_detailResolution; } }
 
 		/// Clears every detail layer.
 		public void SetDetailResolution(int detailResolution, int resolutionPerPatch)

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -14,8 +15,15 @@ public abstract class SceneTest : IDisposable
 {
 	protected readonly string dataDir;
 
+	static string repositoryRoot([CallerFilePath] string thisFile = null)
+	{
+		return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", ".."));
+	}
+
 	protected SceneTest()
 	{
+		// The engine finds data/ and Resources/ from the working folder, as the host is started.
+		Directory.SetCurrentDirectory(repositoryRoot());
 		PlayerLoop.Reset();
 		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataDir);

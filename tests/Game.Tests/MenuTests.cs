@@ -1,0 +1,151 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The login screen, the front-end and in-game menus, the debug console and the key bindings.</summary>
+public class MenuTests : SceneTest
+{
+	void login()
+	{
+		run("frames 3", "click Login", "frames 2");
+	}
+
+	void restart()
+	{
+		PlayerLoop.Reset();
+		HostScene.build();
+	}
+
+	GUIControlRecord first(string kind)
+	{
+		return GUIHost.Controls.FirstOrDefault(c => c.kind == kind);
+	}
+
+	void console(string command)
+	{
+		run("type " + indexOf("TextField", "DebugConsoleEntryField") + " " + command, "click Enter");
+	}
+
+	[Fact]
+	public void loginTakesARememberedNameThatShowsAgainAfterARestart()
+	{
+		run("frames 3");
+		Assert.True(shows("Melterix Legion Login"));
+		run("type " + first("TextField").index + " Alice", "click Remember Me", "click Login", "frames 2");
+		Assert.NotNull(control("Solo Mode"));
+
+		restart();
+		run("frames 3");
+		Assert.Equal("Alice", first("TextField").text);
+		Assert.Equal("true", control("Remember Me").value);
+	}
+
+	[Fact]
+	public void everyMainMenuScreenIsReachedByClick()
+	{
+		login();
+		run("click Settings", "click Graphics", "frames 1");
+		Assert.True(shows("Graphic Options"));
+		run("click Advanced", "frames 1");
+		Assert.True(shows("Advanced Graphics Options"));
+		run("click Done", "click Done", "click Audio", "frames 1");
+		Assert.True(shows("Audio Options"));
+		run("click Done", "click Key Bindings", "frames 1");
+		Assert.True(shows("The Dead Linger Controls"));
+		run("click Done", "click Back", "click Multiplayer", "frames 1");
+		Assert.NotNull(control("Direct Connect"));
+		run("click Back", "click Delete World", "frames 1");
+		Assert.True(shows("Delete Worlds"));
+		run("click Back", "click Solo Mode", "frames 1");
+		Assert.True(shows("Create New World"));
+	}
+
+	[Fact]
+	public void backquoteOpensTheConsoleWhereHelpListsCommandsAndFovResetGives85()
+	{
+		login();
+		run("key BackQuote");
+		console("/?");
+		Assert.True(shows("resetprefs"));
+		console("fov 100");
+		console("fov reset");
+		Assert.True(shows("fov 85  iron=60  scope=40"));
+	}
+
+	[Fact]
+	public void directConnectFieldRefusesTheCharactersItWasToldTo()
+	{
+		login();
+		run("click Multiplayer", "click Direct Connect", "frames 1");
+		run("type " + first("TextField").index + " 10.0.0`.1");
+		Assert.Equal("10.0.0.1", first("TextField").text);
+	}
+
+	[Fact]
+	public void rebindingAKeyClicksAndStaysBoundInANewScene()
+	{
+		login();
+		run("click Settings", "click Key Bindings", "wait 2");
+		run("click " + (control("Move Forward").index + 1));
+		Assert.True(AudioController.IsPlaying("menu_click"));
+		run("key F7");
+		Assert.Equal("F7", GUIHost.Controls[control("Move Forward").index + 1].text);
+
+		restart();
+		login();
+		run("click Settings", "click Key Bindings", "frames 1");
+		Assert.Equal("F7", GUIHost.Controls[control("Move Forward").index + 1].text);
+	}
+
+	[Fact]
+	public void advancedGraphicsInGameFreesTheCursor()
+	{
+		login();
+		enterSoloWorld();
+		run("key Escape", "click Settings", "click Graphics", "click Advanced", "frames 1");
+		Assert.True(shows("Advanced Graphics Options"));
+		Assert.False(Screen.lockCursor);
+	}
+
+	[Fact]
+	public void movingFarFromTheOriginShowsLoadingBeforeTheShift()
+	{
+		login();
+		enterSoloWorld();
+		TDLPlayer player = LocalPlayerManager.p.tdlPlayer;
+		WorldPosition far = player.wp + new Vector3(1500, 0, 0);
+		player.setPlayerPosition(far);
+		player.avatar.transform.position = far.toClient();
+		run("frames 1");
+		Assert.True(shows("Loading..."));
+		run("frames 1");
+		Assert.False(shows("Loading..."));
+	}
+
+	[Fact]
+	public void nearScanLetsGoOfPartsFourBlocksWest()
+	{
+		login();
+		enterSoloWorld();
+		ScenarioBlock own = LocalPlayerManager.p.tdlPlayer.ownerBlock;
+		WorldObject left = new WorldObject();
+		left.avatar = new GameObject("left behind");
+		Scenario.Singleton.findOrCreateScenarioBlock(own.m_x - 4, own.m_z).nearSmallParts[0, 0].Add(left);
+		run("wait 2");
+		Assert.Null(left.avatar);
+	}
+
+	[Fact]
+	public void disconnectStopsTheServerInsteadOfQuitting()
+	{
+		login();
+		run("click Multiplayer", "click Host Game", "frames 1");
+		int nameField = first("TextField").index;
+		run("type " + nameField + " hosted", "type " + (nameField + 2) + " seed1", "click Create");
+		for (int i = 0; i < 6000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
+			run("frames 1");
+		run("key Escape", "click Disconnect", "frames 1");
+		Assert.False(Application.quitRequested);
+		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+	}
+}
