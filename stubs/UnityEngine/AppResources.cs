@@ -1,7 +1,9 @@
 // Stands in for the Unity engine: Resources.Load from <project>/Resources and TextAsset.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine
@@ -117,14 +119,46 @@ namespace UnityEngine
 					i = 2;
 					if (i < words.Count && PlayerLoop.findComponentType(words[i]) == null) target.tag = words[i++];
 				}
+				else if (words[0] == "tag" && words.Count == 2)
+				{
+					root.tag = words[1];
+					continue;
+				}
+				object last = target.m_transform;
 				for (; i < words.Count; i++)
 				{
+					int eq = words[i].IndexOf('=');
+					if (eq > 0)
+					{
+						setMember(last, words[i].Substring(0, eq), words[i].Substring(eq + 1));
+						continue;
+					}
 					Type t = PlayerLoop.findComponentType(words[i]);
 					if (t == null) Debug.LogWarning("Prefab " + name + ": no component type named '" + words[i] + "'");
-					else PlayerLoop.addComponent(target, t);
+					else last = PlayerLoop.addComponent(target, t);
 				}
 			}
 			return root;
+		}
+
+		/// A `member=value` word sets a field or property of the component before it on the line,
+		/// or of the object's transform when it comes first; vectors are written x,y,z.
+		static void setMember(object target, string member, string text)
+		{
+			Type type = target.GetType();
+			FieldInfo f = type.GetField(member, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+			PropertyInfo p = f == null ? type.GetProperty(member) : null;
+			Type valueType = f != null ? f.FieldType : p != null ? p.PropertyType : null;
+			if (valueType == null) { Debug.LogWarning("Prefab: " + type.Name + " has no member '" + member + "'"); return; }
+			object value;
+			if (valueType == typeof(Vector3))
+			{
+				string[] c = text.Split(',');
+				value = new Vector3(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture), float.Parse(c[2], CultureInfo.InvariantCulture));
+			}
+			else if (valueType.IsEnum) value = Enum.Parse(valueType, text);
+			else value = Convert.ChangeType(text, valueType, CultureInfo.InvariantCulture);
+			if (f != null) f.SetValue(target, value); else p.SetValue(target, value);
 		}
 
 		static List<string> split(string line)
