@@ -112,8 +112,8 @@ public abstract class ContentGen {
 	//---------------------------------------------------------------------------------------------------------------------------------
 
 	/// <summary>
-	/// Puts telephone poles (and, where addDecorations places them, signs) along every connected
-	/// segment of the roads reserved by the block's vp.
+	/// Puts telephone poles (SPRoad.addDecorations) along every connected segment of the roads
+	/// reserved by the block's vp; each block's vp is decorated by that block's far pass only.
 	/// </summary>
 	public void decorateRoads(ScenarioBlock blk, RandomGenerator rand) {
 		blk.vp.ensureGenerateReservations();

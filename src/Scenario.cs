@@ -78,7 +78,11 @@ public class Scenario {
 		// The seed is derived from the string's hash, so the string is what gets saved and the
 		// seed is rebuilt from it on load. Both fields must be set together through this method,
 		// which also pushes the new seed to the terrain generator.
-		_seed = (ulong)ss.GetHashCode();
+		// The hash is computed here, because String.GetHashCode changes from one run to the next on
+		// this runtime and the same string must give the same world.
+		ulong h = 14695981039346656037UL;
+		foreach (char c in ss) { h ^= c; h *= 1099511628211UL; }
+		_seed = h;
 		TerrainGenerator.scenarioChangedSeed(seed);
 	}
 	#endregion
