@@ -85,7 +85,9 @@ public static class HostScene
 
 		// The player rig.
 		GameObject rig = new GameObject("TDLPlayerControllerGameObject");
-		rig.tag = "Player";
+		// The tag Scenario.canPathBetween lets through; tagged "Player", the login screen would turn
+		// the rig off and nothing turns it back on.
+		rig.tag = "TDLPlayerControllerGameObject";
 		rig.SetActive(false);
 		add<CharacterController>(rig);
 		add<TDLCharacterMotor>(rig);

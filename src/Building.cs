@@ -338,12 +338,12 @@ using UnityEngine;
   			
   			int i = 0;
   			foreach(DoorState ds in doorwayStates) {
+          // Stops once the stored entries are used up (none when the prefab was missing at save
+          // time), so the reader never reads past this object's data.
+          if(i >= doorwayStatesCount) break;
   				ds.hingeAngle = br.readFloat();
   				ds.hitPoints = br.readFloat();
   				++i;
-          // Stops once the stored entries are used up, so the reader never reads past this
-          // object's data.
-          if(i >= doorwayStatesCount) break;
   			}
   			
   			// Stored entries beyond the prefab's door count are read and discarded to keep the
@@ -403,10 +403,11 @@ using UnityEngine;
 					// Each rectangle is padded by 3.9 on both sides combined, so an extent of 5
 					// gives a width of 13.9.
 					foreach(BBoxData bbinfo in entity.bboxes) {
-						double bb_x =  wp.x - bbinfo.bounds.center.x;
-						double bb_z = wp.z - bbinfo.bounds.center.z;
+						// The box centre is in the building's frame, so it turns with the building.
+						double bb_x =  wp.x + (rot * bbinfo.bounds.center).x;
+						double bb_z = wp.z + (rot * bbinfo.bounds.center).z;
  						
-						WorldRect bboxwr = new WorldRect(bb_x, bb_z, (bbinfo.bounds.extents.x * 2.0f) + 3.9f, (bbinfo.bounds.extents.z * 2.0f) + 3.9f, rot.eulerAngles.y, eWorldRectUseFlags.WorldRectUseFlag_Empty);
+						WorldRect bboxwr = new WorldRect(bb_x, bb_z, (bbinfo.bounds.extents.x * 2.0f) + 3.9f, (bbinfo.bounds.extents.z * 2.0f) + 3.9f, rot.eulerAngles.y * Mathf.Deg2Rad, eWorldRectUseFlags.WorldRectUseFlag_Empty);
 						bboxwr.procBits = eWorldRectProcessingBits.eWorldRectProcessingBits_MarkUsed;  // limits how the rectangle's treated in certain situations
 						ScenarioBlock blkf = Scenario.Singleton.findScenarioBlock(new WorldPosition(bb_x, 0, bb_z));
 																																																											

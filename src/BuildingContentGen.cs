@@ -76,12 +76,21 @@ public class BuildingContentGen : ContentGen {
 	}
 
 	/// <summary>
-	/// A building already stands exactly at the lot centre (made by the other pass, or loaded).
+	/// A building already stands exactly at the lot centre (made by the other pass, or loaded); it
+	/// belongs to the block that holds the lot centre.
 	/// </summary>
 	private bool isBuilt() {
-		foreach (WorldObject wo in WorldObject.all.Values) {
-			if (wo.isBuilding && wo.wp.x == m_lot.m_x && wo.wp.z == m_lot.m_z) {
-				return true;
+		ScenarioBlock sb = Scenario.Singleton.findScenarioBlock(m_lot.getCenterWorldPosition());
+		if (sb == null) {
+			return false;
+		}
+		foreach (Dictionary<string, WorldObjectList> d in new Dictionary<string, WorldObjectList>[] { sb.farStatic, sb.nearStatic, sb.nearDynamic }) {
+			foreach (WorldObjectList l in d.Values) {
+				foreach (WorldObject wo in l.Values) {
+					if (wo.isBuilding && wo.wp.x == m_lot.m_x && wo.wp.z == m_lot.m_z) {
+						return true;
+					}
+				}
 			}
 		}
 		return false;

@@ -131,8 +131,8 @@ public abstract class ContentGen {
 	/// <summary>
 	/// Turns every road cluster reserved by the block's vp into an SPRoad at the cluster's position
 	/// (y 0). The block levelled the road corridors and marked them in the use grid while building
-	/// its terrain. A cluster that already has a road at its position (made by an earlier pass, or
-	/// loaded) is skipped, so each road is made once.
+	/// its terrain. A cluster that already has a road at its position in the block (made by an
+	/// earlier pass, or loaded) is skipped, so each road is made once.
 	/// </summary>
 	public void makeRoadReservationsIntoSPRoads(ScenarioBlock blk) {
 		blk.vp.ensureGenerateReservations();
@@ -140,10 +140,15 @@ public abstract class ContentGen {
 			return;
 		}
 
+		// A road lies at its cluster's position, the vp, so it belongs to this block.
 		List<WorldPosition> existing = new List<WorldPosition>();
-		foreach (WorldObject wo in WorldObject.all.Values) {
-			if (wo.isRoad) {
-				existing.Add(wo.wp);
+		foreach (Dictionary<string, WorldObjectList> d in new Dictionary<string, WorldObjectList>[] { blk.farStatic, blk.nearStatic, blk.nearDynamic }) {
+			foreach (WorldObjectList l in d.Values) {
+				foreach (WorldObject wo in l.Values) {
+					if (wo.isRoad) {
+						existing.Add(wo.wp);
+					}
+				}
 			}
 		}
 

@@ -40,13 +40,15 @@ public class ContentGenFactory {
             rv = new RocklandContentGen();
         } else if (tp == eContentGenType.CGen_Suburban) {
             rv = new SuburbanContentGen();
+        } else if (tp == eContentGenType.CGen_Town) {
+            rv = new TownContentGen();
         } else if (tp == eContentGenType.CGen_Zombie) {
             rv = new ZombieContentGen();
         } else if (tp == eContentGenType.CGen_Building) {
             rv = new BuildingContentGen();
         } else {
-            // An unknown id aborts the load instead of returning null. Dummy and town types are
-            // not listed, so they cannot be rebuilt from a stream here.
+            // An unknown id aborts the load instead of returning null. The dummy type is not
+            // listed, so it cannot be rebuilt from a stream here.
             throw new IOException("Invlaid ContentGen ID. Did the sub-class forget to set the m_genId? id=" + tp);
         }
         rv.load(br);

@@ -1161,7 +1161,7 @@ public class DebugConsole : MonoBehaviour
 			if (args[1] == "?") {
 				return "Usage: fov [iron or scope] <angle> or  fov reset";
 			} else if (args[1] == "reset") {
-				LocalPlayerManager.p.normalFov = 85;
+				f = 85;
 				LocalPlayerManager.p.ironsightFov = 60;
 				LocalPlayerManager.p.scopeFov = 40;
 			} else {

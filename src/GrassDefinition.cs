@@ -99,9 +99,8 @@ public class GrassDefinition
                     h = 1;
                 MeshFilter filter = grassClone.GetComponent<MeshFilter>();
                 Color[] colors = new Color[filter.mesh.vertices.Length];
-                // Only even-indexed vertices get a colour; odd ones stay at the default all-zero
-                // colour, so their alpha is 0. With maxheight 2 a vertex at y 1 gets alpha 0.5.
-                for (int i = 0; i < colors.Length; i=i+2) {
+                // Every vertex is white; with maxheight 2 a vertex at y 1 gets alpha 0.5.
+                for (int i = 0; i < colors.Length; i++) {
                     colors[i] = Color.white;
                     // Alpha carries the vertex height as a fraction of maxheight, and it is not
                     // clamped, so vertices above maxheight give alpha above 1.

@@ -15,6 +15,7 @@ public class InGameMainMenu : MonoBehaviour {
 			return SettingsMenu.visible ||
 				InGameMainMenu.visible ||
 				GraphicOptionsMenu.visible ||
+				AdvancedGraphicOptionsMenu.visible ||
 				AudioOptionsMenu.visible ||
 				KeyBindingMenu.visible;
 		}
@@ -100,7 +101,8 @@ public class InGameMainMenu : MonoBehaviour {
 		
 		if (GUILayout.Button("Disconnect") && allowButtonPress) {
             SfxScripts.PlaySfx("menu_click");
-            Application.Quit();
+            TDLNetScript.tdlNetScript.DisconnectFromServer();
+            InGameMainMenu.deactivateGUI();
 		}
 		
 		if (GUILayout.Button("Quit to desktop") && allowButtonPress) {

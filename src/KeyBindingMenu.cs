@@ -130,7 +130,7 @@ public class KeyBindingMenu : MonoBehaviour
                 // accepts only left-button releases before rebinding slot 1.
                 if (Input.GetMouseButtonUp( 0))
                 {
-                    SfxScripts.PlaySfx( "menu click");
+                    SfxScripts.PlaySfx( "menu_click");
                     cInput.ChangeKey(i, 1);
                 }
 			}
@@ -138,7 +138,7 @@ public class KeyBindingMenu : MonoBehaviour
 			{					
 				if( Input.GetMouseButtonUp( 0))
 				{
-					SfxScripts.PlaySfx( "menu click");
+					SfxScripts.PlaySfx( "menu_click");
 					cInput.ChangeKey( i, 2);
 				}	
 			}

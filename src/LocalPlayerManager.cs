@@ -187,7 +187,7 @@ public class LocalPlayerManager : MonoBehaviour {
 		scenarioBlockDxIdx++;
 		if(scenarioBlockDxIdx > MAX_NEAR_SCAN_SCENARIO_BLOCK_IDX)
 		{
-			scenarioBlockDxIdx = -MAX_NEAR_SCAN_SCENARIO_BLOCK_IDX+1;
+			scenarioBlockDxIdx = -MAX_NEAR_SCAN_SCENARIO_BLOCK_IDX;
 			//increment the next row,jump back
 			scenarioBlockDzIdx++;
 			if(scenarioBlockDzIdx > MAX_NEAR_SCAN_SCENARIO_BLOCK_IDX)

@@ -205,12 +205,16 @@ public class Loginmenu : MonoBehaviour
 		GUILayout.BeginHorizontal();
 		GUILayout.Space( 300);
 
-		SfxScripts.PlaySfx( "menu_click");
+		// The fast-start flag logs in as if the button had been clicked.
+		if( GUILayout.Button( "Login") || TheDeadLinger.tdl.fastStart.getFastStartupFlag())
+		{
+			SfxScripts.PlaySfx( "menu_click");
 
-        if ( TheDeadLinger.tdl.fastStart.getFastStartupFlag())
-            PopupDialog.showMessageNoButtonsTimed( "Fast Debug Startup...\n(Press Shift to Abort)", 1.5f);
+			if ( TheDeadLinger.tdl.fastStart.getFastStartupFlag())
+				PopupDialog.showMessageNoButtonsTimed( "Fast Debug Startup...\n(Press Shift to Abort)", 1.5f);
 
-        startMainMenuEntry();
+			startMainMenuEntry();
+		}
 		
 		GUILayout.EndHorizontal();
 

@@ -429,12 +429,8 @@ public class PlayerInventory : IEnumerable
                 continue;
 
 			//	If other item over lapls this box, not clear
-			if (x < otherItem.backpackXIdx + dx && x >= otherItem.backpackXIdx && y < otherItem.backpackYIdx + dy && y >= otherItem.backpackYIdx)
+			if (x < otherItem.backpackXIdx + otherItem.lootEntry.inventoryGridWidth && x + dx > otherItem.backpackXIdx && y < otherItem.backpackYIdx + otherItem.lootEntry.inventoryGridHeight && y + dy > otherItem.backpackYIdx)
 				return false;
-
-            // If wide, and overlapping right edge, return false.
-            if (otherItem.lootEntry.inventoryGridWidth>1 && otherItem.backpackXIdx > 3 - otherItem.lootEntry.inventoryGridWidth)
-                return false;
             
         }
 
@@ -983,7 +979,9 @@ public class PlayerInventory : IEnumerable
             if (x2 >= 10)
                 return false;
 
-            // Triple must not cross row 8 and must end above row 12.
+            // Triple is three 4-row sections, rows 0-3, 4-7 and 8-11. An item may not straddle them.
+            if (y1 < 4 && y2 >= 4)
+                return false;
             if (y1 < 8 && y2 >= 8)
                 return false;
             if (y1 >= 8 && y2 >= 12)

@@ -55,10 +55,11 @@ public class PlayerUpdateNetMsg : NetMsg
 
 		TDLPlayer p = WorldObject.findWorldObjectByUid(uid) as TDLPlayer;
 		// A client that does not know the player yet makes it, as ZombieUpdateNetMsg does for
-		// zombies; the server only knows players that logged in.
+		// zombies; the server only knows players that logged in. A client reaches other players
+		// only through the server, so the sender (the server) is its network player.
 		if (p == null && !Network.isServer && !LocalPlayerManager.NoPlayer && Scenario.Singleton.findScenarioBlock(wp) != null)
 		{
-			p = new TDLPlayer("player", uid, wp, q, "unknown");
+			p = new TDLPlayer(info.sender, "player", uid, wp, q, "unknown");
 			p.ensureInScenarioBlock();
 			LocalPlayerManager.p.informPartAdded(p);
 		}

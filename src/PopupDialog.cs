@@ -187,7 +187,7 @@ public class PopupDialog : MonoBehaviour {
 			if (boxLabelString.Length > 0) {
 				GUI.Label(new Rect(10, 100, windowRect.width-10, windowRect.height-20), boxLabelString);
 			}
-			editText = GUI.TextField(new Rect(10,130,400,30),editText);
+			editText = TDLMenuCommon.sanitize(GUI.TextField(new Rect(10,130,400,30),editText), badChars);
 		}
 	
 		// An empty label hides its button; this is how the single-button and no-button forms work.

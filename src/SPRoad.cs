@@ -133,12 +133,14 @@ public class SPRoad : WorldObject
 		if(avatar) return avatar;
 		madeObject = true;
 
-		Vector2 offset = wp.toClient();
+		Vector3 c = wp.toClient();
+		// The mesh's heights are the ground's, so only the client x and z place it.
+		Vector2 offset = new Vector2(c.x, c.z);
 		
 		Mesh ourMesh = RoadMeshMaker.makeRoadMesh(offset, m_points);
 		avatar = new GameObject("Rd" + uid);
 		
-		avatar.transform.position = offset;
+		avatar.transform.position = new Vector3(c.x, 0, c.z);
 		avatar.AddComponent("MeshFilter");
 		MeshRenderer mr = avatar.AddComponent("MeshRenderer") as MeshRenderer;
 	    mr.material = Resources.Load("Roads/RoadsMaterial") as Material;
@@ -156,7 +158,7 @@ public class SPRoad : WorldObject
 		{
 			intersectionsGameObject = new GameObject("In" + uid);
 		
-			intersectionsGameObject.transform.position = offset;
+			intersectionsGameObject.transform.position = new Vector3(c.x, 0, c.z);
 			intersectionsGameObject.AddComponent("MeshFilter");
 			mr = intersectionsGameObject.AddComponent("MeshRenderer") as MeshRenderer;
 		    mr.material = Resources.Load("Roads/IntersectionMaterial") as Material;

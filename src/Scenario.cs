@@ -103,6 +103,8 @@ public class Scenario {
 	}
 	
 	public void Destroy() {
+		WorldObject.all.Clear();
+		SuburbanContentGen.neighborhoodBlock = null;
 	}
 	
 	public bool isActiveWorld;

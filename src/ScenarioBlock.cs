@@ -74,7 +74,7 @@ public class ScenarioBlock
 	public static readonly float metersPerDetailPoint = 4f;
 	public static readonly int TERRAIN_DETAIL_RESOLUTION = 1024;
 
-	static readonly int BLOCK_FILE_REVISION = 1;
+	static readonly int BLOCK_FILE_REVISION = 2;
 	static readonly float HEIGHT_QUANTA = 32f;		// compressed heights: 1/32 m steps above TERRAIN_BASE
 
 	// ------------------------------------------------------------------------------------------
@@ -113,7 +113,8 @@ public class ScenarioBlock
 	bool terrainDirty = false;			// heights changed since they last went to the Unity terrain
 	bool farAvatarsDirty = false;		// objects that are not near-instanced may lack an avatar
 	WorldObjectList loadingList = null;	// the list being read from disk
-	int workItemsRun = 0;				// work items run on this block this session
+	int workItemsRun = 0;				// work items run on this block (kept in the block file)
+	int dummyItemsRun = 0;				// building dummy items run on this block (kept in the block file)
 
 	HashSet<TDLPlayer> tokenInterest = new HashSet<TDLPlayer>();
 	HashSet<TDLPlayer> farInterest = new HashSet<TDLPlayer>();
@@ -992,9 +993,7 @@ public class ScenarioBlock
 			return true;
 		}
 		if (state >= eScenarioBlockState.SBST_BuildingNearContent && nearWorkQueue.Count > 0) {
-			seedSharedRandom();
-			nearWorkQueue.Dequeue().generateOnBlockNear(this, interestPlayer());
-			needsWrite = true;
+			runNearItem(nearWorkQueue.Dequeue());
 			return true;
 		}
 		if (state == eScenarioBlockState.SBST_FarContentValid && target >= eScenarioBlockState.SBST_NearContentValid) {
@@ -1015,6 +1014,46 @@ public class ScenarioBlock
 	void seedSharedRandom()
 	{
 		RandomGenerator.Singleton.setSeed(TerrainGenerator.hashSeed(seed, workItemsRun++, 0));
+	}
+
+	/// <summary>
+	/// Building dummy items count apart from the other work: they may also run when the block is
+	/// saved (finishDummyWork), and each still gets the seed of its place among the dummy items.
+	/// </summary>
+	void runNearItem(ContentGen cg)
+	{
+		if (cg.m_genId == eContentGenType.CGen_Dummy) {
+			RandomGenerator.Singleton.setSeed(TerrainGenerator.hashSeed(seed, dummyItemsRun++, 1));
+		} else {
+			seedSharedRandom();
+		}
+		cg.generateOnBlockNear(this, interestPlayer());
+		needsWrite = true;
+	}
+
+	/// <summary>
+	/// A dummy item cannot be written (it has no stream form), so before the block is saved the
+	/// dummy items still queued place their building's props and zombies, which are saved instead.
+	/// </summary>
+	void finishDummyWork()
+	{
+		bool any = false;
+		foreach (ContentGen cg in nearWorkQueue) {
+			any |= cg.m_genId == eContentGenType.CGen_Dummy;
+		}
+		if (!any) {
+			return;
+		}
+		Queue<ContentGen> rest = new Queue<ContentGen>();
+		while (nearWorkQueue.Count > 0) {
+			ContentGen cg = nearWorkQueue.Dequeue();
+			if (cg.m_genId == eContentGenType.CGen_Dummy) {
+				runNearItem(cg);
+			} else {
+				rest.Enqueue(cg);
+			}
+		}
+		nearWorkQueue = rest;
 	}
 
 	/// <summary>
@@ -1202,7 +1241,7 @@ public class ScenarioBlock
 	// Saving and loading
 	//
 	// <world>/blocks/b<x>_<z>/block.tdb (validation header, then):
-	//   int32 revision ; int32 eScenarioBlockState
+	//   int32 revision ; int32 eScenarioBlockState ; int32 work items run ; int32 dummy items run
 	//   bool hasHeights [HEIGHTS_PER_SIDE^2 floats]
 	//   bool hasUseGrid [int32 n ; n bytes, as compressedGridUseFlags]
 	//   int32 trees ; trees x (int32 truid, int32 prefabIdx, float damage, float x, float z)
@@ -1211,15 +1250,10 @@ public class ScenarioBlock
 	//   int32 near work ; the same
 	// Each object list is its own file (worldObjectListFileName), written by WorldObjectList.
 
-	static bool isStorable(ContentGen cg)
-	{
-		// A dummy generator cannot be made again from a stream (no parameterless constructor).
-		return cg.m_genId != eContentGenType.CGen_Dummy;
-	}
-
 	/// <summary>
-	/// Writes the block file when the block changed and every object list that changed. Returns
-	/// whether it wrote (or first read the saved block).
+	/// Writes the block file when the block changed and every object list that changed, after the
+	/// queued dummy items have placed their objects. Returns whether it wrote (or first read the
+	/// saved block).
 	/// </summary>
 	public bool store()
 	{
@@ -1227,6 +1261,7 @@ public class ScenarioBlock
 			return false;
 		}
 		bool did = ensureLoaded();
+		finishDummyWork();
 		markGroupForWrite(farStatic, farStaticNeedsWrite);
 		markGroupForWrite(nearStatic, nearStaticNeedsWrite);
 		markGroupForWrite(nearDynamic, nearDynamicNeedsWrite);
@@ -1269,6 +1304,8 @@ public class ScenarioBlock
 			bw.writeValidationHeaderDummy();
 			bw.writeInt32(BLOCK_FILE_REVISION);
 			bw.writeInt32((int)state);
+			bw.writeInt32(workItemsRun);
+			bw.writeInt32(dummyItemsRun);
 
 			bw.writeBool(h != null);
 			if (h != null) {
@@ -1313,20 +1350,15 @@ public class ScenarioBlock
 		TDLBinaryWriter.WriteValidation(fn, failed);
 	}
 
+	/// <summary>
+	/// Queued work as type id and the generator's state (no dummy items: store finished them).
+	/// </summary>
 	static void writeWorkQueue(TDLBinaryWriter bw, Queue<ContentGen> q)
 	{
-		int n = 0;
+		bw.writeInt32(q.Count);
 		foreach (ContentGen cg in q) {
-			if (isStorable(cg)) {
-				n++;
-			}
-		}
-		bw.writeInt32(n);
-		foreach (ContentGen cg in q) {
-			if (isStorable(cg)) {
-				bw.writeInt32((int)cg.m_genId);
-				cg.store(bw);
-			}
+			bw.writeInt32((int)cg.m_genId);
+			cg.store(bw);
 		}
 	}
 
@@ -1361,6 +1393,8 @@ public class ScenarioBlock
 				throw new TDLFileDataException("Scenario block file revision does not match: " + fn);
 			}
 			eScenarioBlockState s = (eScenarioBlockState)br.readInt32();
+			workItemsRun = br.readInt32();
+			dummyItemsRun = br.readInt32();
 
 			if (br.readBool()) {
 				h = new float[HEIGHTS_PER_SIDE * HEIGHTS_PER_SIDE];

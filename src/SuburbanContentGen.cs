@@ -7,16 +7,18 @@ public class SuburbanContentGen : ContentGen {
 
     //---------------------------------------------------------------------------------------------------------------------------------
 
-    public static bool hasDoneANeighborhood = false;
+    /// <summary>
+    /// The block that holds the one neighborhood when onlyOneNeighborhood is set; both its far and
+    /// its near pass run. Scenario.Destroy clears it for the next world.
+    /// </summary>
+    public static ScenarioBlock neighborhoodBlock = null;
 
     public override void generateOnBlockFar(ScenarioBlock blk, TDLPlayer player) {
         // only one neighborhood per scenario file ensure parse order then....
-        if (hasDoneANeighborhood && ContentGen.onlyOneNeighborhood) {
+        if (neighborhoodBlock != null && neighborhoodBlock != blk && ContentGen.onlyOneNeighborhood) {
             return;
         } else {
-            // The far and near passes share this flag, so a far pass that runs first blocks this
-            // block's own near pass.
-            hasDoneANeighborhood = true;
+            neighborhoodBlock = blk;
         }
         if (!ContentGen.doSuburban) {
             return;
@@ -27,10 +29,10 @@ public class SuburbanContentGen : ContentGen {
 
     public override void generateOnBlockNear(ScenarioBlock blk, TDLPlayer player) {
         // only one neighborhood per scenario file ensure parse order then....
-        if (hasDoneANeighborhood && ContentGen.onlyOneNeighborhood) {
+        if (neighborhoodBlock != null && neighborhoodBlock != blk && ContentGen.onlyOneNeighborhood) {
             return;
         } else {
-            hasDoneANeighborhood = true;
+            neighborhoodBlock = blk;
         }
         if (!ContentGen.doSuburban) {
             return;

@@ -82,13 +82,10 @@ public class TDLCarryObjectSpringScript : MonoBehaviour {
 	}
 	void _BeginCarry(GameObject target)
 	{
-		//there is a spring and it's connected to something
-		endCarry();
-
 		//if it's a free floating spring lets give it some physical values.
 		if(!springJoint)
 		{
-			springJoint = new UnityEngine.SpringJoint();
+			springJoint = gameObject.AddComponent<SpringJoint>();
 			springJoint.breakForce = 40;
 			springJoint.breakTorque = 1000000;
 			springJoint.damper = 0.2f;
@@ -96,6 +93,9 @@ public class TDLCarryObjectSpringScript : MonoBehaviour {
 			springJoint.minDistance = 0;
 			springJoint.spring = 200;
 		}
+		//there is a spring and it's connected to something
+		endCarry();
+
 		//move our attached carry object to where we are and attach it.
 		carryObject = target;
 		carryObject.transform.position = transform.position;

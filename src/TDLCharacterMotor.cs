@@ -140,10 +140,11 @@ public class TDLCharacterMotor : MonoBehaviour
 			v = new Vector3(h.x, vy, h.z);
 		}
 
-		controller.Move(v * dt);
+		CollisionFlags flags = controller.Move(v * dt);
 
-		// The ground: below it the body is put back on top; just above it, when walking down a
-		// slope, the body follows it down.
+		// The ground: what the controller stands on, or the terrain height. Below the terrain the
+		// body is put back on top; just above it, when walking down a slope, the body follows it
+		// down.
 		float groundY = Scenario.Singleton.altitudeAt(WorldPosition.clientToWorld(transform.position)) + feetBelowOrigin;
 		Vector3 pos = transform.position;
 		bool wasGrounded = grounded;
@@ -153,9 +154,13 @@ public class TDLCharacterMotor : MonoBehaviour
 			pos.y = groundY;
 			transform.position = pos;
 			grounded = !ungroundedDueToFlyMode;
-			if (v.y < 0.0f)
-				v.y = 0.0f;
 		}
+		else if ((flags & CollisionFlags.Below) != 0 && v.y <= 0.0f)
+		{
+			grounded = !ungroundedDueToFlyMode;
+		}
+		if (grounded && v.y < 0.0f)
+			v.y = 0.0f;
 		movement.velocity = v;
 
 		// The local player's world object follows the rig.

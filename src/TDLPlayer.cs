@@ -450,9 +450,9 @@ public class TDLPlayer : Persona
 
 		TDLCarryObjectSpringScript.endCarry();
 
-		// carryObject was copied before the spring was released. The toss applies only when the
-		// object still has a rigidbody; an object moved into the inventory no longer does.
-		if (carriedObj && carriedObj.avatar && carriedObj.avatar.rigidbody)
+		// carryObject was copied before the spring was released. Only a toss throws the object, and
+		// only while it still has a rigidbody; an object moved into the inventory no longer does.
+		if (tossIt && carriedObj && carriedObj.avatar && carriedObj.avatar.rigidbody)
 		{
 			//This should ensure no smaller than mass 0.5kg (light packs)
 			float mass = Mathf.Max(carriedObj.avatar.rigidbody.mass,0.5f);
@@ -550,6 +550,7 @@ public class TDLPlayer : Persona
 				} else {
 					WorldObject.removeFromWorld(carryObject);
 				}
+				endCarry();
 				return;
 			}
 		}
@@ -622,9 +623,7 @@ public class TDLPlayer : Persona
 
 	public void takeZombieAttack(ZombieGameObject z)
 	{
-		if (! isLocalPlayer) { return; }
-
-		setAttackChevron(z.gameObject, false);
+		if (isLocalPlayer) { setAttackChevron(z.gameObject, false); }
 			
 		WorldObject wo = WorldObject.findByGameObject(z.gameObject);
 		if (wo != null)
@@ -640,16 +639,14 @@ public class TDLPlayer : Persona
 	//no longer doing a takeZombieAttack after this..
 	public void takeZombieBite(ZombieGameObject z)
 	{
-		if (! isLocalPlayer) { return; }
-
-		setAttackChevron(z.gameObject, true);
+		if (isLocalPlayer) { setAttackChevron(z.gameObject, true); }
 
 		WorldObject wo = WorldObject.findByGameObject(z.gameObject);
 
 		if (wo != null)
 		{
 	        takeDamage(10.0f, 0.0f, eDamageType.eDamageType_Bite, wo, false);
-
+			if (! isLocalPlayer) { return; }
 
 			// add risk to infection here as well, maybe, and add in other hooks elsewhere.			
 			this.addInfectionRiskWithMods(4.0f);
@@ -773,6 +770,7 @@ public class TDLPlayer : Persona
 		}
 		if (!godMode) {
 			hitPoints -= d;
+			timeOfLastHit = Time.time;
 		}
 		
 		// This is checked even in godMode, so a player already at 0 can still enter startDie.
@@ -837,6 +835,7 @@ public class TDLPlayer : Persona
 	
 	public override void Update()
 	{
+		base.Update();
 		if (isLocalPlayer) {
 			processState();
 			setLowerBodyMotionFromOverallState();
@@ -878,6 +877,7 @@ public class TDLPlayer : Persona
 		}
 		// Death fires only on the crossing into zero, not on every later frame below it.
 		if (prevHunger > 0.0f && hungerZeroToOne <= 0.0f) {
+			hitPoints = 0;
 			startDie(eDamageType.eDamageType_Starved, this);
 		}
 	}
@@ -1333,7 +1333,7 @@ public class TDLPlayer : Persona
 		currentBiome = b;
 		currentTerrain = t;
 
-		setAmbientSoundByBiomeAndTerrain(b, t);
+		if (isLocalPlayer) { setAmbientSoundByBiomeAndTerrain(b, t); }
 
 		return true;
 	}
@@ -1492,7 +1492,7 @@ public class TDLPlayer : Persona
 			AnimationChoices movementStyleChoices = moveStyleToChoices[desiredMovementStyle];
 			// The seed depends only on uid and the scenario seed, so the same player and style
 			// give the same choice on every machine.
-			AnimationChoice specificAnimation = movementStyleChoices.getRandomChoice(uid + (int)(Scenario.Singleton.seed));
+			AnimationChoice specificAnimation = movementStyleChoices.getRandomChoice((uid + (int)(Scenario.Singleton.seed)) & int.MaxValue);
 			//when the animation repeats, should create a new seed here.
 			if (debug_text_script.d_player) {
 				Debug.Log ("uid=" + uid + " Switch movement state to " + desiredMovementStyle 
@@ -1537,7 +1537,7 @@ public class TDLPlayer : Persona
 		if (desiredMovementStyle != _currentMovementStyle) {
 			_currentMovementStyle = desiredMovementStyle;
 			AnimationChoices movementStyleChoices = moveStyleToChoices[desiredMovementStyle];
-			AnimationChoice specificAnimation = movementStyleChoices.getRandomChoice(uid + (int)(Scenario.Singleton.seed));
+			AnimationChoice specificAnimation = movementStyleChoices.getRandomChoice((uid + (int)(Scenario.Singleton.seed)) & int.MaxValue);
 			//when the animation repeats, should create a new seed here.
 			if (debug_text_script.d_player) {
 				Debug.Log ("Switch movement state to " + desiredMovementStyle 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -29,6 +30,12 @@ public class TerrainGenerator
 	static readonly float ZONE_BLEND_RADIUS = 1200f;
 
 	static Perlin perlin = new Perlin();
+	/// <summary>
+	/// Perlin.smoothNoise2D at integer lattice points, kept once computed: a block's heights
+	/// ask the same few hundred lattice points thousands of times. The noise depends on the point
+	/// alone, so the values hold for every seed.
+	/// </summary>
+	static Dictionary<long, float> latticeCache = new Dictionary<long, float>();
 	static int[] offX = new int[OCTAVE_WAVELENGTHS.Length + 1];
 	static int[] offZ = new int[OCTAVE_WAVELENGTHS.Length + 1];
 
@@ -68,13 +75,24 @@ public class TerrainGenerator
 		double fv = Math.Floor(v);
 		float tx = (float)(u - fu);
 		float tz = (float)(v - fv);
-		float x0 = (float)fu;
-		float z0 = (float)fv;
-		float a = perlin.smoothNoise2D(x0, z0);
-		float b = perlin.smoothNoise2D(x0 + 1, z0);
-		float c = perlin.smoothNoise2D(x0, z0 + 1);
-		float d = perlin.smoothNoise2D(x0 + 1, z0 + 1);
+		int x0 = (int)fu;
+		int z0 = (int)fv;
+		float a = latticeValue(x0, z0);
+		float b = latticeValue(x0 + 1, z0);
+		float c = latticeValue(x0, z0 + 1);
+		float d = latticeValue(x0 + 1, z0 + 1);
 		return perlin.smoothInterpolate(perlin.smoothInterpolate(a, b, tx), perlin.smoothInterpolate(c, d, tx), tz);
+	}
+
+	static float latticeValue(int x, int z)
+	{
+		long key = ((long)x << 32) | (uint)z;
+		float v;
+		if (!latticeCache.TryGetValue(key, out v)) {
+			v = perlin.smoothNoise2D(x, z);
+			latticeCache[key] = v;
+		}
+		return v;
 	}
 
 	/// <summary>

@@ -468,7 +468,7 @@ public class TheDeadLinger : MonoBehaviour
             // On the first frame over the limit this shows "Loading..." and returns, so the popup
             // can be drawn before the slow flush runs next frame. If the loading screen is already
             // up, the flush happens at once.
-            if(!_hasAnnouncedReorigin && !LoadingScreen.thisInstance.gameObject.activeSelf)
+            if(!_hasAnnouncedReorigin && !LoadingScreen.visible)
             {
                 PopupDialog.showMessageNoButtons("Loading...");
                 _hasAnnouncedReorigin = true;

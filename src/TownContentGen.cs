@@ -7,14 +7,14 @@ public class TownContentGen : ContentGen
 		}
 
 		public override void generateOnBlockFar(ScenarioBlock blk, TDLPlayer player) {
-        // The neighborhood flag is shared with SuburbanContentGen, so whichever generator reaches
-        // a block first uses up the single neighborhood when onlyOneNeighborhood is set.
-        if((SuburbanContentGen.hasDoneANeighborhood) && (ContentGen.onlyOneNeighborhood == true)) {
+        // The neighborhood block is shared with SuburbanContentGen, so whichever generator reaches
+        // a block first makes it the single neighborhood when onlyOneNeighborhood is set.
+        if((SuburbanContentGen.neighborhoodBlock != null) && (SuburbanContentGen.neighborhoodBlock != blk) && (ContentGen.onlyOneNeighborhood == true)) {
           return;  // don't do more than one      
         }                    
         // This is set before the doTown check, so a block skipped because towns are off still
         // counts as the one neighborhood.
-        SuburbanContentGen.hasDoneANeighborhood = true;  // ugly, but true nonetheless
+        SuburbanContentGen.neighborhoodBlock = blk;  // ugly, but true nonetheless
       
         if(!ContentGen.doTown) {
           return;
@@ -30,10 +30,10 @@ public class TownContentGen : ContentGen
 		}                                  
     
 		public override void generateOnBlockNear(ScenarioBlock blk, TDLPlayer player) {        
-        if((SuburbanContentGen.hasDoneANeighborhood) && (ContentGen.onlyOneNeighborhood == true)) {
+        if((SuburbanContentGen.neighborhoodBlock != null) && (SuburbanContentGen.neighborhoodBlock != blk) && (ContentGen.onlyOneNeighborhood == true)) {
           return;  // don't do more than one      
         }                    
-        SuburbanContentGen.hasDoneANeighborhood = true;  // ugly, but true nonetheless
+        SuburbanContentGen.neighborhoodBlock = blk;  // ugly, but true nonetheless
                                   
         if(!ContentGen.doTown) {
           return;

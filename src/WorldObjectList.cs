@@ -62,6 +62,7 @@ public class WorldObjectList : Dictionary<Int32, WorldObject>
                 String entityName = br.readString();
                 WorldObject wo    = WorldObjectFactory.makeWorldObjectForDiskRead(entityName);
                 wo.load(br);
+                wo.grp = grp;
                 // A disk object replaces any live object with the same uid in the global table.
                 WorldObject.all[wo.uid] = wo;
 

@@ -73,11 +73,11 @@ public class WorldPosition
     public WorldPosition(WorldPosition origin, Quaternion quat, float dx, float dy, float dz, bool setAltitudeFlag)
     {
         Vector3 vec = new Vector3(dx, dy, dz);
-        // Only the rotated x and z are used; y stays at the origin unless setAltitudeFlag turns dy
-        // into a height above terrain.
+        // The rotated offset is added to the origin; setAltitudeFlag instead makes dy a height
+        // above terrain.
         vec         = quat * vec;
         x           = origin.x + vec.x;
-        y           = origin.y;
+        y           = origin.y + vec.y;
         z           = origin.z + vec.z;
 
         if (setAltitudeFlag)

@@ -572,12 +572,12 @@ public class ZombieGameObject : MonoBehaviour
 	void processNetIO()
 	{
 		// ZOMBIE NET IO, Send for peers if I am server or send for server if Im peer
-		timeUnitlNextSend -= Time.deltaTime;
+		timeUnitlNextSend -= nextInterval;
 
 		if (timeUnitlNextSend <= 0)
 		{
-			// The next send delay depends on how far timeOfNextDecision lies from now.
-			timeUnitlNextSend = Time.time - timeOfNextDecision + 0.5f;
+			// The next send comes half a second after the next decision.
+			timeUnitlNextSend = timeOfNextDecision - Time.time + 0.5f;
 			zombieSends++;
 
 			// Only the owner sends. The server sends to all others; a client owner sends to the
@@ -1666,7 +1666,7 @@ public class ZombieGameObject : MonoBehaviour
 	{
 		// FIRST PREFERENCE IS DIRECT LINE
 		if ((targetPlayer != null && targetPlayer.isOnSameAltitude( zombieWorldObject ) && hasClearLineOfSight( targetPlayer )) || 
-			(targetPlayer.isNotInBuilding && zombieWorldObject.isNailed))
+			(targetPlayer.isNotInBuilding && zombieWorldObject.isNotInBuilding))
 		{
 			pathMode = eZedPathMode.eZedPathMode_StraightLine;
 			setTargetPlayer(targetPlayer);

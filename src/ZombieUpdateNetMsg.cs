@@ -67,6 +67,9 @@ public class ZombieUpdateNetMsg : NetMsg {
         
         if ( z ) {
             z.updateFromNet( ref wp, ref q, ref velocity, info);
+            if ( z.zgo != null ) {
+                z.zgo.aiState = ais;
+            }
         }
         
         relayServerToClientsIf( "ZombieUpdateNetMsg");

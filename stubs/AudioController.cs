@@ -42,6 +42,7 @@ public class AudioController
 	static List<AudioObject> playing = new List<AudioObject>();
 	static AudioObject music;
 	static float globalVolume = 1f;
+	static float lastCallTime;
 
 	static Dictionary<string, float> clips
 	{
@@ -75,6 +76,18 @@ public class AudioController
 		}
 	}
 
+	// Game time starts again when the host builds a new scene in the same process (the tests'
+	// restarts): the clips of the earlier scene are over then, not playing on by their old end
+	// times.
+	static void forgetEarlierScene()
+	{
+		if (Time.time < lastCallTime) {
+			playing.Clear();
+			music = null;
+		}
+		lastCallTime = Time.time;
+	}
+
 	public static bool IsValidAudioID(string audioID)
 	{
 		return clips.ContainsKey(audioID);
@@ -92,6 +105,7 @@ public class AudioController
 		if (!clips.TryGetValue(audioID, out length)) {
 			return null;
 		}
+		forgetEarlierScene();
 		playing.RemoveAll(o => !o.IsPlaying());
 		AudioObject ao = new AudioObject(audioID, length, parentObj);
 		playing.Add(ao);
@@ -100,6 +114,7 @@ public class AudioController
 
 	public static bool IsPlaying(string audioID)
 	{
+		forgetEarlierScene();
 		foreach (AudioObject o in playing) {
 			if (o.audioID == audioID && o.IsPlaying()) {
 				return true;
@@ -122,6 +137,7 @@ public class AudioController
 	/// <summary>True when a music track was playing.</summary>
 	public static bool StopMusic()
 	{
+		forgetEarlierScene();
 		if (music == null || !music.IsPlaying()) {
 			music = null;
 			return false;

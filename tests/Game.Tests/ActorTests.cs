@@ -2,35 +2,234 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>
+/// The player, zombies and the inventory in a solo world.
+/// </summary>
 public class ActorTests : SceneTest
 {
-	readonly ITestOutputHelper o;
-	public ActorTests(ITestOutputHelper o) { this.o = o; }
+	TDLPlayer player { get { return LocalPlayerManager.p.tdlPlayer; } }
+
+	// Into a solo world, with the player in control.
+	void enterWorld(string seed = "seed1")
+	{
+		// The rig carries the tag the game gives the local player (Scenario.canPathBetween lets it
+		// through); tagged "Player", the login screen would turn it off for good.
+		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject.tag = "TDLPlayerControllerGameObject";
+		run("frames 3");
+		if (control("Login") != null)
+			run("click Login", "frames 2");
+		enterSoloWorld("testworld", seed);
+		for (int i = 0; i < 600 && player.PState != TDLPlayer.ePlayerState.ePlayerState_Controlled; i++)
+			run("frames 1");
+	}
+
+	void moveTo(WorldPosition w)
+	{
+		player.setPlayerPosition(w);
+		TheDeadLinger.tdl.CheckLocalPlayerPositionAgainstGraphicsOrigin();
+		player.avatar.transform.position = w.toClient();
+	}
+
+	// A world object of the entity, once the world has made its avatar.
+	WorldObject spawn(string entityName, WorldPosition w)
+	{
+		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), entityName, w, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		for (int i = 0; i < 300 && !o.avatar; i++)
+			run("frames 1");
+		return o;
+	}
+
+	// A zombie at w that faces along the given direction (away from the player, so it can't see him).
+	ZombieGameObject spawnZombie(WorldPosition w, Vector3 facing)
+	{
+		Zombie z = (Zombie)ZombieContentGen.spawnZombie(RandomGenerator.Singleton, w, false);
+		for (int i = 0; i < 300 && !z.avatar; i++)
+			run("frames 1");
+		run("frames 1");
+		ZombieGameObject zgo = z.avatar.GetComponent<ZombieGameObject>();
+		zgo.transform.rotation = zgo.desiredFacing = Quaternion.LookRotation(facing);
+		return zgo;
+	}
+
+	// What the carry key does with the object under the cursor.
+	void carry(Moveable m)
+	{
+		LocalPlayerManager.p.cursorTargetMoveable = m;
+		player.beginCarry();
+	}
+
+	PlayerInventoryItem putInBackpack(string entityName, int x, int y)
+	{
+		PlayerInventoryItem i = new PlayerInventoryItem();
+		i.worldObjectUID = WorldObject.getNextUid();
+		i.entityName = entityName;
+		i.entity = Entity.GetEntityByName(entityName);
+		i.lootEntry = LootTable.loots[entityName];
+		i.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
+		i.backpackXIdx = x;
+		i.backpackYIdx = y;
+		LocalPlayerManager.p.inventory.AddItem(i);
+		return i;
+	}
 
 	[Fact]
-	public void probe()
+	public void zombiesChaseAPlayerOnAPorchStraightOrByWaypoints()
 	{
-		enterSoloWorld();
-		TDLPlayer p = LocalPlayerManager.p.tdlPlayer;
-		Building b = WorldObject.all.Values.OfType<Building>().First();
-		WorldPosition w = b.wp;
-		p.setPlayerPosition(w);
-		TheDeadLinger.tdl.CheckLocalPlayerPositionAgainstGraphicsOrigin();
-		p.avatar.transform.position = w.toClient();
-		p.sprial.resetGenerator();
-		run("wait 5");
-		o.WriteLine("player " + p.wp + " client " + p.avatar.transform.position + " b " + b.wp + " avatar " + (b.avatar ? b.avatar.transform.position.ToString() : "none") + " inB " + p.currentBuildingUid + " wz " + p.currentBuildingWaypointZoneUid);
-		if (b.avatar) foreach (Collider c in b.avatar.GetComponentsInChildren<Collider>()) o.WriteLine(" col " + c.gameObject.name + " " + c.gameObject.tag + " " + c.bounds);
-		o.WriteLine("waypoints " + b.entity.waypointSet.waypoints.Count);
-		Zombie z = ZombieContentGen.spawnZombie(RandomGenerator.Singleton, p.wp + new Vector3(5, 0, 0), false) as Zombie;
-		run("wait 2");
-		ZombieGameObject zgo = z.avatar ? z.avatar.GetComponent<ZombieGameObject>() : null;
-		o.WriteLine("zombie " + z.wp + " avatar " + (z.avatar != null) + " zgo " + (zgo != null) + " own " + z.isLocalOwnership);
-		for (int i = 0; i < 10 && zgo; i++) {
-			run("wait 1");
-			o.WriteLine(" t " + Time.time + " st " + zgo.aiState + " pm " + zgo.pathMode + " tp " + (zgo.targetPlayer != null) + " zwp " + z.wp + " sends " + ZombieGameObject.zombieSends + " hp " + p.hitPoints);
+		enterWorld();
+		Building b = WorldObject.all.Values.OfType<Building>().OrderBy(o => o.wp.distTo(player.wp)).First();
+		moveTo(new WorldPosition(b.wp, b.rot, 0, 0, -2, true)); // inside, away from the doorway
+		for (int i = 0; i < 600 && !b.avatar; i++)
+			run("frames 1");
+		run("wait 3");
+		Assert.Equal(b.uid, player.currentBuildingUid);
+
+		// On the porch: in the building's waypoint zone, not inside it.
+		Bounds inner = b.avatar.transform.Find("bbox").GetComponent<Collider>().bounds;
+		WorldPosition porch = WorldPosition.clientToWorld(inner.center + Vector3.right * (inner.extents.x + 1.25f)).setAltitude(0);
+		moveTo(porch);
+		run("wait 3");
+		Assert.Equal(b.uid, player.currentBuildingWaypointZoneUid);
+		Assert.True(player.isNotInBuilding);
+
+		// One zombie outside, one inside the building; both turned away from the player.
+		ZombieGameObject outside = spawnZombie((porch + Vector3.right * 4).setAltitude(0), Vector3.right);
+		ZombieGameObject inside = spawnZombie(WorldPosition.clientToWorld(inner.center - Vector3.right * 2).setAltitude(0), -Vector3.right);
+		inside.zombieWorldObject.currentBuildingUid = b.uid;
+		eZedPathMode outsidePath = eZedPathMode.eZedPathMode_None, insidePath = eZedPathMode.eZedPathMode_None;
+		foreach (ZombieGameObject z in new ZombieGameObject[] { outside, inside }) {
+			z.targetPlayerHearingGained(player);
+			z.forcePathModeRecalc();
 		}
+		for (int i = 0; i < 60 * 25 && (outsidePath == eZedPathMode.eZedPathMode_None || insidePath == eZedPathMode.eZedPathMode_None); i++) {
+			run("frames 1");
+			if (outsidePath == eZedPathMode.eZedPathMode_None)
+				outsidePath = outside.pathMode;
+			if (insidePath == eZedPathMode.eZedPathMode_None)
+				insidePath = inside.pathMode;
+		}
+		Assert.Equal(eZedPathMode.eZedPathMode_StraightLine, outsidePath);
+		Assert.Equal(eZedPathMode.eZedPathMode_Waypoints, insidePath);
+	}
+
+	[Fact]
+	public void zombieSendsItsStateHalfASecondAfterEachDecision()
+	{
+		enterWorld();
+		foreach (Zombie z in WorldObject.all.Values.OfType<Zombie>().ToList())
+			WorldObject.removeFromWorld(z);
+		// 20 m away a zombie thinks every 0.3 s and decides every 0.25 s.
+		Vector3 away = player.avatar.transform.forward;
+		ZombieGameObject zombie = spawnZombie((player.wp + away * 20).setAltitude(0), away);
+		for (int i = 0; i < 60 * 25 && zombie.nextInterval > 1; i++)
+			run("frames 1");
+		int sends = ZombieGameObject.zombieSends;
+		run("wait 6");
+		Assert.InRange(ZombieGameObject.zombieSends - sends, 4, 9);
+	}
+
+	[Fact]
+	public void starvedPlayerRespawnsAndTheScreenFadesBackIn()
+	{
+		enterWorld();
+		player.hungerZeroToOne = 0.0001f;
+		run("wait 1");
+		Assert.Equal(TDLPlayer.ePlayerState.ePlayerState_Dying, player.PState);
+		run("wait 25");
+		Assert.Equal(TDLPlayer.ePlayerState.ePlayerState_Controlled, player.PState);
+		Assert.False(CameraFade.visible);
+		Assert.Equal(100f, player.hitPoints);
+	}
+
+	[Fact]
+	public void healthRegrowsOnlySixSecondsAfterTheLastHit()
+	{
+		enterWorld();
+		player.takeDamage(20, 0, eDamageType.eDamageType_EmptyHand, player, false);
+		run("wait 4");
+		Assert.Equal(80f, player.hitPoints);
+		run("wait 4");
+		Assert.True(player.hitPoints > 80f);
+	}
+
+	[Fact]
+	public void carriedObjectsAreDroppedTossedAndPutInHand()
+	{
+		enterWorld();
+		Vector3 look = LocalPlayerManager.p.localCamera.transform.forward;
+		Moveable plank = (Moveable)spawn("item_wood_board_1", player.wp + look * 2);
+		carry(plank);
+		player.endCarry(false);
+		run("frames 10");
+		Vector3 v = plank.avatar.rigidbody.velocity;
+		Assert.True(new Vector2(v.x, v.z).magnitude < 0.01f, "a dropped plank falls straight down, moving " + v);
+
+		carry(plank);
+		player.endCarry(true);
+		run("frames 10");
+		v = plank.avatar.rigidbody.velocity;
+		Assert.True(Vector3.Dot(v, look) > 1f, "a tossed plank flies off, moving " + v);
+
+		// The spring's joint is gone (as when it breaks): the next carry makes a new one.
+		UnityEngine.Object.Destroy(TDLCarryObjectSpringScript.Instance.GetComponent<SpringJoint>());
+		run("frames 1");
+		carry(plank);
+		Assert.True(player.isCarrying);
+		Assert.Same(plank.avatar.rigidbody, TDLCarryObjectSpringScript.Instance.GetComponent<SpringJoint>().connectedBody);
+		player.endCarry();
+
+		// An axe taken while carried goes to the hand, and the carry ends.
+		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = null;
+		Moveable axe = (Moveable)spawn("weapon_fireaxe", player.wp + look * 2);
+		carry(axe);
+		player.takeInventoryTarget();
+		Assert.Equal("weapon_fireaxe", BackpackPopupDialog.sets[BackpackPopupDialog.activeSet].entityName);
+		Assert.False(player.isCarrying);
+		Assert.Null(TDLCarryObjectSpringScript.Instance.GetComponent<SpringJoint>().connectedBody);
+	}
+
+	[Fact]
+	public void backpackItemsStayInsideTheirSectionOfTheGrid()
+	{
+		enterWorld();
+		PlayerInventory inv = LocalPlayerManager.p.inventory;
+		PlayerInventoryItem large = putInBackpack("item_backpack_large", 0, 0);
+		large.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_BACKPACK;
+		BackpackPopupDialog.checkEquippedBackpack();
+		PlayerInventoryItem medium = putInBackpack("item_backpack_medium", 0, 0);
+
+		// A 2x2 jacket reaching from column 2 into column 3 keeps the pack on; one in rows 4-7
+		// doesn't stop a swap for a pack that keeps those rows.
+		PlayerInventoryItem jacket = putInBackpack("clothing_jacket_leather", 2, 0);
+		Assert.False(inv.canChangeBackpack(null, large));
+		jacket.backpackXIdx = 5;
+		jacket.backpackYIdx = 5;
+		Assert.True(inv.canChangeBackpack(medium, large));
+		inv.RemoveItem(jacket);
+		inv.RemoveItem(medium);
+
+		// Planks fill rows 0-2: a pistol (1x2) doesn't fit in row 3, across the row 4 boundary.
+		for (int x = 0; x < 10; x++)
+			putInBackpack("item_wood_board_1", x, 0);
+		int px, py;
+		Assert.True(inv.findFit(LootTable.loots["weapon_pistol"], out px, out py));
+		Assert.Equal(4, py);
+	}
+
+	[Fact]
+	public void animationChoiceWorksForAnyWorldSeed()
+	{
+		enterWorld("zombie"); // this seed read as an int is negative
+		// Walking gets a choice of animations; picking one must not depend on the seed's sign.
+		int pick = player.uid + (int)Scenario.Singleton.seed;
+		int n = 2;
+		while (pick % n == 0)
+			n++;
+		AnimationChoices walk = player.moveStyleToChoices[eMovementStyle.eMovementStyle_L_Walk];
+		for (int i = 1; i < n; i++)
+			walk.choices.Add(new AnimationChoice("walk" + i, 30 + i));
+		run("hold W", "wait 1", "release W");
+		int state = FPArmsManager.Instance.GetComponent<Animator>().GetInteger("DesiredStateInt");
+		Assert.Contains(state, walk.choices.Select(c => c.mecanimStateNumber));
 	}
 }

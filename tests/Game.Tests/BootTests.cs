@@ -7,6 +7,8 @@ public class BootTests : SceneTest
 	public void mainMenuFollowsTheLoginScreen()
 	{
 		run("frames 3");
+		Assert.NotNull(control("Login"));
+		run("click Login", "wait 2");
 		Assert.NotNull(control("Solo Mode"));
 		run("click Settings", "frames 2");
 		Assert.NotNull(control("Key Bindings"));

@@ -1,10 +1,29 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 /// <summary>The login screen, the front-end and in-game menus, the debug console and the key bindings.</summary>
 public class MenuTests : SceneTest
 {
+	public MenuTests()
+	{
+		closeEveryScreen();
+	}
+
+	/// <summary>
+	/// Each screen keeps its static visible flag from one scene to the next, which a restart clears;
+	/// the new scene has run no frame yet, so the screens start as they do at boot.
+	/// </summary>
+	static void closeEveryScreen()
+	{
+		foreach (System.Type t in typeof(TheDeadLinger).Assembly.GetTypes()) {
+			FieldInfo f = t.GetField("visible", BindingFlags.Public | BindingFlags.Static);
+			if (f != null && f.FieldType == typeof(bool))
+				f.SetValue(null, false);
+		}
+	}
+
 	void login()
 	{
 		run("frames 3", "click Login", "frames 2");
@@ -14,6 +33,16 @@ public class MenuTests : SceneTest
 	{
 		PlayerLoop.Reset();
 		HostScene.build();
+		closeEveryScreen();
+	}
+
+	/// <summary>Solo world, once the player has spawned.</summary>
+	void inWorld()
+	{
+		login();
+		enterSoloWorld();
+		for (int i = 0; i < 600 && !LocalPlayerManager.p.tdlPlayer.inGameVisible; i++)
+			run("frames 1");
 	}
 
 	GUIControlRecord first(string kind)
@@ -100,8 +129,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void advancedGraphicsInGameFreesTheCursor()
 	{
-		login();
-		enterSoloWorld();
+		inWorld();
 		run("key Escape", "click Settings", "click Graphics", "click Advanced", "frames 1");
 		Assert.True(shows("Advanced Graphics Options"));
 		Assert.False(Screen.lockCursor);
@@ -110,8 +138,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void movingFarFromTheOriginShowsLoadingBeforeTheShift()
 	{
-		login();
-		enterSoloWorld();
+		inWorld();
 		TDLPlayer player = LocalPlayerManager.p.tdlPlayer;
 		WorldPosition far = player.wp + new Vector3(1500, 0, 0);
 		player.setPlayerPosition(far);
@@ -125,8 +152,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void nearScanLetsGoOfPartsFourBlocksWest()
 	{
-		login();
-		enterSoloWorld();
+		inWorld();
 		ScenarioBlock own = LocalPlayerManager.p.tdlPlayer.ownerBlock;
 		WorldObject left = new WorldObject();
 		left.avatar = new GameObject("left behind");
@@ -142,8 +168,9 @@ public class MenuTests : SceneTest
 		run("click Multiplayer", "click Host Game", "frames 1");
 		int nameField = first("TextField").index;
 		run("type " + nameField + " hosted", "type " + (nameField + 2) + " seed1", "click Create");
-		for (int i = 0; i < 6000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
+		for (int i = 0; i < 6000 && (LocalPlayerManager.p.tdlPlayer == null || !LocalPlayerManager.p.tdlPlayer.inGameVisible); i++)
 			run("frames 1");
+		Assert.Equal(NetworkPeerType.Server, Network.peerType);
 		run("key Escape", "click Disconnect", "frames 1");
 		Assert.False(Application.quitRequested);
 		Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);

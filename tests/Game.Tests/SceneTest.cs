@@ -56,7 +56,7 @@ public abstract class SceneTest : IDisposable
 	/// <summary>From the boot to a world made in Solo Mode, with the player standing in it.</summary>
 	protected void enterSoloWorld(string name = "testworld", string seed = "seed1")
 	{
-		run("frames 3", "click Solo Mode", "frames 2");
+		run("frames 3", "click Login", "wait 2", "click Solo Mode", "frames 2");
 		int nameField = GUIHost.Controls.First(c => c.kind == "TextField").index;
 		run("type " + nameField + " " + name, "type " + (nameField + 2) + " " + seed, "click Create");
 		for (int i = 0; i < 120 && LoadingScreen.visible == false; i++)
