@@ -16,15 +16,19 @@ public static class HostScene
 		return ta;
 	}
 
-	// What the scene's deserialisation gives each component: blank art for every Texture, GUIStyle
-	// and GUISkin field, and an instance for every serialisable class field.
+	// What the scene's deserialisation gives each component: blank art for every Texture (named after
+	// its field), GUIStyle and GUISkin field, and an instance for every serialisable class field.
 	static void fillArt(Component c)
 	{
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance)) {
 			if (f.GetValue(c) != null && !(f.GetValue(c) is UnityEngine.Object && !(UnityEngine.Object)f.GetValue(c)))
 				continue;
-			if (typeof(Texture).IsAssignableFrom(f.FieldType))
-				f.SetValue(c, new Texture2D(64, 64));
+			if (typeof(Texture).IsAssignableFrom(f.FieldType)) {
+				// Named after the field, as the scene's art is named, so `screen` tells them apart.
+				Texture2D t = new Texture2D(64, 64);
+				t.name = f.Name;
+				f.SetValue(c, t);
+			}
 			else if (f.FieldType == typeof(GUIStyle))
 				f.SetValue(c, new GUIStyle());
 			else if (f.FieldType == typeof(GUISkin))

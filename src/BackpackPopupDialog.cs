@@ -13,17 +13,32 @@ public class BackpackPopupDialog : MonoBehaviour
 	public static BackpackPopupDialog thisInstance = null;
 	public static bool visible = false;
 
-	// The grid PlayerInventory fits items into.
-	public static eBackpackDisplaySize gridSize = eBackpackDisplaySize.eBackpackDisplaySize_Pockets;
+	// The grid PlayerInventory fits items into: the worn backpack's, also for an inventory just
+	// loaded, before the screen is first shown.
+	public static eBackpackDisplaySize gridSize
+	{
+		get { return wornBackpackSize(); }
+	}
 	// The grid of the backpack worn now (the same value; PlayerInventory.canChangeBackpack reads it).
-	[NonSerialized]
-	public eBackpackDisplaySize backpackDisplaySize = eBackpackDisplaySize.eBackpackDisplaySize_Pockets;
+	public eBackpackDisplaySize backpackDisplaySize
+	{
+		get { return wornBackpackSize(); }
+	}
 
 	// The item sets (keys 1 and 2): the hand item of each. The active set's item is in the right
-	// hand; the other sets' items are kept in slot NONE, out of the grid.
-	public static PlayerInventoryItem[] sets = new PlayerInventoryItem[2];
+	// hand; the other sets' items are kept in slot NONE, out of the grid. A newly loaded inventory
+	// rebuilds them on the next use.
+	public static PlayerInventoryItem[] sets
+	{
+		get
+		{
+			syncItemSets();
+			return itemSets;
+		}
+	}
 	public static int activeSet = 0;
-	// The inventory the sets were taken from; a new inventory (loaded) rebuilds them.
+	private static PlayerInventoryItem[] itemSets = new PlayerInventoryItem[2];
+	// The inventory the sets were taken from.
 	private static PlayerInventory setsInventory = null;
 
 	public int GuiDepth = 1;
@@ -32,6 +47,7 @@ public class BackpackPopupDialog : MonoBehaviour
 	private void Awake()
 	{
 		thisInstance = this;
+		visible = false;
 	}
 
 	public static void showBackpack()
@@ -48,27 +64,31 @@ public class BackpackPopupDialog : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Sets the grid size from the worn backpack: small 10x4, medium 10x8, large 10x12, none (or
-	/// any other size) the 3x4 pockets.
+	/// Brings the screen in line with the local inventory: the item sets (the hand item is taken
+	/// in hand). The grid size always follows the worn backpack.
 	/// </summary>
 	public static void checkEquippedBackpack()
 	{
 		syncItemSets();
+	}
 
-		eBackpackDisplaySize size = eBackpackDisplaySize.eBackpackDisplaySize_Pockets;
+	/// <summary>
+	/// The grid of the worn backpack: small 10x4, medium 10x8, large 10x12, none (or any other
+	/// size) the 3x4 pockets.
+	/// </summary>
+	private static eBackpackDisplaySize wornBackpackSize()
+	{
 		PlayerInventoryItem pack = findWornBackpack();
-		if (pack != null)
-		{
-			eItemAttributeBackpackSizeCode code = (eItemAttributeBackpackSizeCode)pack.lootEntry.getIntAttribute(eItemAttributeCode.ITEM_ATTRIBUTE_CODE_BACKPACK_SIZE, 0);
-			if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_SMALL)
-				size = eBackpackDisplaySize.eBackpackDisplaySize_Single;
-			else if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_MEDIUM)
-				size = eBackpackDisplaySize.eBackpackDisplaySize_Double;
-			else if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_LARGE)
-				size = eBackpackDisplaySize.eBackpackDisplaySize_Triple;
-		}
-		gridSize = size;
-		thisInstance.backpackDisplaySize = size;
+		if (pack == null)
+			return eBackpackDisplaySize.eBackpackDisplaySize_Pockets;
+		eItemAttributeBackpackSizeCode code = (eItemAttributeBackpackSizeCode)pack.lootEntry.getIntAttribute(eItemAttributeCode.ITEM_ATTRIBUTE_CODE_BACKPACK_SIZE, 0);
+		if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_SMALL)
+			return eBackpackDisplaySize.eBackpackDisplaySize_Single;
+		if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_MEDIUM)
+			return eBackpackDisplaySize.eBackpackDisplaySize_Double;
+		if (code == eItemAttributeBackpackSizeCode.ITEM_ATTRIBUTE_BACKPACK_SIZE_CODE_LARGE)
+			return eBackpackDisplaySize.eBackpackDisplaySize_Triple;
+		return eBackpackDisplaySize.eBackpackDisplaySize_Pockets;
 	}
 
 	/// <summary>
@@ -77,7 +97,7 @@ public class BackpackPopupDialog : MonoBehaviour
 	/// </summary>
 	public void changeItemSet()
 	{
-		syncItemSets();
+		PlayerInventoryItem[] sets = BackpackPopupDialog.sets;
 		PlayerInventory inv = LocalPlayerManager.p.inventory;
 
 		inv.StartBatch();
@@ -243,27 +263,17 @@ public class BackpackPopupDialog : MonoBehaviour
 			return;
 		}
 
+		// The grid follows the pack worn: the one taken off is put in the new pack's grid.
 		i.inSlot = slot;
 		if (current != null)
 		{
 			current.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_NONE;
-		}
-		if (isPack)
-		{
-			checkEquippedBackpack();
-		}
-		if (current != null)
-		{
 			if (!putInBackpack(current))
 			{
 				current.inSlot = slot;
 				i.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
 				i.backpackXIdx = oldX;
 				i.backpackYIdx = oldY;
-				if (isPack)
-				{
-					checkEquippedBackpack();
-				}
 				return;
 			}
 			unequipped(current, slot);
@@ -289,16 +299,12 @@ public class BackpackPopupDialog : MonoBehaviour
 				DebugConsole.Log("The backpack cannot be taken off: the items in the space it loses must be moved first.");
 				return;
 			}
+			// Off the back, so it goes into the pockets' grid.
 			i.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_NONE;
-			checkEquippedBackpack();
 		}
 		if (!putInBackpack(i))
 		{
 			i.inSlot = oldSlot;
-			if (isPack)
-			{
-				checkEquippedBackpack();
-			}
 			return;
 		}
 		if (sets[activeSet] == i)
@@ -353,24 +359,24 @@ public class BackpackPopupDialog : MonoBehaviour
 			return;
 		setsInventory = inv;
 
-		for (int s = 0; s < sets.Length; s++)
-			sets[s] = null;
+		for (int s = 0; s < itemSets.Length; s++)
+			itemSets[s] = null;
 		activeSet = 0;
 		int nextIdle = 1;
 		foreach (PlayerInventoryItem i in inv)
 		{
-			if (i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT && sets[0] == null)
+			if (i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT && itemSets[0] == null)
 			{
-				sets[0] = i;
+				itemSets[0] = i;
 			}
-			else if (i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_NONE && nextIdle < sets.Length)
+			else if (i.inSlot == eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_NONE && nextIdle < itemSets.Length)
 			{
-				sets[nextIdle++] = i;
+				itemSets[nextIdle++] = i;
 			}
 		}
-		if (sets[0] != null)
+		if (itemSets[0] != null)
 		{
-			equipped(sets[0]);
+			equipped(itemSets[0]);
 		}
 	}
 

@@ -1032,17 +1032,27 @@ public class ScenarioBlock
 	}
 
 	/// <summary>
-	/// A dummy item cannot be written (it has no stream form), so before the block is saved the
-	/// dummy items still queued place their building's props and zombies, which are saved instead.
+	/// A dummy item cannot be written (it has no stream form), so before a block is saved the
+	/// dummy items still queued on every block place their building's props and zombies, which are
+	/// saved instead. All blocks, because the props may land in a neighbouring block.
 	/// </summary>
-	void finishDummyWork()
+	static bool finishAllDummyWork()
+	{
+		bool ran = false;
+		foreach (ScenarioBlock sb in new List<ScenarioBlock>(Scenario.Singleton.blocks.Values)) {
+			ran |= sb.finishDummyWork();
+		}
+		return ran;
+	}
+
+	bool finishDummyWork()
 	{
 		bool any = false;
 		foreach (ContentGen cg in nearWorkQueue) {
 			any |= cg.m_genId == eContentGenType.CGen_Dummy;
 		}
 		if (!any) {
-			return;
+			return false;
 		}
 		Queue<ContentGen> rest = new Queue<ContentGen>();
 		while (nearWorkQueue.Count > 0) {
@@ -1054,6 +1064,7 @@ public class ScenarioBlock
 			}
 		}
 		nearWorkQueue = rest;
+		return true;
 	}
 
 	/// <summary>
@@ -1261,7 +1272,7 @@ public class ScenarioBlock
 			return false;
 		}
 		bool did = ensureLoaded();
-		finishDummyWork();
+		bool placed = finishAllDummyWork();
 		markGroupForWrite(farStatic, farStaticNeedsWrite);
 		markGroupForWrite(nearStatic, nearStaticNeedsWrite);
 		markGroupForWrite(nearDynamic, nearDynamicNeedsWrite);
@@ -1280,6 +1291,11 @@ public class ScenarioBlock
 					did = true;
 				}
 			}
+		}
+		if (placed) {
+			// The new objects took uids after the world file may have been written (flush writes
+			// it first); the saved uid counter must cover them.
+			Scenario.Singleton.store();
 		}
 		return did;
 	}

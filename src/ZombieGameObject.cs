@@ -1703,7 +1703,7 @@ public class ZombieGameObject : MonoBehaviour
 
 		if (targetPlayer.isInBuildingWaypointZone)
 		{
-			Building  targetBuilding  = WorldObject.findWorldObjectByUid( targetPlayer.currentBuildingUid ) as Building;
+			Building  targetBuilding  = WorldObject.findWorldObjectByUid( targetPlayer.currentBuildingWaypointZoneUid ) as Building;
 
 			if (targetBuilding != null)
 			{
@@ -1756,7 +1756,7 @@ public class ZombieGameObject : MonoBehaviour
 
 		if (targetPlayer.isInBuildingWaypointZone)
 		{
-			Building  targetBuilding  = WorldObject.findWorldObjectByUid( targetPlayer.currentBuildingUid ) as Building;
+			Building  targetBuilding  = WorldObject.findWorldObjectByUid( targetPlayer.currentBuildingWaypointZoneUid ) as Building;
 
 			if (targetBuilding != null)
 			{

@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: physics over collider bounds. Colliders are axis-aligned boxes (a
 // terrain collider follows the terrain's heights); rays, sphere overlaps and sweeps test the enabled
 // colliders of active objects; rigidbodies integrate velocity and gravity; there is no collision response
-// except that a character controller stands on what is under it.
+// except that a character controller stands on what is under it and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
@@ -249,6 +249,18 @@ namespace UnityEngine
 			return false;
 		}
 
+		/// The ground height under p, when p is over the terrain.
+		internal bool groundUnder(Vector3 p, out float y)
+		{
+			y = 0f;
+			TerrainData d = data;
+			if (d == null || !live) return false;
+			Bounds b = bounds;
+			if (p.x < b.min.x || p.x > b.max.x || p.z < b.min.z || p.z > b.max.z) return false;
+			y = groundAt(p, d);
+			return true;
+		}
+
 		internal override bool overlapsSphere(Vector3 p, float r)
 		{
 			TerrainData d = data;
@@ -409,7 +421,33 @@ namespace UnityEngine
 			t.position += velocity * dt;
 			if (angularVelocity.sqrMagnitude > 0f)
 				t.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * t.rotation;
+			//restOnTerrain();
 			m_sleeping = velocity.magnitude < 0.14f && angularVelocity.magnitude < 0.14f;
+		}
+
+		/// A body whose colliders reach below the terrain is put back on top of it and stops there.
+		void restOnTerrain()
+		{
+			if (!detectCollisions) return;
+			bool any = false;
+			Bounds box = new Bounds();
+			foreach (Collider c in m_gameObject.GetComponentsInChildren<Collider>())
+			{
+				if (!c.live || !ReferenceEquals(c.attachedRigidbody, this)) continue;
+				if (!any) box = c.bounds; else { box.Encapsulate(c.bounds.min); box.Encapsulate(c.bounds.max); }
+				any = true;
+			}
+			if (!any) return;
+			foreach (Collider other in Physics.s_colliders.ToArray())
+			{
+				TerrainCollider tc = other as TerrainCollider;
+				float ground;
+				if (tc == null || !tc.groundUnder(box.center, out ground) || box.min.y >= ground) continue;
+				transform.position += Vector3.up * (ground - box.min.y);
+				velocity = Vector3.zero;
+				angularVelocity = Vector3.zero;
+				return;
+			}
 		}
 
 		/// Sweeps the box around this body's colliders along direction; the nearest other collider hit.

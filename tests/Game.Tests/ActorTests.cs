@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -126,6 +128,53 @@ public class ActorTests : SceneTest
 		int sends = ZombieGameObject.zombieSends;
 		run("wait 6");
 		Assert.InRange(ZombieGameObject.zombieSends - sends, 4, 9);
+	}
+
+	[Fact]
+	public void zombieHitsHurtAPlayerWhoJoinedFromAnotherGame()
+	{
+		// This game hosts; a second game (the host program) joins it.
+		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject.tag = "TDLPlayerControllerGameObject";
+		run("frames 3", "click Login", "frames 2", "click Multiplayer", "frames 2", "click Host Game", "frames 2");
+		int nameField = GUIHost.Controls.First(c => c.kind == "TextField").index;
+		run("type " + nameField + " hostworld", "type " + (nameField + 2) + " seed1", "click Create");
+		for (int i = 0; i < 3000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
+			run("frames 1");
+		Assert.True(Network.isServer);
+
+		ProcessStartInfo psi = new ProcessStartInfo("dotnet", typeof(Program).Assembly.Location);
+		psi.WorkingDirectory = Directory.GetCurrentDirectory();
+		psi.Environment["GAME_DATA_DIR"] = Path.Combine(dataDir, "visitor");
+		psi.Environment["STEAM_ID"] = "22";
+		psi.Environment["STEAM_NAME"] = "visitor";
+		psi.RedirectStandardInput = true;
+		psi.RedirectStandardOutput = true;
+		using (Process visitorGame = Process.Start(psi)) {
+			visitorGame.OutputDataReceived += (o, e) => { };
+			visitorGame.BeginOutputReadLine();
+			visitorGame.StandardInput.WriteLine("frames 3\nclick Login\nframes 2\nclick Multiplayer\nframes 2\nclick Direct Connect\nframes 2\nclick Ok");
+			for (int i = 0; i < 300; i++)
+				visitorGame.StandardInput.WriteLine("wait 1");
+			visitorGame.StandardInput.Flush();
+			try {
+				Stopwatch clock = Stopwatch.StartNew();
+				TDLPlayer visitor = null;
+				while (visitor == null && clock.Elapsed.TotalSeconds < 120) {
+					run("frames 1");
+					visitor = TheDeadLinger.tdl.players.Values.FirstOrDefault(p => !p.isLocalPlayer);
+				}
+				Assert.NotNull(visitor);
+				ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 3).setAltitude(0), Vector3.forward);
+				// A zombie of this game keeps hitting the visitor until the visitor's game reports a death.
+				while (!shows("visitor has died.") && clock.Elapsed.TotalSeconds < 240) {
+					visitor.takeZombieAttack(zombie);
+					run("wait 0.5");
+				}
+				Assert.True(shows("visitor has died."));
+			} finally {
+				visitorGame.Kill();
+			}
+		}
 	}
 
 	[Fact]

@@ -21,6 +21,12 @@ public class LoaderAndHelperTests : SceneTest
 		run("frames 3", "click Login", "frames 2");
 	}
 
+	// Entity.GetEntityByName stands prop_unknown in for a name it doesn't know.
+	static Entity entity(string name)
+	{
+		return Entity.entities.Values.FirstOrDefault(e => e.entityName == name);
+	}
+
 	TDLPlayer player { get { return LocalPlayerManager.p.tdlPlayer; } }
 
 	// ---- saves (TDLBinaryWriter -> TDLBinaryReader) ----
@@ -28,7 +34,6 @@ public class LoaderAndHelperTests : SceneTest
 	[Fact]
 	public void aSavedWorldComesBackWithItsSeedObjectsAndThePlayersPlace()
 	{
-		login();
 		enterSoloWorld("saved", "seedA");
 		// Walk off the spawn point, then give the game time to note the place and write the blocks.
 		run("hold W", "wait 1", "release W", "wait 6");
@@ -116,10 +121,10 @@ public class LoaderAndHelperTests : SceneTest
 		foreach (string c in named) {
 			Assert.True(CategoryReader.isValidCategoryName(c), c);
 			foreach (SubCategory s in CategoryReader.categories[c].subcats.Values)
-				Assert.True(s.name == "none" || Entity.GetEntityByName(s.name) != null, c + " -> " + s.name);
+				Assert.True(s.name == "none" || entity(s.name) != null, c + " -> " + s.name);
 		}
 		foreach (TreeDefinition t in TreeDefinitions.treeDefs.Values) {
-			Assert.True(Entity.GetEntityByName(t.entityName).isPrototypedTree, t.name);
+			Assert.True(entity(t.entityName) != null && entity(t.entityName).isPrototypedTree, t.name);
 			Assert.NotNull(t.prefab);
 		}
 		foreach (eTerrainBiome b in Enum.GetValues(typeof(eTerrainBiome))) {
@@ -156,7 +161,6 @@ public class LoaderAndHelperTests : SceneTest
 	[Fact]
 	public void theHudCompassNamesTheHeadingTheMouseTurnsTo()
 	{
-		login();
 		enterSoloWorld();
 		run("mouse 18 0", "frames 1");
 		Assert.Equal(90f, LocalPlayerManager.p.localCamera.transform.rotation.eulerAngles.y, 1);

@@ -39,7 +39,6 @@ public class MenuTests : SceneTest
 	/// <summary>Solo world, once the player has spawned.</summary>
 	void inWorld()
 	{
-		login();
 		enterSoloWorld();
 		for (int i = 0; i < 600 && !LocalPlayerManager.p.tdlPlayer.inGameVisible; i++)
 			run("frames 1");

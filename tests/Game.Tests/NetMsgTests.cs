@@ -64,6 +64,30 @@ public class NetMsgTests : SceneTest
 		return b;
 	}
 
+	// Corn in the backpack at (3, 2).
+	static PlayerInventory cornInventory()
+	{
+		PlayerInventory inv = new PlayerInventory();
+		PlayerInventoryItem item = new PlayerInventoryItem();
+		item.entityName = "item_food_corn";
+		item.entity = Entity.GetEntityByName(item.entityName);
+		item.lootEntry = LootTable.loots[item.entityName];
+		item.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
+		item.backpackXIdx = 3;
+		item.backpackYIdx = 2;
+		inv.AddItemRaw(item);
+		return inv;
+	}
+
+	static bool holdsCorn(PlayerInventory inv)
+	{
+		foreach (PlayerInventoryItem i in inv) {
+			if (i.entityName == "item_food_corn" && i.backpackXIdx == 3 && i.backpackYIdx == 2)
+				return true;
+		}
+		return false;
+	}
+
 	Moveable spawnBoard()
 	{
 		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_wood_board_1", player.wp + new Vector3(2, 1, 2), Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
@@ -89,34 +113,18 @@ public class NetMsgTests : SceneTest
 		Assert.NotNull(p.ownerBlock);
 
 		// The client sends its inventory; the server keeps it in that Steam user's file.
-		PlayerInventory inv = new PlayerInventory();
-		PlayerInventoryItem item = new PlayerInventoryItem();
-		item.worldObjectUID = 9001;
-		item.entityName = "item_food_corn";
-		item.entity = Entity.GetEntityByName(item.entityName);
-		item.lootEntry = LootTable.loots[item.entityName];
-		item.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
-		inv.AddItem(item);
-		deliver(new InventoryNetMsg(inv), bob);
-		Assert.NotNull(new PlayerInventory(77UL).findByWorldObjectUID(9001));
+		deliver(new InventoryNetMsg(cornInventory()), bob);
+		Assert.True(holdsCorn(new PlayerInventory(77UL)));
 	}
 
 	[Fact]
 	public void theClientAdoptsTheSentInventoryAndMakesItsPlayerFromTheLoginAck()
 	{
 		startGame();
-		PlayerInventory inv = new PlayerInventory();
-		PlayerInventoryItem item = new PlayerInventoryItem();
-		item.worldObjectUID = 9002;
-		item.entityName = "item_food_corn";
-		item.entity = Entity.GetEntityByName(item.entityName);
-		item.lootEntry = LootTable.loots[item.entityName];
-		item.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
-		inv.AddItem(item);
 		NetworkPlayer server = new NetworkPlayer(0, "99", "127.0.0.1", TDLNetScript.SERVER_PORT);
 
-		deliver(new InventoryNetMsg(inv), server);
-		Assert.NotNull(LocalPlayerManager.p.inventory.findByWorldObjectUID(9002));
+		deliver(new InventoryNetMsg(cornInventory()), server);
+		Assert.True(holdsCorn(LocalPlayerManager.p.inventory));
 
 		WorldPosition spawn = new WorldPosition(310, 90, 320);
 		deliver(new LoginAckNetMsg(555, spawn), server);
@@ -124,7 +132,7 @@ public class NetMsgTests : SceneTest
 		Assert.True(player.isLocalPlayer);
 		Assert.Equal(spawn.x, player.wp.x, 3);
 		Assert.Equal(spawn.z, player.wp.z, 3);
-		Assert.NotNull(LocalPlayerManager.p.inventory.findByWorldObjectUID(9002));
+		Assert.True(holdsCorn(LocalPlayerManager.p.inventory));
 	}
 
 	[Fact]
@@ -171,7 +179,7 @@ public class NetMsgTests : SceneTest
 	}
 
 	[Fact]
-	public void damageFromTheNetworkIsTakenOnce()
+	public void damageFromTheNetworkIsTakenByTheVictim()
 	{
 		enterWorld();
 		Zombie z = WorldObject.all.Values.OfType<Zombie>().First();
@@ -362,7 +370,7 @@ public class NetMsgTests : SceneTest
 				MasterServer.RequestHostList(TDLNetScript.UnityGameType);
 				listed = MasterServer.PollHostList().Any(h => h.gameName == worldName);
 			}
-			Assert.True(listed, "the host did not start its server");
+			Assert.True(listed, "the host did not start its server:\n" + string.Join("\n", host.output().Where(l => !l.StartsWith("commands:"))));
 
 			// This scene: Multiplayer -> Direct Connect -> 127.0.0.1; both sides run frames in turn.
 			startGame();

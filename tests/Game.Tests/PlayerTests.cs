@@ -1,34 +1,228 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+/// <summary>
+/// The local player's parts in a solo world, driven as a player drives them: the motor, the mouse
+/// look, the backpack screen, the Grab key and the inventory file; then the inventory rules.
+/// </summary>
 public class PlayerTests : SceneTest
 {
-	readonly ITestOutputHelper o;
-	public PlayerTests(ITestOutputHelper o) { this.o = o; }
 	TDLPlayer player { get { return LocalPlayerManager.p.tdlPlayer; } }
+	Transform rig { get { return TDLCharacterMotor.GlobalTDLPlayerControllerGameObject.transform; } }
+	TDLCharacterMotor motor { get { return rig.GetComponent<TDLCharacterMotor>(); } }
+	PlayerInventory inventory { get { return LocalPlayerManager.p.inventory; } }
 
-	[Fact]
-	public void probe()
+	// Into a solo world, standing on the ground with the controls.
+	void enterWorld()
 	{
 		enterSoloWorld();
-		GameObject rig = TDLCharacterMotor.GlobalTDLPlayerControllerGameObject;
-		TDLCharacterMotor m = rig.GetComponent<TDLCharacterMotor>();
-		o.WriteLine("active " + rig.activeInHierarchy + " state " + player.PState + " wp " + player.wp + " pos " + rig.transform.position + " grounded " + m.grounded + " alt " + Scenario.Singleton.altitudeAt(player.wp));
-		for (int i = 0; i < 10; i++) { run("wait 1"); o.WriteLine("t " + Time.time + " state " + player.PState + " wp " + player.wp + " pos " + rig.transform.position + " grounded " + m.grounded + " v " + m.movement.velocity + " alt " + Scenario.Singleton.altitudeAt(player.wp) + " ctl " + TheDeadLinger.tdl.gameControlsActive); }
+		for (int i = 0; i < 600 && !(player.PState == TDLPlayer.ePlayerState.ePlayerState_Controlled && motor.grounded); i++)
+			run("frames 1");
+	}
+
+	string hud { get { return GUIHost.Controls.First(c => c.text != null && c.text.StartsWith("X:")).text; } }
+
+	float groundUnderPlayer { get { return Scenario.Singleton.altitudeAt(WorldPosition.clientToWorld(rig.position)); } }
+
+	// The mouse moved up (positive) or down by that many degrees of pitch.
+	void pitchUp(float degrees)
+	{
+		run("mouse 0 " + (degrees / TDLMouseLook.Instance.sensitivityY).ToString(System.Globalization.CultureInfo.InvariantCulture));
+	}
+
+	PlayerInventoryItem item(string entityName, eEquipmentSlotType slot, int x = 0, int y = 0)
+	{
+		PlayerInventoryItem i = new PlayerInventoryItem();
+		i.entityName = entityName;
+		i.entity = Entity.GetEntityByName(entityName);
+		i.lootEntry = LootTable.loots[entityName];
+		i.inSlot = slot;
+		i.backpackXIdx = x;
+		i.backpackYIdx = y;
+		return i;
+	}
+
+	PlayerInventoryItem add(string entityName, eEquipmentSlotType slot, int x = 0, int y = 0)
+	{
+		PlayerInventoryItem i = item(entityName, slot, x, y);
+		i.worldObjectUID = WorldObject.getNextUid();
+		inventory.AddItem(i);
+		return i;
+	}
+
+	[Fact]
+	public void holdingWWalksForwardOnTheGroundAndTheHudCoordinatesChange()
+	{
+		enterWorld();
+		Vector3 start = rig.position;
+		Vector3 forward = rig.forward;
+		string before = hud;
 		run("hold W");
-		for (int i = 0; i < 5; i++) { run("wait 1"); o.WriteLine("W t " + Time.time + " wp " + player.wp + " pos " + rig.transform.position + " grounded " + m.grounded + " v " + m.movement.velocity + " alt " + Scenario.Singleton.altitudeAt(player.wp)); }
+		for (int s = 0; s < 40 && hud == before; s++) {
+			run("wait 1");
+			Assert.True(motor.grounded, "the walker leaves the ground at " + rig.position);
+			Assert.True(Math.Abs(groundUnderPlayer + motor.feetBelowOrigin - rig.position.y) < 0.1f, "feet off the ground at " + rig.position);
+		}
 		run("release W");
-		run("mouse 20 0");
-		o.WriteLine("rot " + rig.transform.rotation.eulerAngles + " cam " + LocalPlayerManager.p.localCamera.transform.rotation.eulerAngles + " pitch " + TDLMouseLook.Instance.currentPitchDeg);
-		run("mouse 0 20");
-		run("frames 2");
-		o.WriteLine("rot " + rig.transform.rotation.eulerAngles + " cam " + LocalPlayerManager.p.localCamera.transform.rotation.eulerAngles + " pitch " + TDLMouseLook.Instance.currentPitchDeg);
-		o.WriteLine("all " + WorldObject.all.Count + " " + string.Join(",", WorldObject.all.Values.GroupBy(x => x.GetType().Name).Select(g => g.Key + ":" + g.Count())));
-		o.WriteLine("loot " + WorldObject.all.Values.Count(x => x.entity != null && LootTable.loots.ContainsKey(x.entity.entityName)));
-		foreach (WorldObject mv in WorldObject.all.Values.Where(x => x.entity != null && LootTable.loots.ContainsKey(x.entity.entityName)).OrderBy(x => x.wp.distTo(player.wp)).Take(10))
-			o.WriteLine("item " + mv.entity.entityName + " " + mv.GetType().Name + " carry " + mv.entity.carry + " d " + mv.wp.distTo(player.wp) + " av " + (mv.avatar != null) + " wp " + mv.wp);
+		Assert.NotEqual(before, hud);
+		Vector3 moved = rig.position - start;
+		Assert.True(Vector3.Dot(moved, forward) > 0.99f * new Vector2(moved.x, moved.z).magnitude, "walked off straight ahead: " + moved);
+		Assert.Equal(motor.movement.maxForwardSpeed, player.getSpeed(), 1);
+	}
+
+	[Fact]
+	public void theMouseTurnsTheBodyAndPitchesTheCameraWithinItsLimits()
+	{
+		enterWorld();
+		Camera cam = LocalPlayerManager.p.localCamera;
+		string heading = hud;
+		float yaw = rig.eulerAngles.y;
+		run("mouse 18 0", "frames 1");
+		Assert.Equal((yaw + 18 * TDLMouseLook.Instance.sensitivityX) % 360, rig.eulerAngles.y, 1);
+		Assert.True(Vector3.Angle(rig.forward, cam.transform.forward) < 0.1f);
+		Assert.NotEqual(heading, hud);
+
+		pitchUp(-30);
+		run("frames 1");
+		Assert.Equal(-Mathf.Sin(30 * Mathf.Deg2Rad), cam.transform.forward.y, 2);
+		pitchUp(300);
+		run("frames 1");
+		Assert.Equal(TDLMouseLook.Instance.minimumY, TDLMouseLook.Instance.currentPitchDeg);
+		Assert.Equal(Mathf.Sin(-TDLMouseLook.Instance.minimumY * Mathf.Deg2Rad), cam.transform.forward.y, 2);
+	}
+
+	[Fact]
+	public void bOpensTheBackpackScreenThatListsWhatIsWornHeldAndPacked()
+	{
+		enterWorld();
+		add("clothing_jacket_leather", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_OUTER_CHEST);
+		PlayerInventoryItem pistol = add("weapon_pistol", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 2, 1);
+		pistol.ammo = new int[] { 3, 5 };
+		add("item_food_corn", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 0, 3);
+
+		run("key B");
+		Assert.True(BackpackPopupDialog.visible);
+		Assert.NotNull(control("outer chest: Leather Jacket"));
+		Assert.NotNull(control("Hand: empty"));
+		Assert.NotNull(control("Backpack 3x4 (Pockets)"));
+		Assert.NotNull(control("Pistol (8 rounds) [2,1 1x2]"));
+		Assert.NotNull(control("Corn [0,3 1x1]"));
+
+		// The screen keeps the player still; B closes it.
+		Vector3 at = rig.position;
+		run("hold W", "wait 1", "release W");
+		Assert.True((at - rig.position).magnitude < 0.05f, "moved to " + rig.position);
+		run("key B");
+		Assert.False(BackpackPopupDialog.visible);
+		Assert.Null(control("Close"));
+	}
+
+	[Fact]
+	public void anItemTakenWithTheGrabKeyShowsInTheBackpack()
+	{
+		enterWorld();
+		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
+		WorldObject corn = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_food_corn", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		for (int i = 0; i < 300 && !corn.avatar; i++)
+			run("frames 1");
+		run("wait 1"); // it falls to the ground and lies there
+		pitchUp(-40);
+		run("frames 1");
+		Assert.NotNull(control("carryCursor"));
+
+		run("key C", "key B");
+		Assert.NotNull(control("Corn [0,0 1x1]"));
+		Assert.False(WorldObject.all.ContainsKey(corn.uid));
+	}
+
+	[Fact]
+	public void theInventoryIsWrittenAndReadBackAfterARestartWithItsGridAndHandItem()
+	{
+		enterWorld();
+		add("item_backpack_large", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_BACKPACK);
+		PlayerInventoryItem axe = add("weapon_fireaxe", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT);
+		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = axe;
+		for (int x = 0; x < 3; x++)
+			add("item_wood_board_1", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, x, 0);
+		Assert.True(File.Exists(inventory.getInventoryFilePathAndName()));
+
+		// A new start on the same data folder, into the saved world.
+		PlayerLoop.Reset();
+		HostScene.build();
+		run("frames 3", "click Login", "wait 2", "click Solo Mode", "frames 2", "click testworld");
+		for (int i = 0; i < 3000 && (LoadingScreen.visible || player == null || player.PState != TDLPlayer.ePlayerState.ePlayerState_Controlled); i++)
+			run("frames 1");
+		Assert.Equal(5, inventory.ItemCount);
+
+		// Before the screen is opened the loaded pack sets the grid (a jacket found now goes beside
+		// the planks, past the full pockets) and the axe is in hand (a weapon found now doesn't take
+		// its place).
+		int jx, jy;
+		Assert.Equal(eBackpackDisplaySize.eBackpackDisplaySize_Triple, BackpackPopupDialog.gridSize);
+		Assert.True(inventory.findFit(LootTable.loots["clothing_jacket_leather"], out jx, out jy));
+		Assert.Equal(3, jx);
+		Assert.Equal("weapon_fireaxe", BackpackPopupDialog.sets[BackpackPopupDialog.activeSet].entityName);
+
+		run("key B");
+		Assert.NotNull(control("backpack: Hiking Pack"));
+		Assert.NotNull(control("Hand: Fire Axe"));
+		Assert.NotNull(control("Backpack 10x12 (Triple)"));
+		Assert.NotNull(control("Plank [2,0 1x3]"));
+	}
+
+	[Fact]
+	public void clickingAnItemInTheBackpackWearsItBySlotAndAPackSetsTheGrid()
+	{
+		enterWorld();
+		add("clothing_jacket_leather", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 0, 0);
+		add("item_food_corn", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 2, 0);
+		add("item_backpack_small", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 0, 2);
+		run("key B");
+
+		run("click Leather Jacket [0,0 2x2]", "click Corn [2,0 1x1]");
+		Assert.NotNull(control("outer chest: Leather Jacket"));
+		Assert.NotNull(control("Corn [2,0 1x1]"));
+
+		run("click Small Backpack [0,2 2x2]");
+		Assert.NotNull(control("backpack: Small Backpack"));
+		Assert.NotNull(control("Backpack 10x4 (Single)"));
+		Assert.Equal(eBackpackDisplaySize.eBackpackDisplaySize_Single, BackpackPopupDialog.gridSize);
+
+		// A medium pack found now goes in the small one; worn, it doubles the grid and the small
+		// pack goes back into it.
+		PlayerInventoryItem medium = add("item_backpack_medium", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 5, 0);
+		run("frames 1", "click Backpack [5,0 2x2]");
+		Assert.Equal(eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_BACKPACK, medium.inSlot);
+		Assert.NotNull(control("Backpack 10x8 (Double)"));
+		Assert.True(shows("Small Backpack ["));
+	}
+
+	[Fact]
+	public void handsTakeWeaponsByTheirCodeAndWornSlotsTheItemsNamedForThem()
+	{
+		Func<string, eEquipmentSlotType, bool> fits = (name, slot) => item(name, eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_NONE).canGoInSlotType(slot);
+		Assert.True(fits("weapon_fireaxe", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT));
+		Assert.False(fits("weapon_fireaxe", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_LEFT));
+		Assert.True(fits("weapon_pistol", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_LEFT));
+		Assert.False(fits("weapon_rifle_hunting", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_LEFT));
+		Assert.False(fits("item_wood_board_1", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT));
+		Assert.True(fits("clothing_mask_surgical", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_FACE));
+		Assert.False(fits("clothing_mask_surgical", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_HEAD));
+		Assert.False(fits("clothing_mask_surgical", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT));
+		Assert.True(fits("item_food_corn", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK));
+	}
+
+	[Fact]
+	public void anItemMeetsABoxOnlyOnTheCellsItCovers()
+	{
+		PlayerInventoryItem jacket = item("clothing_jacket_leather", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK, 2, 1); // cells 2-3 x 1-2
+		Assert.True(jacket.overlapsGrid(3, 2, 3, 2));
+		Assert.True(jacket.overlapsGrid(0, 0, 2, 1));
+		Assert.False(jacket.overlapsGrid(4, 0, 9, 3));
+		Assert.False(jacket.overlapsGrid(0, 3, 9, 3));
+		Assert.False(jacket.overlapsGrid(0, 0, 1, 3));
 	}
 }
