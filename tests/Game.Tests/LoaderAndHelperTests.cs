@@ -10,17 +10,6 @@ using Xunit;
 /// </summary>
 public class LoaderAndHelperTests : SceneTest
 {
-	void restart()
-	{
-		PlayerLoop.Reset();
-		HostScene.build();
-	}
-
-	void login()
-	{
-		run("frames 3", "click Login", "frames 2");
-	}
-
 	// Entity.GetEntityByName stands prop_unknown in for a name it doesn't know.
 	static Entity entity(string name)
 	{

@@ -6,44 +6,6 @@ using Xunit;
 /// <summary>The login screen, the front-end and in-game menus, the debug console and the key bindings.</summary>
 public class MenuTests : SceneTest
 {
-	public MenuTests()
-	{
-		closeEveryScreen();
-	}
-
-	/// <summary>
-	/// Each screen keeps its static visible flag from one scene to the next, which a restart clears;
-	/// the new scene has run no frame yet, so the screens start as they do at boot.
-	/// </summary>
-	static void closeEveryScreen()
-	{
-		foreach (System.Type t in typeof(TheDeadLinger).Assembly.GetTypes()) {
-			FieldInfo f = t.GetField("visible", BindingFlags.Public | BindingFlags.Static);
-			if (f != null && f.FieldType == typeof(bool))
-				f.SetValue(null, false);
-		}
-	}
-
-	void login()
-	{
-		run("frames 3", "click Login", "frames 2");
-	}
-
-	void restart()
-	{
-		PlayerLoop.Reset();
-		HostScene.build();
-		closeEveryScreen();
-	}
-
-	/// <summary>Solo world, once the player has spawned.</summary>
-	void inWorld()
-	{
-		enterSoloWorld();
-		for (int i = 0; i < 600 && !LocalPlayerManager.p.tdlPlayer.inGameVisible; i++)
-			run("frames 1");
-	}
-
 	GUIControlRecord first(string kind)
 	{
 		return GUIHost.Controls.FirstOrDefault(c => c.kind == kind);
@@ -59,12 +21,12 @@ public class MenuTests : SceneTest
 	{
 		run("frames 3");
 		Assert.True(shows("Melterix Legion Login"));
-		run("type " + first("TextField").index + " Alice", "click Remember Me", "click Login", "frames 2");
+		run("type " + indexOf("TextField", "username") + " Alice", "click Remember Me", "click Login", "frames 2");
 		Assert.NotNull(control("Solo Mode"));
 
 		restart();
 		run("frames 3");
-		Assert.Equal("Alice", first("TextField").text);
+		Assert.Equal("Alice", GUIHost.Controls[indexOf("TextField", "username")].text);
 		Assert.Equal("true", control("Remember Me").value);
 	}
 
@@ -113,6 +75,7 @@ public class MenuTests : SceneTest
 	public void rebindingAKeyClicksAndStaysBoundInANewScene()
 	{
 		login();
+		// The wait lets the Key Bindings button's own click sound end.
 		run("click Settings", "click Key Bindings", "wait 2");
 		run("click " + (control("Move Forward").index + 1));
 		Assert.True(AudioController.IsPlaying("menu_click"));
@@ -128,7 +91,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void advancedGraphicsInGameFreesTheCursor()
 	{
-		inWorld();
+		enterSoloWorld();
 		run("key Escape", "click Settings", "click Graphics", "click Advanced", "frames 1");
 		Assert.True(shows("Advanced Graphics Options"));
 		Assert.False(Screen.lockCursor);
@@ -137,7 +100,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void movingFarFromTheOriginShowsLoadingBeforeTheShift()
 	{
-		inWorld();
+		enterSoloWorld();
 		TDLPlayer player = LocalPlayerManager.p.tdlPlayer;
 		WorldPosition far = player.wp + new Vector3(1500, 0, 0);
 		player.setPlayerPosition(far);
@@ -151,7 +114,7 @@ public class MenuTests : SceneTest
 	[Fact]
 	public void nearScanLetsGoOfPartsFourBlocksWest()
 	{
-		inWorld();
+		enterSoloWorld();
 		ScenarioBlock own = LocalPlayerManager.p.tdlPlayer.ownerBlock;
 		WorldObject left = new WorldObject();
 		left.avatar = new GameObject("left behind");

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
@@ -28,7 +29,28 @@ public abstract class SceneTest : IDisposable
 		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		startScene();
+	}
+
+	/// <summary>
+	/// The scene as at boot. The screens keep their static visible flags from one scene to the next,
+	/// which a new process would clear, so they are cleared here.
+	/// </summary>
+	static void startScene()
+	{
+		foreach (Type t in typeof(TheDeadLinger).Assembly.GetTypes()) {
+			FieldInfo f = t.GetField("visible", BindingFlags.Public | BindingFlags.Static);
+			if (f != null && f.FieldType == typeof(bool))
+				f.SetValue(null, false);
+		}
 		HostScene.build();
+	}
+
+	/// <summary>Quits and starts the game again on the same GAME_DATA_DIR.</summary>
+	protected void restart()
+	{
+		PlayerLoop.Reset();
+		startScene();
 	}
 
 	/// <summary>Runs host commands, one a line, as a player types them.</summary>
@@ -53,15 +75,24 @@ public abstract class SceneTest : IDisposable
 		return GUIHost.Controls.First(c => c.kind == kind && c.controlName == controlName).index;
 	}
 
+	/// <summary>From the boot past the login screen to the main menu.</summary>
+	protected void login()
+	{
+		run("frames 3", "click Login", "frames 2");
+	}
+
 	/// <summary>From the boot to a world made in Solo Mode, with the player standing in it.</summary>
 	protected void enterSoloWorld(string name = "testworld", string seed = "seed1")
 	{
-		run("frames 3", "click Login", "wait 2", "click Solo Mode", "frames 2");
+		login();
+		run("click Solo Mode", "frames 2");
 		int nameField = GUIHost.Controls.First(c => c.kind == "TextField").index;
 		run("type " + nameField + " " + name, "type " + (nameField + 2) + " " + seed, "click Create");
 		for (int i = 0; i < 120 && LoadingScreen.visible == false; i++)
 			run("frames 1");
 		for (int i = 0; i < 3000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
+			run("frames 1");
+		for (int i = 0; i < 600 && !LocalPlayerManager.p.tdlPlayer.inGameVisible; i++)
 			run("frames 1");
 	}
 
