@@ -47,7 +47,6 @@ public class BackpackPopupDialog : MonoBehaviour
 	private void Awake()
 	{
 		thisInstance = this;
-		visible = false;
 	}
 
 	public static void showBackpack()

@@ -421,7 +421,7 @@ namespace UnityEngine
 			t.position += velocity * dt;
 			if (angularVelocity.sqrMagnitude > 0f)
 				t.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * t.rotation;
-			//restOnTerrain();
+			restOnTerrain();
 			m_sleeping = velocity.magnitude < 0.14f && angularVelocity.magnitude < 0.14f;
 		}
 

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The player, zombies and the inventory in a solo world.
+/// The player, zombies and the inventory, in a solo world or a hosted one.
 /// </summary>
 public class ActorTests : SceneTest
 {
@@ -15,12 +15,6 @@ public class ActorTests : SceneTest
 	// Into a solo world, with the player in control.
 	void enterWorld(string seed = "seed1")
 	{
-		// The rig carries the tag the game gives the local player (Scenario.canPathBetween lets it
-		// through); tagged "Player", the login screen would turn it off for good.
-		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject.tag = "TDLPlayerControllerGameObject";
-		run("frames 3");
-		if (control("Login") != null)
-			run("click Login", "frames 2");
 		enterSoloWorld("testworld", seed);
 		for (int i = 0; i < 600 && player.PState != TDLPlayer.ePlayerState.ePlayerState_Controlled; i++)
 			run("frames 1");
@@ -134,8 +128,8 @@ public class ActorTests : SceneTest
 	public void zombieHitsHurtAPlayerWhoJoinedFromAnotherGame()
 	{
 		// This game hosts; a second game (the host program) joins it.
-		TDLCharacterMotor.GlobalTDLPlayerControllerGameObject.tag = "TDLPlayerControllerGameObject";
-		run("frames 3", "click Login", "frames 2", "click Multiplayer", "frames 2", "click Host Game", "frames 2");
+		login();
+		run("click Multiplayer", "frames 2", "click Host Game", "frames 2");
 		int nameField = GUIHost.Controls.First(c => c.kind == "TextField").index;
 		run("type " + nameField + " hostworld", "type " + (nameField + 2) + " seed1", "click Create");
 		for (int i = 0; i < 3000 && (LoadingScreen.visible || LocalPlayerManager.p.tdlPlayer == null); i++)
@@ -150,7 +144,7 @@ public class ActorTests : SceneTest
 		psi.RedirectStandardInput = true;
 		psi.RedirectStandardOutput = true;
 		using (Process visitorGame = Process.Start(psi)) {
-			visitorGame.OutputDataReceived += (o, e) => { };
+			visitorGame.OutputDataReceived += (o, e) => { }; // read, so its output never blocks it
 			visitorGame.BeginOutputReadLine();
 			visitorGame.StandardInput.WriteLine("frames 3\nclick Login\nframes 2\nclick Multiplayer\nframes 2\nclick Direct Connect\nframes 2\nclick Ok");
 			for (int i = 0; i < 300; i++)
@@ -159,16 +153,18 @@ public class ActorTests : SceneTest
 			try {
 				Stopwatch clock = Stopwatch.StartNew();
 				TDLPlayer visitor = null;
-				while (visitor == null && clock.Elapsed.TotalSeconds < 120) {
+				while (visitor == null && clock.Elapsed.TotalSeconds < 60) {
 					run("frames 1");
 					visitor = TheDeadLinger.tdl.players.Values.FirstOrDefault(p => !p.isLocalPlayer);
 				}
 				Assert.NotNull(visitor);
 				ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 3).setAltitude(0), Vector3.forward);
-				// A zombie of this game keeps hitting the visitor until the visitor's game reports a death.
-				while (!shows("visitor has died.") && clock.Elapsed.TotalSeconds < 240) {
+				// A zombie of this game strikes and bites the visitor until the visitor's game reports a death.
+				while (!shows("visitor has died.") && clock.Elapsed.TotalSeconds < 120) {
 					visitor.takeZombieAttack(zombie);
-					run("wait 0.5");
+					run("wait 0.25");
+					visitor.takeZombieBite(zombie);
+					run("wait 0.25");
 				}
 				Assert.True(shows("visitor has died."));
 			} finally {
@@ -269,16 +265,16 @@ public class ActorTests : SceneTest
 	public void animationChoiceWorksForAnyWorldSeed()
 	{
 		enterWorld("zombie"); // this seed read as an int is negative
-		// Walking gets a choice of animations; picking one must not depend on the seed's sign.
+		// A kick gets a choice of animations; picking one must not depend on the seed's sign.
 		int pick = player.uid + (int)Scenario.Singleton.seed;
 		int n = 2;
 		while (pick % n == 0)
 			n++;
-		AnimationChoices walk = player.moveStyleToChoices[eMovementStyle.eMovementStyle_L_Walk];
+		AnimationChoices kick = player.moveStyleToChoices[eMovementStyle.eMovementStyle_L_Kick];
 		for (int i = 1; i < n; i++)
-			walk.choices.Add(new AnimationChoice("walk" + i, 30 + i));
-		run("hold W", "wait 1", "release W");
+			kick.choices.Add(new AnimationChoice("kick" + i, 30 + i));
+		run("key F");
 		int state = FPArmsManager.Instance.GetComponent<Animator>().GetInteger("DesiredStateInt");
-		Assert.Contains(state, walk.choices.Select(c => c.mecanimStateNumber));
+		Assert.Contains(state, kick.choices.Select(c => c.mecanimStateNumber));
 	}
 }
