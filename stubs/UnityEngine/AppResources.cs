@@ -142,7 +142,8 @@ namespace UnityEngine
 		}
 
 		/// A `member=value` word sets a field or property of the component before it on the line,
-		/// or of the object's transform when it comes first; vectors are written x,y,z.
+		/// or of the object's transform when it comes first; vectors are written x,y,z, and a component
+		/// member takes the component of that type on the same object.
 		static void setMember(object target, string member, string text)
 		{
 			Type type = target.GetType();
@@ -156,6 +157,7 @@ namespace UnityEngine
 				string[] c = text.Split(',');
 				value = new Vector3(float.Parse(c[0], CultureInfo.InvariantCulture), float.Parse(c[1], CultureInfo.InvariantCulture), float.Parse(c[2], CultureInfo.InvariantCulture));
 			}
+			else if (typeof(Component).IsAssignableFrom(valueType)) value = ((Component)target).gameObject.GetComponent(valueType);
 			else if (valueType.IsEnum) value = Enum.Parse(valueType, text);
 			else value = Convert.ChangeType(text, valueType, CultureInfo.InvariantCulture);
 			if (f != null) f.SetValue(target, value); else p.SetValue(target, value);

@@ -128,6 +128,7 @@ namespace UnityEngine
 				try
 				{
 					c.client.Connect(IPAddress.Loopback, port);
+					c.noteEndPoints();
 				}
 				catch (Exception e) when (e is SocketException || e is ObjectDisposedException)
 				{

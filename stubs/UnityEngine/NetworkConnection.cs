@@ -30,19 +30,21 @@ namespace UnityEngine
 		internal volatile int averagePing;
 		int pingSamples;
 
+		// Taken once the socket is connected: the peer may close it before the main thread asks.
+		internal int remotePort;
+		internal int localPort;
+
 		internal NetworkConnection(TcpClient client)
 		{
 			this.client = client;
+			if (client.Connected)
+				noteEndPoints();
 		}
 
-		internal int remotePort
+		internal void noteEndPoints()
 		{
-			get { return ((System.Net.IPEndPoint)client.Client.RemoteEndPoint).Port; }
-		}
-
-		internal int localPort
-		{
-			get { return ((System.Net.IPEndPoint)client.Client.LocalEndPoint).Port; }
+			remotePort = ((System.Net.IPEndPoint)client.Client.RemoteEndPoint).Port;
+			localPort = ((System.Net.IPEndPoint)client.Client.LocalEndPoint).Port;
 		}
 
 		internal void send(byte kind, Action<BinaryWriter> body)
@@ -59,10 +61,10 @@ namespace UnityEngine
 			BitConverter.GetBytes(n - 4).CopyTo(buf, 0);
 			lock (writeLock)
 			{
-				if (stream == null)
-					stream = client.GetStream();
 				try
 				{
+					if (stream == null)
+						stream = client.GetStream();
 					stream.Write(buf, 0, n);
 				}
 				catch (IOException) { }

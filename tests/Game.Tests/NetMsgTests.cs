@@ -35,16 +35,8 @@ public class NetMsgTests : SceneTest
 		NetMsg.routeTakePacket(packet, from(sender));
 	}
 
-	void startGame()
-	{
-		run("frames 3");
-		if (control("Login") != null)
-			run("click Login", "frames 2");
-	}
-
 	void enterWorld(string seed = "seed1")
 	{
-		startGame();
 		enterSoloWorld("networld", seed);
 		Assert.NotNull(player);
 	}
@@ -120,7 +112,7 @@ public class NetMsgTests : SceneTest
 	[Fact]
 	public void theClientAdoptsTheSentInventoryAndMakesItsPlayerFromTheLoginAck()
 	{
-		startGame();
+		login();
 		NetworkPlayer server = new NetworkPlayer(0, "99", "127.0.0.1", TDLNetScript.SERVER_PORT);
 
 		deliver(new InventoryNetMsg(cornInventory()), server);
@@ -266,7 +258,7 @@ public class NetMsgTests : SceneTest
 	[Fact]
 	public void theHostsWeatherIsTaken()
 	{
-		startGame();
+		login();
 		NetworkPlayer server = new NetworkPlayer(0, "99", "127.0.0.1", TDLNetScript.SERVER_PORT);
 		eWeatherStyle other = Enum.GetValues(typeof(eWeatherStyle)).Cast<eWeatherStyle>().First(s => s != UniStormWeatherSystem_C.Instance.weatherForecaster);
 		deliver(new WeatherUpdateNetMsg(0.8f, other), server);
@@ -320,7 +312,7 @@ public class NetMsgTests : SceneTest
 				proc.StandardInput.WriteLine(c);
 			proc.StandardInput.WriteLine("?");
 			proc.StandardInput.Flush();
-			DateTime end = DateTime.Now.AddSeconds(30);
+			DateTime end = DateTime.Now.AddSeconds(10);
 			lock (lines) {
 				while (acks < want && DateTime.Now < end && !proc.HasExited)
 					Monitor.Wait(lines, 200);
@@ -357,6 +349,7 @@ public class NetMsgTests : SceneTest
 		string hostData = Path.Combine(dataDir, "host");
 		Directory.CreateDirectory(hostData);
 		string worldName = "net" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		DateTime giveUp = DateTime.Now.AddSeconds(90);
 		using (HostProcess host = new HostProcess(hostData, Directory.GetCurrentDirectory())) {
 			// The host: Multiplayer -> Host Game -> a new world, listed once its server is up.
 			host.run("frames 3", "click Login", "frames 2", "click Multiplayer", "click Host Game", "frames 2");
@@ -365,7 +358,7 @@ public class NetMsgTests : SceneTest
 			int[] fields = host.output().Skip(from).Where(l => l.Contains(" TextField ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(' ') - 1))).ToArray();
 			host.run("type " + fields[0] + " " + worldName, "type " + fields[1] + " seed1", "click Create");
 			bool listed = false;
-			for (int i = 0; i < 100 && !listed; i++) {
+			for (int i = 0; i < 100 && !listed && DateTime.Now < giveUp; i++) {
 				host.run("frames 3");
 				MasterServer.RequestHostList(TDLNetScript.UnityGameType);
 				listed = MasterServer.PollHostList().Any(h => h.gameName == worldName);
@@ -373,10 +366,10 @@ public class NetMsgTests : SceneTest
 			Assert.True(listed, "the host did not start its server:\n" + string.Join("\n", host.output().Where(l => !l.StartsWith("commands:"))));
 
 			// This scene: Multiplayer -> Direct Connect -> 127.0.0.1; both sides run frames in turn.
-			startGame();
+			login();
 			run("click Multiplayer", "click Direct Connect", "frames 1");
 			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " 127.0.0.1", "click Ok");
-			for (int i = 0; i < 60 * 40 && (player == null || LoadingScreen.visible); i++) {
+			for (int i = 0; i < 60 * 20 && (player == null || LoadingScreen.visible) && DateTime.Now < giveUp; i++) {
 				host.run("frames 2");
 				run("frames 1");
 			}
