@@ -112,7 +112,6 @@ public class ScenarioBlock
 	bool diskChecked = false;			// the saved block, if any, has been read
 	bool terrainDirty = false;			// heights changed since they last went to the Unity terrain
 	bool farAvatarsDirty = false;		// objects that are not near-instanced may lack an avatar
-	WorldObjectList loadingList = null;	// the list being read from disk
 	int workItemsRun = 0;				// work items run on this block (kept in the block file)
 	int dummyItemsRun = 0;				// building dummy items run on this block (kept in the block file)
 
@@ -683,9 +682,6 @@ public class ScenarioBlock
 	{
 		if (wo.ownerBlock != null && wo.ownerBlock != this) {
 			wo.ownerBlock.removeWorldObject(wo);
-		}
-		if (loadingList != null && wo.ownerBlock == null) {
-			wo.grp = loadingList.grp;		// objects read from a list file belong to that list's group
 		}
 		wo.ownerBlock = this;
 		WorldObjectList l = getOrCreateList(wo.grp, wo.entity.entityName);
@@ -1460,9 +1456,7 @@ public class ScenarioBlock
 
 		foreach (WorldObjectList l in lists) {
 			bool listHadObjects = l.Count > 0;
-			loadingList = l;
 			l.load();
-			loadingList = null;
 			if (listHadObjects) {
 				l.needsWrite = true;
 			}
