@@ -151,9 +151,4 @@ public class AudioController
 	{
 		globalVolume = volume;
 	}
-
-	public static float GetGlobalVolume()
-	{
-		return globalVolume;
-	}
 }

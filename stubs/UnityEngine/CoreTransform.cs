@@ -18,7 +18,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
 		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
 		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
-		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
 		internal Vector3 lossyScale
 		{
 			get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); }
@@ -62,8 +61,6 @@ namespace UnityEngine
 			PlayerLoop.hierarchyChanged(m_gameObject, was);
 		}
 
-		public int childCount { get { return m_children.Count; } }
-		public Transform GetChild(int index) { return m_children[index]; }
 		internal bool IsChildOf(Transform p)
 		{
 			for (Transform t = this; t != null; t = t.m_parent)

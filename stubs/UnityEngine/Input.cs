@@ -16,7 +16,6 @@ namespace UnityEngine
 		static HashSet<KeyCode> up = new HashSet<KeyCode>();
 		static List<KeyCode> down = new List<KeyCode>();
 		static float mouseDx, mouseDy;
-		static Vector3 mousePos = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 		static string typed = string.Empty;
 
 		static Dictionary<string, KeyCode> names;
@@ -45,7 +44,6 @@ namespace UnityEngine
 			mouseDx = hostDx;
 			mouseDy = hostDy;
 			hostDx = hostDy = 0;
-			mousePos = new Vector3(Math.Min(Math.Max(mousePos.x + mouseDx, 0), Screen.width), Math.Min(Math.Max(mousePos.y + mouseDy, 0), Screen.height), 0);
 
 			typed = string.Empty;
 			foreach (KeyCode k in down)
@@ -80,7 +78,6 @@ namespace UnityEngine
 			up.Clear();
 			down.Clear();
 			hostDx = hostDy = mouseDx = mouseDy = 0;
-			mousePos = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 			typed = string.Empty;
 		}
 
@@ -97,18 +94,10 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) { return GetKeyDown(keyFromName(name)); }
 		public static bool GetKeyUp(string name) { return GetKeyUp(keyFromName(name)); }
 
-		public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
-		public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
 		public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-
-		public static bool anyKey { get { return held.Count > 0; } }
-		public static bool anyKeyDown { get { return down.Count > 0; } }
 
 		/// <summary>Characters typed this frame: "\b" for Backspace, "\n" for Return.</summary>
 		public static string inputString { get { return typed; } }
-
-		/// <summary>Pointer position in pixels from the bottom left; it starts at the screen centre and follows the fed deltas.</summary>
-		public static Vector3 mousePosition { get { return mousePos; } }
 
 		/// <summary>"Mouse X"/"Mouse Y" give the fed mouse delta of this frame; "Mouse ScrollWheel" is 0. Other names are not set up, as in an empty input manager.</summary>
 		public static float GetAxisRaw(string axisName)
@@ -123,11 +112,6 @@ namespace UnityEngine
 				return 0;
 			}
 			throw new ArgumentException("Input Axis " + axisName + " is not setup.");
-		}
-
-		public static float GetAxis(string axisName)
-		{
-			return GetAxisRaw(axisName);
 		}
 
 		/// <summary>The character a key types (shift gives capitals), or '\0'.</summary>

@@ -401,7 +401,6 @@ namespace UnityEngine
 				NetworkMessageInfo info = new NetworkMessageInfo();
 				info.m_Sender = c.player;
 				info.m_TimeStamp = timestamp;
-				info.m_View = view;
 				view.invoke(name, args, info);
 			});
 		}
@@ -457,7 +456,6 @@ namespace UnityEngine
 			NetworkMessageInfo info = new NetworkMessageInfo();
 			info.m_Sender = s_Player;
 			info.m_TimeStamp = time;
-			info.m_View = view;
 			view.invoke(name, args, info);
 		}
 

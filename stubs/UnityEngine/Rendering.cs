@@ -53,7 +53,6 @@ namespace UnityEngine
 	{
 		Vector3[] m_positions = new Vector3[2];
 
-		public void SetVertexCount(int count) { Array.Resize(ref m_positions, count); }
 		public void SetPosition(int index, Vector3 position) { m_positions[index] = position; }
 	}
 
@@ -104,18 +103,11 @@ namespace UnityEngine
 			}
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			if (m_width == 0 || m_height == 0) return new Color(0, 0, 0, 0);
-			return pixels[Mathf.Clamp(y, 0, m_height - 1) * m_width + Mathf.Clamp(x, 0, m_width - 1)];
-		}
 		public void SetPixel(int x, int y, Color color)
 		{
 			if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
 			pixels[y * m_width + x] = color;
 		}
-		public Color[] GetPixels() { return (Color[])pixels.Clone(); }
-		public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
 		public void Apply() { }
 
 		internal override Object cloneAsset()
@@ -274,8 +266,6 @@ namespace UnityEngine
 		public int GetInteger(string name) { return get<int>(name); }
 		public void SetFloat(string name, float value) { set(name, value); }
 		public float GetFloat(string name) { return get<float>(name); }
-		public void SetBool(string name, bool value) { set(name, value); }
-		public bool GetBool(string name) { return get<bool>(name); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{

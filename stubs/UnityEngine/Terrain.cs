@@ -17,17 +17,6 @@ namespace UnityEngine
 		public int treeMaximumFullLODCount = 50;
 		public float basemapDistance = 1000f;
 
-		/// The first terrain of an active object.
-		public static Terrain activeTerrain
-		{
-			get
-			{
-				foreach (Terrain t in s_terrains)
-					if (!t.m_destroyed && t.m_gameObject.activeInHierarchy) return t;
-				return null;
-			}
-		}
-
 		/// Height of the ground under a world position, relative to the terrain's own position.
 		public float SampleHeight(Vector3 worldPosition)
 		{
