@@ -117,9 +117,14 @@ public class ActorTests : SceneTest
 		// 20 m away a zombie thinks every 0.3 s and decides every 0.25 s.
 		Vector3 away = player.avatar.transform.forward;
 		ZombieGameObject zombie = spawnZombie((player.wp + away * 20).setAltitude(0), away);
-		for (int i = 0; i < 60 * 25 && zombie.nextInterval > 1; i++)
+		// Its first tick and first decision come at random 5 to 20 s; a send before that first
+		// decision is timed by it, so counting starts at the first send after it.
+		for (int i = 0; i < 60 * 25 && (zombie.nextInterval > 1 || zombie.timeOfNextDecision > Time.time + 0.25f); i++)
 			run("frames 1");
 		int sends = ZombieGameObject.zombieSends;
+		for (int i = 0; i < 60 * 25 && ZombieGameObject.zombieSends == sends; i++)
+			run("frames 1");
+		sends = ZombieGameObject.zombieSends;
 		run("wait 6");
 		Assert.InRange(ZombieGameObject.zombieSends - sends, 4, 9);
 	}

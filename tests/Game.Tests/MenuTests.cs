@@ -41,7 +41,7 @@ public class MenuTests : SceneTest
 		run("click Done", "click Done", "click Audio", "frames 1");
 		Assert.True(shows("Audio Options"));
 		run("click Done", "click Key Bindings", "frames 1");
-		Assert.True(shows("The Dead Linger Controls"));
+		Assert.NotNull(control("Move Forward"));
 		run("click Done", "click Back", "click Multiplayer", "frames 1");
 		Assert.NotNull(control("Direct Connect"));
 		run("click Back", "click Delete World", "frames 1");
