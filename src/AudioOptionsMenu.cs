@@ -58,6 +58,7 @@ public class AudioOptionsMenu : MonoBehaviour {
         }
 
         setPlayerPrefs();
+        AudioController.SetGlobalVolume(volumeSliderValue);
 	}
 
 	//---------

@@ -19,7 +19,7 @@ public class GraphicOptionsMenu : MonoBehaviour {
 
 	void Start() {
 		this.graphicsOptionNames = QualitySettings.names;
-		this.selected = "Fast";
+		this.selected = this.graphicsOptionNames[QualitySettings.GetQualityLevel()];
     }
 	
 	/// <summary>
@@ -103,6 +103,7 @@ public class GraphicOptionsMenu : MonoBehaviour {
 		
 		if (GUILayout.Button("Reset")) {
             SfxScripts.PlaySfx("menu_click");
+			QualitySettings.SetQualityLevel(1, true);
 			this.selected = "Fast";
 		}
 		GUILayout.Space(50);

@@ -285,13 +285,22 @@ namespace UnityEngine
 	public static class QualitySettings
 	{
 		static readonly string[] s_names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		static int s_level = 1;
+		const string kPrefsKey = "UnityGraphicsQuality";	// a standalone player keeps the level in its prefs
+		static int s_level = -1;
 
 		public static string[] names { get { return (string[])s_names.Clone(); } }
-		public static int GetQualityLevel() { return s_level; }
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges) { s_level = Mathf.Clamp(index, 0, s_names.Length - 1); }
+		public static int GetQualityLevel()
+		{
+			if (s_level < 0) s_level = Mathf.Clamp(PlayerPrefs.GetInt(kPrefsKey, 1), 0, s_names.Length - 1);
+			return s_level;
+		}
+		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+		{
+			s_level = Mathf.Clamp(index, 0, s_names.Length - 1);
+			PlayerPrefs.SetInt(kPrefsKey, s_level);
+		}
 
-		internal static void reset() { s_level = 1; }
+		internal static void reset() { s_level = -1; }
 	}
 
 	public static class RenderSettings

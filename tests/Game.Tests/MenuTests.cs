@@ -89,6 +89,23 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void chosenQualityAndVolumeAreInForceAfterARestartAndResetGivesFast()
+	{
+		login();
+		run("click Settings", "click Graphics", "click Good", "click Done", "click Audio", "frames 1");
+		run("slide " + first("Slider").index + " 0.65", "click Done");
+		restart();
+		run("frames 3");
+		Assert.Equal("Good", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+		Assert.Equal(0.65f, (float)typeof(AudioController).GetField("globalVolume", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+		login();
+		run("click Settings", "click Graphics", "frames 1");
+		Assert.True(shows("Quality: Good"));
+		run("click Reset");
+		Assert.Equal("Fast", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+	}
+
+	[Fact]
 	public void advancedGraphicsInGameFreesTheCursor()
 	{
 		enterSoloWorld();

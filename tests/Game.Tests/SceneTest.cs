@@ -49,6 +49,8 @@ public abstract class SceneTest : IDisposable
 	/// <summary>Quits and starts the game again on the same GAME_DATA_DIR.</summary>
 	protected void restart()
 	{
+		PlayerLoop.SendMessageToAll("OnApplicationQuit");
+		PlayerPrefs.Save();
 		PlayerLoop.Reset();
 		startScene();
 	}
