@@ -101,12 +101,12 @@ public static class HostScene
 		joint.transform.parent = rig.transform;
 		GameObject mainCamera = new GameObject("Main Camera");
 		mainCamera.transform.parent = joint.transform;
-		add<Camera>(mainCamera);
+		Camera mainView = add<Camera>(mainCamera);
 		add<TDLMouseLook>(mainCamera);
 		add<TDLRadialBlur>(mainCamera);
 		GameObject weatherCamera = new GameObject("Camera Weather");
 		weatherCamera.transform.parent = mainCamera.transform;
-		add<Camera>(weatherCamera);
+		Camera weatherView = add<Camera>(weatherCamera);
 		add<FreeLookScript>(rig).FreeLookJoint = joint;
 		GameObject flashlight = new GameObject("Flashlight");
 		flashlight.transform.parent = mainCamera.transform;
@@ -131,7 +131,7 @@ public static class HostScene
 
 		// Services, in the order their Awake needs: LocalPlayerManager before SteamScript.
 		service<DebugConsole>("__Debug Console__");
-		service<LocalPlayerManager>("LocalPlayerManager");
+		service<LocalPlayerManager>("LocalPlayerManager", c => mainView.fieldOfView = weatherView.fieldOfView = c.normalFov);
 		service<SteamScript>("SteamScript");
 		service<SfxScripts>("SfxScripts");
 		service<TDLNetScript>("TDLNetScript");

@@ -57,6 +57,8 @@ public class FPArmsManager : MonoBehaviour
 	     
 	void Update()
 	{
+		if(ArmsCamera)
+			ArmsCamera.enabled = !InGameHud.hideFPArms;
 		if(rightHandWeaponAvatar != null && !WeaponExtraOrientation.equal(WeaponExtraOrientationPrev))
 		{
 			WeaponExtraOrientationPrev.setFrom(WeaponExtraOrientation);

@@ -409,9 +409,9 @@ public class TheDeadLinger : MonoBehaviour
         DateTime now = DateTime.Now;
 
         Directory.CreateDirectory(Application.persistentDataPath + "/ScreenShots");
-        // The name is built from the date and the short time with ':' replaced by '-', so two
-        // shots taken in the same minute share a name.
-        Application.CaptureScreenshot(Application.persistentDataPath + "/ScreenShots/TDL" + now.Year + "-" + now.Month.ToString("00") + "-" + now.Day.ToString("00") + "-" + now.ToShortTimeString().Replace(':', '-') + ".png");
+        // The name is built from the date and the time to the second with ':' replaced by '-', so
+        // shots a second or more apart keep their own files.
+        Application.CaptureScreenshot(Application.persistentDataPath + "/ScreenShots/TDL" + now.Year + "-" + now.Month.ToString("00") + "-" + now.Day.ToString("00") + "-" + now.ToLongTimeString().Replace(':', '-') + ".png");
         Debug.Log("Screen Printed.");
     }
 

@@ -1,5 +1,7 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -60,6 +62,30 @@ public class MenuTests : SceneTest
 		console("fov 100");
 		console("fov reset");
 		Assert.True(shows("fov 85  iron=60  scope=40"));
+	}
+
+	[Fact]
+	public void fparmsHidesTheFirstPersonArmsAndShowsThemAgain()
+	{
+		login();
+		run("key BackQuote");
+		console("fparms");
+		Assert.True(shows("FP arms False"));
+		run("frames 1");
+		Assert.False(FPArmsManager.Instance.ArmsCamera.enabled);
+		console("fparms");
+		run("frames 1");
+		Assert.True(FPArmsManager.Instance.ArmsCamera.enabled);
+	}
+
+	[Fact]
+	public void twoScreenshotsInOneMinuteKeepTheirOwnFiles()
+	{
+		login();
+		run("key Print");
+		Thread.Sleep(1100); // the name holds the clock's time
+		run("key Print");
+		Assert.Equal(2, Directory.GetFiles(Path.Combine(dataDir, "ScreenShots")).Length);
 	}
 
 	[Fact]

@@ -124,6 +124,14 @@ public class PlayerTests : SceneTest
 	}
 
 	[Fact]
+	public void theViewStartsAtTheNormalFieldOfView()
+	{
+		enterWorld();
+		Assert.Equal(LocalPlayerManager.p.normalFov, LocalPlayerManager.p.localCamera.fieldOfView);
+		Assert.Equal(LocalPlayerManager.p.normalFov, LocalPlayerManager.p.weatherCamera.fieldOfView);
+	}
+
+	[Fact]
 	public void bOpensTheBackpackScreenThatListsWhatIsWornHeldAndPacked()
 	{
 		enterWorld();
@@ -226,6 +234,23 @@ public class PlayerTests : SceneTest
 		Assert.Equal(eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_BACKPACK, medium.inSlot);
 		Assert.NotNull(control("Backpack 10x8 (Double)"));
 		Assert.True(shows("Small Backpack ["));
+	}
+
+	[Fact]
+	public void everyLandBiomeAndGroundPlaysItsOwnAmbientByDayAndByNight()
+	{
+		TDLPlayer p = new TDLPlayer("player", 1, new WorldPosition(), Quaternion.identity, "p");
+		string[] ids = File.ReadAllLines(Path.Combine(HostScene.dataFolder, "audio_ids.txt")).Select(l => l.Split(' ')[0]).ToArray();
+		int playing = ids.Count(AudioController.IsPlaying);
+		// Each land biome, ground and hour builds its own id, so each call starts one more clip. The
+		// sea biome and the enums' end markers have no part of the id and fall back to "ambient".
+		foreach (float hour in new float[] { 9, 21 })
+			for (eTerrainBiome b = eTerrainBiome.Biome_Grassland; b < eTerrainBiome.Biome_Sea; b++)
+				for (eVPointType t = eVPointType.VPT_TERRAIN_SEA; t < eVPointType.VPT_UNKNOWN; t++) {
+					UniStormWeatherSystem_C.Instance.timeOfDay = hour;
+					p.setAmbientSoundByBiomeAndTerrain(b, t);
+					Assert.True(ids.Count(AudioController.IsPlaying) == ++playing, "silent: " + b + " on " + t + " at " + hour);
+				}
 	}
 
 	[Fact]
