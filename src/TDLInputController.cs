@@ -387,6 +387,8 @@ public class TDLInputController : MonoBehaviour
                 }
 
                 SfxScripts.PlaySfx(tdlItem, "fire");
+                // Zombies hear the shot. addNoise takes metres; 50 m is the range in which they decide fastest.
+                p.addNoise(50);
 
                 if (LocalPlayerManager.p.cursorTarget != null)
                 {

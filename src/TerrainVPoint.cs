@@ -265,6 +265,7 @@ public class TerrainVPoint
 			if (p < 65) return eWorldRectUseFlags.WorldRectUseFlag_Swerts;
 			if (p < (m_biome == eTerrainBiome.Biome_City ? 92 : 80)) return eWorldRectUseFlags.WorldRectUseFlag_Office;
 			if (p < 88) return eWorldRectUseFlags.WorldRectUseFlag_ParkSmall;
+			if (m_biome == eTerrainBiome.Biome_City && p < 97) return eWorldRectUseFlags.WorldRectUseFlag_GroceryStore;
 		}
 		return eWorldRectUseFlags.WorldRectUseFlag_Empty;
 	}

@@ -156,6 +156,9 @@ public class ZombieGameObject : MonoBehaviour
 			return;
 		}
 
+		// The persona's update: the in-building probe, at its own cadence for zombies.
+		zombieWorldObject.Update();
+
 		// Beyond 210 m the zed is not moved at all.
 		if (nearestPlayerDistance < 210.0f)
 		{
@@ -514,7 +517,8 @@ public class ZombieGameObject : MonoBehaviour
 	{
 		get
 		{
-			return cc.detectCollisions;
+			// No controller before Start or after death: not active.
+			return cc != null && cc.detectCollisions;
 		}
 	}
 

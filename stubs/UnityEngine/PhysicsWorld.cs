@@ -128,7 +128,13 @@ namespace UnityEngine
 			return bounds.IntersectRay(ray, out distance) && distance >= 0f && distance <= maxDistance;
 		}
 
-		internal virtual bool overlapsSphere(Vector3 p, float r) { return bounds.SqrDistance(p) <= r * r; }
+		/// The sphere against the box as it is turned: the box's point nearest the centre, found in the collider's own space.
+		internal virtual bool overlapsSphere(Vector3 p, float r)
+		{
+			Bounds b = localBox();
+			Vector3 q = Vector3.Max(b.min, Vector3.Min(b.max, transform.InverseTransformPoint(p)));
+			return (transform.TransformPoint(q) - p).sqrMagnitude <= r * r;
+		}
 
 		internal override void attached() { Physics.s_colliders.Add(this); }
 	}

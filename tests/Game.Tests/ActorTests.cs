@@ -28,9 +28,9 @@ public class ActorTests : SceneTest
 	}
 
 	// A world object of the entity, once the world has made its avatar.
-	WorldObject spawn(string entityName, WorldPosition w)
+	WorldObject spawn(string entityName, WorldPosition w, float yaw = 0)
 	{
-		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), entityName, w, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), entityName, w, Quaternion.Euler(0, yaw, 0), eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
 		for (int i = 0; i < 300 && !o.avatar; i++)
 			run("frames 1");
 		return o;
@@ -91,7 +91,6 @@ public class ActorTests : SceneTest
 		// One zombie outside, one inside the building; both turned away from the player.
 		ZombieGameObject outside = spawnZombie((porch + Vector3.right * 4).setAltitude(0), Vector3.right);
 		ZombieGameObject inside = spawnZombie(WorldPosition.clientToWorld(inner.center - Vector3.right * 2).setAltitude(0), -Vector3.right);
-		inside.zombieWorldObject.currentBuildingUid = b.uid;
 		eZedPathMode outsidePath = eZedPathMode.eZedPathMode_None, insidePath = eZedPathMode.eZedPathMode_None;
 		foreach (ZombieGameObject z in new ZombieGameObject[] { outside, inside }) {
 			z.targetPlayerHearingGained(player);
@@ -106,6 +105,53 @@ public class ActorTests : SceneTest
 		}
 		Assert.Equal(eZedPathMode.eZedPathMode_StraightLine, outsidePath);
 		Assert.Equal(eZedPathMode.eZedPathMode_Waypoints, insidePath);
+	}
+
+	[Fact]
+	public void aPlayerBesideATurnedCabinIsInItsWaypointZoneOnly()
+	{
+		enterWorld();
+		Building cabin = (Building)spawn("building_cabin", (player.wp + player.avatar.transform.forward * 20).setAltitude(0), 43);
+		// 5.25 m out from the middle of its 8 x 8 m box, square to a wall: 1.25 m outside it, in the 9 x 9 m zone.
+		moveTo(WorldPosition.clientToWorld(cabin.avatar.transform.position + cabin.avatar.transform.forward * 5.25f).setAltitude(0));
+		run("wait 3");
+		Assert.Equal(cabin.uid, player.currentBuildingWaypointZoneUid);
+		Assert.Equal(0, player.currentBuildingUid);
+	}
+
+	[Fact]
+	public void aZombieThatCantSeeThePlayerHearsHisShotsAndChases()
+	{
+		enterWorld();
+		Vector3 back = -player.avatar.transform.forward;
+		ZombieGameObject zombie = spawnZombie((player.wp + back * 10).setAltitude(1), back); // its controller's middle 1 m up
+		PlayerInventoryItem pistol = putInBackpack("weapon_pistol", 0, 0);
+		pistol.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT;
+		pistol.ammo = new int[] { 30 };
+		// A shot ahead every 2 s, while the zombie behind looks away from the player.
+		for (int f = 0; f < 60 * 60 && zombie.targetPlayer == null; f++) {
+			Vector3 away = zombie.transform.position - player.avatar.transform.position;
+			zombie.transform.rotation = zombie.desiredFacing = Quaternion.LookRotation(new Vector3(away.x, 0, away.z));
+			run(f % 120 == 0 ? "key Mouse0" : "frames 1");
+		}
+		Assert.Same(player, zombie.targetPlayer);
+		Assert.False(zombie.canSeeTargetPlayer);
+		double dist = zombie.zombieWorldObject.wp.distTo(player.wp);
+		run("wait 3");
+		Assert.True(zombie.zombieWorldObject.wp.distTo(player.wp) < dist - 1, "the zombie came no nearer than " + dist + " m");
+	}
+
+	[Fact]
+	public void theStatsCountTheZombiesAfterOneDied()
+	{
+		enterWorld();
+		ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 10).setAltitude(0), Vector3.forward);
+		zombie.zombieWorldObject.takeDamage(1000, 0, eDamageType.eDamageType_Projectile, player);
+		debug_text_script.d_stats = false; // a static that an earlier test in this process may have turned on
+		if (!DebugConsole.IsOpen)
+			run("key BackQuote");
+		run("type " + indexOf("TextField", "DebugConsoleEntryField") + " d_stats", "key Return");
+		Assert.True(shows("Stats: World Objects"));
 	}
 
 	[Fact]
