@@ -381,19 +381,23 @@ namespace UnityEngine
 	}
 
 	/// Integrates velocity, forces, drag and gravity each fixed step unless kinematic; nothing collides.
+	/// A body at rest sleeps until a force is added or its velocity, angular velocity or gravity is set.
 	public class Rigidbody : Component
 	{
-		public Vector3 velocity;
-		public Vector3 angularVelocity;
+		Vector3 m_velocity;
+		Vector3 m_angularVelocity;
+		bool m_useGravity = true;
 		public float mass = 1f;
 		public float drag;
 		public float angularDrag = 0.05f;
-		public bool useGravity = true;
 		public bool isKinematic;
 		public bool detectCollisions = true;
 		Vector3 m_force;
 		bool m_sleeping;
 
+		public Vector3 velocity { get { return m_velocity; } set { m_velocity = value; m_sleeping = false; } }
+		public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; m_sleeping = false; } }
+		public bool useGravity { get { return m_useGravity; } set { m_useGravity = value; m_sleeping = false; } }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
@@ -413,16 +417,16 @@ namespace UnityEngine
 			Vector3 force = m_force;
 			m_force = Vector3.zero;
 			if (isKinematic || (m_sleeping && force == Vector3.zero)) return;
-			velocity += force / mass * dt;
-			if (useGravity) velocity += Physics.gravity * dt;
-			velocity *= Mathf.Clamp01(1f - drag * dt);
-			angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+			m_velocity += force / mass * dt;
+			if (m_useGravity) m_velocity += Physics.gravity * dt;
+			m_velocity *= Mathf.Clamp01(1f - drag * dt);
+			m_angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
 			Transform t = transform;
-			t.position += velocity * dt;
-			if (angularVelocity.sqrMagnitude > 0f)
-				t.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * t.rotation;
+			t.position += m_velocity * dt;
+			if (m_angularVelocity.sqrMagnitude > 0f)
+				t.rotation = Quaternion.AngleAxis(m_angularVelocity.magnitude * dt * Mathf.Rad2Deg, m_angularVelocity) * t.rotation;
 			restOnTerrain();
-			m_sleeping = velocity.magnitude < 0.14f && angularVelocity.magnitude < 0.14f;
+			m_sleeping = m_velocity.magnitude < 0.14f && m_angularVelocity.magnitude < 0.14f;
 		}
 
 		/// A body whose colliders reach below the terrain is put back on top of it and stops there.
@@ -444,8 +448,8 @@ namespace UnityEngine
 				float ground;
 				if (tc == null || !tc.groundUnder(box.center, out ground) || box.min.y >= ground) continue;
 				transform.position += Vector3.up * (ground - box.min.y);
-				velocity = Vector3.zero;
-				angularVelocity = Vector3.zero;
+				m_velocity = Vector3.zero;
+				m_angularVelocity = Vector3.zero;
 				return;
 			}
 		}

@@ -204,10 +204,13 @@ public class ActorTests : SceneTest
 		Vector3 look = LocalPlayerManager.p.localCamera.transform.forward;
 		Moveable plank = (Moveable)spawn("item_wood_board_1", player.wp + look * 2);
 		carry(plank);
+		run("frames 10");
+		float held = plank.avatar.transform.position.y;
 		player.endCarry(false);
 		run("frames 10");
 		Vector3 v = plank.avatar.rigidbody.velocity;
 		Assert.True(new Vector2(v.x, v.z).magnitude < 0.01f, "a dropped plank falls straight down, moving " + v);
+		Assert.True(plank.avatar.transform.position.y < held - 0.1f, "a dropped plank hangs at " + held);
 
 		carry(plank);
 		player.endCarry(true);
