@@ -115,7 +115,10 @@ public static class HostScene
 		GameObject spring = new GameObject("CarrySpring");
 		spring.transform.parent = mainCamera.transform;
 		add<Rigidbody>(spring).isKinematic = true;
-		add<SpringJoint>(spring);
+		// The joint as the carry script makes one when the scene has none.
+		SpringJoint carryJoint = add<SpringJoint>(spring);
+		carryJoint.spring = 200;
+		carryJoint.maxDistance = 0.04f;
 		add<TDLCarryObjectSpringScript>(spring);
 		GameObject arms = new GameObject("FPArms");
 		arms.transform.parent = mainCamera.transform;

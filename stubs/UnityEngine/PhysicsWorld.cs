@@ -1,7 +1,8 @@
 // Stands in for the Unity engine: physics over collider bounds. Colliders are axis-aligned boxes (a
 // terrain collider follows the terrain's heights); rays, sphere overlaps and sweeps test the enabled
-// colliders of active objects; rigidbodies integrate velocity and gravity; there is no collision response
-// except that a character controller stands on what is under it and a rigidbody rests on the terrain.
+// colliders of active objects; rigidbodies integrate velocity and gravity; spring joints pull their
+// connected body; there is no collision response except that a character controller stands on what
+// is under it and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
@@ -15,6 +16,7 @@ namespace UnityEngine
 
 		internal static readonly List<Collider> s_colliders = new List<Collider>();
 		internal static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
+		internal static readonly List<SpringJoint> s_springs = new List<SpringJoint>();
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance) { return Raycast(new Ray(origin, direction), out hitInfo, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers); }
@@ -53,6 +55,7 @@ namespace UnityEngine
 
 		internal static void step(float dt)
 		{
+			foreach (SpringJoint j in s_springs.ToArray()) j.pull();
 			foreach (Rigidbody b in s_bodies.ToArray()) b.step(dt);
 		}
 
@@ -60,12 +63,14 @@ namespace UnityEngine
 		{
 			s_colliders.RemoveAll(delegate (Collider c) { return c.m_destroyed; });
 			s_bodies.RemoveAll(delegate (Rigidbody b) { return b.m_destroyed; });
+			s_springs.RemoveAll(delegate (SpringJoint j) { return j.m_destroyed; });
 		}
 
 		internal static void reset()
 		{
 			s_colliders.Clear();
 			s_bodies.Clear();
+			s_springs.Clear();
 		}
 	}
 
@@ -509,5 +514,17 @@ namespace UnityEngine
 		public float damper = 0.2f;
 		public float minDistance;
 		public float maxDistance;
+
+		internal override void attached() { Physics.s_springs.Add(this); }
+
+		/// Each fixed step pulls the connected body toward the anchor: spring times the stretch past
+		/// maxDistance, less damper times the body's velocity.
+		internal void pull()
+		{
+			if (connectedBody == null || !m_gameObject.activeInHierarchy) return;
+			Vector3 d = transform.TransformPoint(anchor) - connectedBody.position;
+			float stretch = d.magnitude - maxDistance;
+			if (stretch > 0f) connectedBody.AddForce(d.normalized * (spring * stretch) - connectedBody.velocity * damper);
+		}
 	}
 }

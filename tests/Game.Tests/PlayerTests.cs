@@ -168,6 +168,36 @@ public class PlayerTests : SceneTest
 	}
 
 	[Fact]
+	public void aCarriedBoardFollowsTheViewTurnsWithXAndTheMouseAndFallsWhenDropped()
+	{
+		enterWorld();
+		player.godMode = true; // the walk may pass zombies
+		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
+		WorldObject plank = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_wood_board_1", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		for (int i = 0; i < 300 && !plank.avatar; i++)
+			run("frames 1");
+		run("wait 1");
+		pitchUp(-40);
+		run("hold C", "wait 1", "release C"); // held past half a second: carried, not taken
+		Transform board = plank.avatar.transform, spring = TDLCarryObjectSpringScript.Instance.transform;
+
+		run("hold W", "wait 2", "release W", "mouse 18 0", "wait 1");
+		Assert.True(player.isCarrying);
+		Assert.True((board.position - spring.position).magnitude < 0.2f, "the board lags at " + board.position + ", the spring at " + spring.position);
+
+		Quaternion before = board.rotation;
+		run("hold X", "mouse 4 0", "release X", "frames 1");
+		Assert.InRange(Quaternion.Angle(before, board.rotation), 10f, 30f);
+
+		float held = board.position.y;
+		run("key C", "wait 2");
+		Assert.False(player.isCarrying);
+		Bounds lying = plank.avatar.GetComponent<Collider>().bounds;
+		Assert.True(lying.center.y < held - 0.3f, "it hangs at " + lying.center.y);
+		Assert.Equal(Scenario.Singleton.altitudeAt(WorldPosition.clientToWorld(lying.center)), lying.min.y, 1);
+	}
+
+	[Fact]
 	public void theInventoryIsWrittenAndReadBackAfterARestartWithItsGridAndHandItem()
 	{
 		enterWorld();
