@@ -114,6 +114,7 @@ public static class HostScene
 		add<FlashlightScript>(flashlight);
 		GameObject spring = new GameObject("CarrySpring");
 		spring.transform.parent = mainCamera.transform;
+		spring.transform.localPosition = new Vector3(0, -0.5f, 1.2f); // a held object is seen ahead, low
 		add<Rigidbody>(spring).isKinematic = true;
 		// The joint as the carry script makes one when the scene has none.
 		SpringJoint carryJoint = add<SpringJoint>(spring);

@@ -201,6 +201,7 @@ public class ActorTests : SceneTest
 	public void carriedObjectsAreDroppedTossedAndPutInHand()
 	{
 		enterWorld();
+		run("wait 2"); // standing, not falling
 		Vector3 look = LocalPlayerManager.p.localCamera.transform.forward;
 		Moveable plank = (Moveable)spawn("item_wood_board_1", player.wp + look * 2);
 		carry(plank);

@@ -181,6 +181,7 @@ public class PlayerTests : SceneTest
 		run("hold C", "wait 1", "release C"); // held past half a second: carried, not taken
 		Transform board = plank.avatar.transform, spring = TDLCarryObjectSpringScript.Instance.transform;
 
+		pitchUp(40);
 		run("hold W", "wait 2", "release W", "mouse 18 0", "wait 1");
 		Assert.True(player.isCarrying);
 		Assert.True((board.position - spring.position).magnitude < 0.2f, "the board lags at " + board.position + ", the spring at " + spring.position);
@@ -195,6 +196,27 @@ public class PlayerTests : SceneTest
 		Bounds lying = plank.avatar.GetComponent<Collider>().bounds;
 		Assert.True(lying.center.y < held - 0.3f, "it hangs at " + lying.center.y);
 		Assert.Equal(Scenario.Singleton.altitudeAt(WorldPosition.clientToWorld(lying.center)), lying.min.y, 1);
+	}
+
+	[Fact]
+	public void aCarriedFencePostIsPlantedWithTheSledgehammerLookingDown()
+	{
+		enterWorld();
+		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = add("tool_sledgehammer", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT);
+		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
+		Moveable post = (Moveable)WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_fence_post", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		for (int i = 0; i < 300 && !post.avatar; i++)
+			run("frames 1");
+		run("wait 1");
+		pitchUp(-40);
+		run("hold C", "wait 1", "release C");
+		Assert.True(player.isCarrying);
+
+		pitchUp(-20);
+		run("wait 1", "key Mouse0");
+		Assert.True(post.isNailed);
+		Assert.False(player.isCarrying);
+		Assert.True(post.avatar.rigidbody.isKinematic);
 	}
 
 	[Fact]
