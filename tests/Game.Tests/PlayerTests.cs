@@ -220,6 +220,19 @@ public class PlayerTests : SceneTest
 	}
 
 	[Fact]
+	public void rOnAGunWithAnEmptyMagazineAndALoadedOneRacksTheBolt()
+	{
+		enterWorld();
+		PlayerInventoryItem pistol = add("weapon_pistol", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT);
+		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = pistol;
+		pistol.ammo = new int[] { 0, 8 };
+		pistol.currentMagazineIdx = 0;
+		run("key B", "key B", "key R");
+		Assert.Equal(TDLPlayer.ePlayerState.ePlayerState_Rackbolt, player.PState);
+		Assert.Equal(1, pistol.currentMagazineIdx);
+	}
+
+	[Fact]
 	public void theInventoryIsWrittenAndReadBackAfterARestartWithItsGridAndHandItem()
 	{
 		enterWorld();
