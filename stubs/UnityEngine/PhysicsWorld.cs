@@ -2,7 +2,7 @@
 // terrain collider follows the terrain's heights); rays, sphere overlaps and sweeps test the enabled
 // colliders of active objects; rigidbodies integrate velocity and gravity; spring joints pull their
 // connected body; there is no collision response except that a character controller stands on what
-// is under it and a rigidbody rests on the terrain.
+// is under it and is stopped by solid colliders at its sides, and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
@@ -92,6 +92,7 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		internal bool m_enabled = true;
+		public bool isTrigger;
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 
@@ -296,7 +297,8 @@ namespace UnityEngine
 	}
 
 	/// Move() moves the transform and stands the capsule on the ground under it; other colliders its
-	/// box touches are reported (CollisionFlags.Sides, OnControllerColliderHit) but do not stop it.
+	/// box touches are reported (CollisionFlags.Sides, OnControllerColliderHit). A solid collider it
+	/// newly meets at its sides undoes the move's horizontal part; triggers are passed through.
 	public class CharacterController : Collider
 	{
 		public Vector3 center;
@@ -329,7 +331,7 @@ namespace UnityEngine
 			RaycastHit ground = new RaycastHit();
 			bool onGround = false;
 			foreach (RaycastHit h in Physics.RaycastAll(new Ray(c, Vector3.down), half + skinWidth, Physics.DefaultRaycastLayers))
-				if (!isOwn(h.collider) && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
+				if (!isOwn(h.collider) && !h.collider.isTrigger && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
 			if (onGround)
 			{
 				float lift = ground.point.y - bottom;
@@ -339,15 +341,21 @@ namespace UnityEngine
 			}
 
 			box = bounds;
+			Bounds start = box;
+			start.center += before - t.position;
+			bool blocked = false;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
-				if (!other.live || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
+				if (!other.live || other.isTrigger || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
 				Bounds ob = other.bounds;
 				if (!box.Intersects(ob)) continue;
-				flags |= ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
+				CollisionFlags side = ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
+				flags |= side;
+				blocked |= side == CollisionFlags.Sides && !start.Intersects(ob);
 				Vector3 p = new Vector3(Mathf.Clamp(box.center.x, ob.min.x, ob.max.x), Mathf.Clamp(box.center.y, ob.min.y, ob.max.y), Mathf.Clamp(box.center.z, ob.min.z, ob.max.z));
 				hits.Add(makeHit(other, p, dir));
 			}
+			if (blocked) t.position = new Vector3(before.x, t.position.y, before.z);
 
 			float dt = Time.deltaTime;
 			m_velocity = dt > 0f ? (t.position - before) / dt : Vector3.zero;

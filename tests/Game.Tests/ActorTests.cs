@@ -109,6 +109,33 @@ public class ActorTests : SceneTest
 	}
 
 	[Fact]
+	public void aZombieThatMeetsAClosedDoorBashesIt()
+	{
+		enterWorld();
+		Building b = WorldObject.all.Values.OfType<Building>().OrderBy(o => o.wp.distTo(player.wp)).First();
+		// Beside the building's front, level with its door and clear of its zones.
+		moveTo(new WorldPosition(b.wp, b.rot, 8, 0, 6, true).setAltitude(1));
+		for (int i = 0; i < 600 && !b.avatar; i++)
+			run("frames 1");
+		run("wait 1");
+		Transform building = b.avatar.transform;
+		DoorCollisionHandler door = building.Find("doorway/door").GetComponent<DoorCollisionHandler>();
+
+		// On the other side of the door, walking straight at the player.
+		ZombieGameObject zombie = spawnZombie(new WorldPosition(b.wp, b.rot, -8, 0, 6, true).setAltitude(1), building.right);
+		zombie.targetPlayerHearingGained(player);
+		zombie.forcePathModeRecalc();
+		bool bashed = false;
+		for (int i = 0; i < 60 * 40 && door.hitPoints == 100; i++) {
+			run("frames 1");
+			bashed |= zombie.aiState == eAIState.Ais_AttackingDoorOrWindow;
+		}
+		Assert.True(bashed);
+		Assert.True(door.hitPoints < 100);
+		Assert.True(building.InverseTransformPoint(zombie.transform.position).x < 0, "the zombie went through the door");
+	}
+
+	[Fact]
 	public void zombieSendsItsStateHalfASecondAfterEachDecision()
 	{
 		enterWorld();
