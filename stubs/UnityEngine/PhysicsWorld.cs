@@ -1,7 +1,8 @@
 // Stands in for the Unity engine: physics over collider bounds. Colliders are axis-aligned boxes (a
 // terrain collider follows the terrain's heights); rays, sphere overlaps and sweeps test the enabled
-// colliders of active objects; rigidbodies integrate velocity and gravity; there is no collision response
-// except that a character controller stands on what is under it and a rigidbody rests on the terrain.
+// colliders of active objects; rigidbodies integrate velocity and gravity; spring joints pull their
+// connected body; there is no collision response except that a character controller stands on what
+// is under it and is stopped by solid colliders at its sides, and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
@@ -15,6 +16,7 @@ namespace UnityEngine
 
 		internal static readonly List<Collider> s_colliders = new List<Collider>();
 		internal static readonly List<Rigidbody> s_bodies = new List<Rigidbody>();
+		internal static readonly List<SpringJoint> s_springs = new List<SpringJoint>();
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance) { return Raycast(new Ray(origin, direction), out hitInfo, distance, DefaultRaycastLayers); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance) { return Raycast(ray, out hitInfo, distance, DefaultRaycastLayers); }
@@ -53,6 +55,7 @@ namespace UnityEngine
 
 		internal static void step(float dt)
 		{
+			foreach (SpringJoint j in s_springs.ToArray()) j.pull();
 			foreach (Rigidbody b in s_bodies.ToArray()) b.step(dt);
 		}
 
@@ -60,12 +63,14 @@ namespace UnityEngine
 		{
 			s_colliders.RemoveAll(delegate (Collider c) { return c.m_destroyed; });
 			s_bodies.RemoveAll(delegate (Rigidbody b) { return b.m_destroyed; });
+			s_springs.RemoveAll(delegate (SpringJoint j) { return j.m_destroyed; });
 		}
 
 		internal static void reset()
 		{
 			s_colliders.Clear();
 			s_bodies.Clear();
+			s_springs.Clear();
 		}
 	}
 
@@ -87,6 +92,7 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		internal bool m_enabled = true;
+		public bool isTrigger;
 
 		public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 
@@ -297,7 +303,8 @@ namespace UnityEngine
 	}
 
 	/// Move() moves the transform and stands the capsule on the ground under it; other colliders its
-	/// box touches are reported (CollisionFlags.Sides, OnControllerColliderHit) but do not stop it.
+	/// box touches are reported (CollisionFlags.Sides, OnControllerColliderHit). A solid collider it
+	/// newly meets at its sides undoes the move's horizontal part; triggers are passed through.
 	public class CharacterController : Collider
 	{
 		public Vector3 center;
@@ -330,7 +337,7 @@ namespace UnityEngine
 			RaycastHit ground = new RaycastHit();
 			bool onGround = false;
 			foreach (RaycastHit h in Physics.RaycastAll(new Ray(c, Vector3.down), half + skinWidth, Physics.DefaultRaycastLayers))
-				if (!isOwn(h.collider) && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
+				if (!isOwn(h.collider) && !h.collider.isTrigger && (!onGround || h.distance < ground.distance)) { ground = h; onGround = true; }
 			if (onGround)
 			{
 				float lift = ground.point.y - bottom;
@@ -340,15 +347,21 @@ namespace UnityEngine
 			}
 
 			box = bounds;
+			Bounds start = box;
+			start.center += before - t.position;
+			bool blocked = false;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
-				if (!other.live || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
+				if (!other.live || other.isTrigger || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
 				Bounds ob = other.bounds;
 				if (!box.Intersects(ob)) continue;
-				flags |= ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
+				CollisionFlags side = ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
+				flags |= side;
+				blocked |= side == CollisionFlags.Sides && !start.Intersects(ob);
 				Vector3 p = new Vector3(Mathf.Clamp(box.center.x, ob.min.x, ob.max.x), Mathf.Clamp(box.center.y, ob.min.y, ob.max.y), Mathf.Clamp(box.center.z, ob.min.z, ob.max.z));
 				hits.Add(makeHit(other, p, dir));
 			}
+			if (blocked) t.position = new Vector3(before.x, t.position.y, before.z);
 
 			float dt = Time.deltaTime;
 			m_velocity = dt > 0f ? (t.position - before) / dt : Vector3.zero;
@@ -387,19 +400,23 @@ namespace UnityEngine
 	}
 
 	/// Integrates velocity, forces, drag and gravity each fixed step unless kinematic; nothing collides.
+	/// A body at rest sleeps until a force is added or its velocity, angular velocity or gravity is set.
 	public class Rigidbody : Component
 	{
-		public Vector3 velocity;
-		public Vector3 angularVelocity;
+		Vector3 m_velocity;
+		Vector3 m_angularVelocity;
+		bool m_useGravity = true;
 		public float mass = 1f;
 		public float drag;
 		public float angularDrag = 0.05f;
-		public bool useGravity = true;
 		public bool isKinematic;
 		public bool detectCollisions = true;
 		Vector3 m_force;
 		bool m_sleeping;
 
+		public Vector3 velocity { get { return m_velocity; } set { m_velocity = value; m_sleeping = false; } }
+		public Vector3 angularVelocity { get { return m_angularVelocity; } set { m_angularVelocity = value; m_sleeping = false; } }
+		public bool useGravity { get { return m_useGravity; } set { m_useGravity = value; m_sleeping = false; } }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
 
@@ -419,16 +436,16 @@ namespace UnityEngine
 			Vector3 force = m_force;
 			m_force = Vector3.zero;
 			if (isKinematic || (m_sleeping && force == Vector3.zero)) return;
-			velocity += force / mass * dt;
-			if (useGravity) velocity += Physics.gravity * dt;
-			velocity *= Mathf.Clamp01(1f - drag * dt);
-			angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+			m_velocity += force / mass * dt;
+			if (m_useGravity) m_velocity += Physics.gravity * dt;
+			m_velocity *= Mathf.Clamp01(1f - drag * dt);
+			m_angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
 			Transform t = transform;
-			t.position += velocity * dt;
-			if (angularVelocity.sqrMagnitude > 0f)
-				t.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * t.rotation;
+			t.position += m_velocity * dt;
+			if (m_angularVelocity.sqrMagnitude > 0f)
+				t.rotation = Quaternion.AngleAxis(m_angularVelocity.magnitude * dt * Mathf.Rad2Deg, m_angularVelocity) * t.rotation;
 			restOnTerrain();
-			m_sleeping = velocity.magnitude < 0.14f && angularVelocity.magnitude < 0.14f;
+			m_sleeping = m_velocity.magnitude < 0.14f && m_angularVelocity.magnitude < 0.14f;
 		}
 
 		/// A body whose colliders reach below the terrain is put back on top of it and stops there.
@@ -450,8 +467,8 @@ namespace UnityEngine
 				float ground;
 				if (tc == null || !tc.groundUnder(box.center, out ground) || box.min.y >= ground) continue;
 				transform.position += Vector3.up * (ground - box.min.y);
-				velocity = Vector3.zero;
-				angularVelocity = Vector3.zero;
+				m_velocity = Vector3.zero;
+				m_angularVelocity = Vector3.zero;
 				return;
 			}
 		}
@@ -511,5 +528,17 @@ namespace UnityEngine
 		public float damper = 0.2f;
 		public float minDistance;
 		public float maxDistance;
+
+		internal override void attached() { Physics.s_springs.Add(this); }
+
+		/// Each fixed step pulls the connected body toward the anchor: spring times the stretch past
+		/// maxDistance, less damper times the body's velocity.
+		internal void pull()
+		{
+			if (connectedBody == null || !m_gameObject.activeInHierarchy) return;
+			Vector3 d = transform.TransformPoint(anchor) - connectedBody.position;
+			float stretch = d.magnitude - maxDistance;
+			if (stretch > 0f) connectedBody.AddForce(d.normalized * (spring * stretch) - connectedBody.velocity * damper);
+		}
 	}
 }

@@ -155,6 +155,33 @@ public class ActorTests : SceneTest
 	}
 
 	[Fact]
+	public void aZombieThatMeetsAClosedDoorBashesIt()
+	{
+		enterWorld();
+		Building b = WorldObject.all.Values.OfType<Building>().OrderBy(o => o.wp.distTo(player.wp)).First();
+		// Beside the building's front, level with its door and clear of its zones.
+		moveTo(new WorldPosition(b.wp, b.rot, 8, 0, 6, true).setAltitude(1));
+		for (int i = 0; i < 600 && !b.avatar; i++)
+			run("frames 1");
+		run("wait 1");
+		Transform building = b.avatar.transform;
+		DoorCollisionHandler door = building.Find("doorway/door").GetComponent<DoorCollisionHandler>();
+
+		// On the other side of the door, walking straight at the player.
+		ZombieGameObject zombie = spawnZombie(new WorldPosition(b.wp, b.rot, -8, 0, 6, true).setAltitude(1), building.right);
+		zombie.targetPlayerHearingGained(player);
+		zombie.forcePathModeRecalc();
+		bool bashed = false;
+		for (int i = 0; i < 60 * 40 && door.hitPoints == 100; i++) {
+			run("frames 1");
+			bashed |= zombie.aiState == eAIState.Ais_AttackingDoorOrWindow;
+		}
+		Assert.True(bashed);
+		Assert.True(door.hitPoints < 100);
+		Assert.True(building.InverseTransformPoint(zombie.transform.position).x < 0, "the zombie went through the door");
+	}
+
+	[Fact]
 	public void zombieSendsItsStateHalfASecondAfterEachDecision()
 	{
 		enterWorld();
@@ -252,13 +279,17 @@ public class ActorTests : SceneTest
 	public void carriedObjectsAreDroppedTossedAndPutInHand()
 	{
 		enterWorld();
+		run("wait 2"); // standing, not falling
 		Vector3 look = LocalPlayerManager.p.localCamera.transform.forward;
 		Moveable plank = (Moveable)spawn("item_wood_board_1", player.wp + look * 2);
 		carry(plank);
+		run("frames 10");
+		float held = plank.avatar.transform.position.y;
 		player.endCarry(false);
 		run("frames 10");
 		Vector3 v = plank.avatar.rigidbody.velocity;
 		Assert.True(new Vector2(v.x, v.z).magnitude < 0.01f, "a dropped plank falls straight down, moving " + v);
+		Assert.True(plank.avatar.transform.position.y < held - 0.1f, "a dropped plank hangs at " + held);
 
 		carry(plank);
 		player.endCarry(true);
