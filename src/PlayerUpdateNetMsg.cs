@@ -1,9 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// A player's position, rotation, velocity and movement styles, from its owner (a client sends to
-/// the server, the server to the others). The receiver feeds the player's updateFromNet; the server
-/// relays to the other clients.
+/// A player's position, rotation, velocity, movement styles and state, from its owner (a client
+/// sends to the server, the server to the others). The receiver feeds the player's updateFromNet;
+/// the server relays to the other clients.
 /// </summary>
 public class PlayerUpdateNetMsg : NetMsg
 {
@@ -16,6 +16,7 @@ public class PlayerUpdateNetMsg : NetMsg
 	Vector3 velocity;
 	eMovementStyle lower;
 	eMovementStyle upper;
+	TDLPlayer.ePlayerState state;
 
 	public PlayerUpdateNetMsg() : base(eNetMsgId.eNetMsgId_PlayerUpdateNetMsg, true, true)
 	{
@@ -29,6 +30,7 @@ public class PlayerUpdateNetMsg : NetMsg
 		velocity = p.getVelocity();
 		lower = p.lowerMovementStyle;
 		upper = p.upperMovementStyle;
+		state = p.PState;
 	}
 
 	public override void prepPacket()
@@ -41,6 +43,7 @@ public class PlayerUpdateNetMsg : NetMsg
 		writeVector3(velocity);
 		writeByte((byte)lower);
 		writeByte((byte)upper);
+		writeByte((byte)state);
 	}
 
 	public override void takePacket()
@@ -52,6 +55,7 @@ public class PlayerUpdateNetMsg : NetMsg
 		velocity = readVector3();
 		lower = (eMovementStyle)readByte();
 		upper = (eMovementStyle)readByte();
+		state = (TDLPlayer.ePlayerState)readByte();
 
 		TDLPlayer p = WorldObject.findWorldObjectByUid(uid) as TDLPlayer;
 		// A client that does not know the player yet makes it, as ZombieUpdateNetMsg does for
@@ -67,6 +71,7 @@ public class PlayerUpdateNetMsg : NetMsg
 		{
 			p.lowerMovementStyle = lower;
 			p.upperMovementStyle = upper;
+			p.setState(state);	// only the owner runs its state; zombies ask it (attackable)
 			p.updateFromNet(ref wp, ref q, ref velocity, info);
 		}
 

@@ -99,7 +99,21 @@ public class TDLNetScript : MonoBehaviour
     public void DisconnectFromServer()
     {
         DebugConsole.Log("Disconnecting from server...");
-        Network.Disconnect();
+        if (Network.peerType == NetworkPeerType.Disconnected)
+            leaveWorld();   // solo: no connection to end
+        else
+            Network.Disconnect();
+    }
+
+    // Back to the main menu. The old world's objects go as when another solo world is made, so the
+    // next world does not find them under its uids.
+    void leaveWorld()
+    {
+        TheDeadLinger.tdl.isInGame = false;
+        MainMenu.activateGUI();
+        Scenario.Singleton.endWorld();
+        Scenario.Singleton.Destroy();
+        new Scenario();
     }
 
     /* Events */
@@ -118,18 +132,12 @@ public class TDLNetScript : MonoBehaviour
         else if (info == NetworkDisconnection.LostConnection)
         {
             PopupDialog.showMessageOk("Lost connection to the server");
-
-            TheDeadLinger.tdl.isInGame = false;
-            MainMenu.activateGUI();
-            Scenario.Singleton.endWorld();
+            leaveWorld();
         }
         else
         {
             PopupDialog.showMessageOk("Disconnected from the server");
-
-            TheDeadLinger.tdl.isInGame = false;
-            MainMenu.activateGUI();
-            Scenario.Singleton.endWorld();
+            leaveWorld();
         }
     }
 

@@ -1,7 +1,8 @@
 // Stands in for the Unity engine (legacy networking): UnityEngine.Network, over TCP between game
-// processes on this machine. Whatever address the game names, the server listens on and clients
-// connect to 127.0.0.1. The server is player 0; clients get 1, 2, ... in a handshake. Socket work
-// runs on reader threads; everything that touches the game happens in Pump (start of each frame).
+// processes on this machine. The server listens on 127.0.0.1; a client dials the address the game
+// names (by MasterServer guid: 127.0.0.1). The server is player 0; clients get 1, 2, ... in a
+// handshake. Socket work runs on reader threads; everything that touches the game happens in Pump
+// (start of each frame).
 // A client reaches only the server: RPCMode.Others from a client goes to the server.
 using System;
 using System.Collections.Concurrent;
@@ -93,7 +94,11 @@ namespace UnityEngine
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			if (string.IsNullOrEmpty(IP))
 				return NetworkConnectionError.EmptyConnectTarget;
-			startConnect(remotePort);
+			IPAddress address;
+			if (IPAddress.TryParse(IP, out address))
+				startConnect(address, remotePort);
+			else
+				failConnect(NetworkConnectionError.ConnectionFailed);
 			return NetworkConnectionError.NoError;
 		}
 
@@ -104,30 +109,34 @@ namespace UnityEngine
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			int port = MasterServer.findPort(GUID);
 			if (port >= 0)
-			{
-				startConnect(port);
-				return NetworkConnectionError.NoError;
-			}
+				startConnect(IPAddress.Loopback, port);
+			else
+				failConnect(NetworkConnectionError.NATTargetNotConnected);
+			return NetworkConnectionError.NoError;
+		}
+
+		// The attempt ends in OnFailedToConnect in the next frame.
+		static void failConnect(NetworkConnectionError err)
+		{
 			s_PeerType = NetworkPeerType.Connecting;
 			inbox.Enqueue(() =>
 			{
 				s_PeerType = NetworkPeerType.Disconnected;
-				PlayerLoop.SendMessageToAll("OnFailedToConnect", NetworkConnectionError.NATTargetNotConnected);
+				PlayerLoop.SendMessageToAll("OnFailedToConnect", err);
 			});
-			return NetworkConnectionError.NoError;
 		}
 
-		static void startConnect(int port)
+		static void startConnect(IPAddress address, int port)
 		{
 			s_PeerType = NetworkPeerType.Connecting;
 			string myGuid = newGuid();
-			NetworkConnection c = new NetworkConnection(new TcpClient(AddressFamily.InterNetwork));
+			NetworkConnection c = new NetworkConnection(new TcpClient(address.AddressFamily));
 			conns.Add(c);
 			Thread t = new Thread(() =>
 			{
 				try
 				{
-					c.client.Connect(IPAddress.Loopback, port);
+					c.client.Connect(address, port);
 					c.noteEndPoints();
 				}
 				catch (Exception e) when (e is SocketException || e is ObjectDisposedException)

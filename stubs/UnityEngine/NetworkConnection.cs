@@ -80,10 +80,12 @@ namespace UnityEngine
 			closed = true;
 			lock (writeLock)
 			{
+				// The reader thread may have closed the socket already (the peer left first).
+				Socket s = client.Client;
 				try
 				{
-					if (graceful)
-						client.Client.Shutdown(SocketShutdown.Send);
+					if (graceful && s != null)
+						s.Shutdown(SocketShutdown.Send);
 					else
 						client.Close();
 				}

@@ -124,6 +124,17 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void disconnectInSoloLeavesTheWorldForTheMainMenu()
+	{
+		enterSoloWorld();
+		WorldObject old = WorldObject.all.Values.First(o => !o.isPlayer);
+		run("key Escape", "click Disconnect", "frames 1");
+		Assert.NotNull(control("Solo Mode"));
+		Assert.False(TheDeadLinger.tdl.isInGame);
+		Assert.Null(WorldObject.findWorldObjectByUid(old.uid));
+	}
+
+	[Fact]
 	public void disconnectStopsTheServerInsteadOfQuitting()
 	{
 		login();

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -10,7 +12,7 @@ using Xunit;
 /// <summary>
 /// The network messages: each is prepped as the sender does, and the first idx bytes of xmitData go
 /// to NetMsg.routeTakePacket as the receiver gets them, with a NetworkMessageInfo naming the sender.
-/// The last test joins a world hosted by a second game process.
+/// The last two tests join worlds hosted by a second game process.
 /// </summary>
 public class NetMsgTests : SceneTest
 {
@@ -135,6 +137,7 @@ public class NetMsgTests : SceneTest
 		WorldPosition a = player.wp + new Vector3(20, 0, 0);
 		WorldPosition b = player.wp + new Vector3(20, 0, 40);
 		TDLPlayer sent = new TDLPlayer("player", 4711, a, Quaternion.identity, "bob");
+		sent.setState(TDLPlayer.ePlayerState.ePlayerState_Controlled);
 		PlayerUpdateNetMsg first = new PlayerUpdateNetMsg(sent);
 		sent.wp = b;
 		PlayerUpdateNetMsg second = new PlayerUpdateNetMsg(sent);
@@ -148,6 +151,7 @@ public class NetMsgTests : SceneTest
 		Assert.False(p.isLocalPlayer);
 		Assert.True(p.netPlayer == bob);
 		Assert.Equal(a.x, p.wp.x, 3);
+		Assert.True(p.attackable);	// its state came too, so zombies here may attack it
 
 		deliver(second, bob);
 		for (int i = 0; i < 60 && p.wp.distTo(b) > 1; i++)
@@ -334,6 +338,19 @@ public class NetMsgTests : SceneTest
 			return int.Parse(l.Substring(1, l.IndexOf(' ') - 1));
 		}
 
+		// Pause menu > Disconnect, pressing Escape until the game opens the menu.
+		public void disconnect()
+		{
+			for (int i = 0; i < 60; i++) {
+				int from = output().Length;
+				run("screen");
+				if (output().Skip(from).Any(l => l.Contains("Button \"Disconnect\"")))
+					break;
+				run("key Escape");
+			}
+			run("click Disconnect");
+		}
+
 		public void Dispose()
 		{
 			if (!proc.HasExited)
@@ -343,42 +360,69 @@ public class NetMsgTests : SceneTest
 		}
 	}
 
-	[Fact]
-	public void aSecondProcessHostsAWorldAndThisOneJoinsItByDirectConnect()
+	DateTime giveUp = DateTime.Now.AddSeconds(180);
+
+	HostProcess startHost()
 	{
 		string hostData = Path.Combine(dataDir, "host");
 		Directory.CreateDirectory(hostData);
-		string worldName = "net" + Guid.NewGuid().ToString("N").Substring(0, 8);
-		DateTime giveUp = DateTime.Now.AddSeconds(90);
-		using (HostProcess host = new HostProcess(hostData, Directory.GetCurrentDirectory())) {
-			// The host: Multiplayer -> Host Game -> a new world, listed once its server is up.
-			host.run("frames 3", "click Login", "frames 2", "click Multiplayer", "click Host Game", "frames 2");
-			int from = host.output().Length;
-			host.run("screen");
-			int[] fields = host.output().Skip(from).Where(l => l.Contains(" TextField ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(' ') - 1))).ToArray();
-			host.run("type " + fields[0] + " " + worldName, "type " + fields[1] + " seed1", "click Create");
-			bool listed = false;
-			for (int i = 0; i < 100 && !listed && DateTime.Now < giveUp; i++) {
-				host.run("frames 3");
-				MasterServer.RequestHostList(TDLNetScript.UnityGameType);
-				listed = MasterServer.PollHostList().Any(h => h.gameName == worldName);
-			}
-			Assert.True(listed, "the host did not start its server:\n" + string.Join("\n", host.output().Where(l => !l.StartsWith("commands:"))));
+		HostProcess host = new HostProcess(hostData, Directory.GetCurrentDirectory());
+		host.run("frames 3", "click Login", "frames 2");
+		return host;
+	}
 
-			// This scene: Multiplayer -> Direct Connect -> 127.0.0.1; both sides run frames in turn.
+	// The host: Multiplayer -> Host Game -> a new world, listed once its server is up; its name.
+	string hostWorld(HostProcess host, string seed)
+	{
+		string worldName = "net" + Guid.NewGuid().ToString("N").Substring(0, 8);
+		host.run("click Multiplayer", "click Host Game", "frames 2");
+		int from = host.output().Length;
+		host.run("screen");
+		int[] fields = host.output().Skip(from).Where(l => l.Contains(" TextField ")).Select(l => int.Parse(l.Substring(1, l.IndexOf(' ') - 1))).ToArray();
+		host.run("type " + fields[0] + " " + worldName, "type " + fields[1] + " " + seed, "click Create");
+		bool listed = false;
+		for (int i = 0; i < 100 && !listed && DateTime.Now < giveUp; i++) {
+			host.run("frames 3");
+			MasterServer.RequestHostList(TDLNetScript.UnityGameType);
+			listed = MasterServer.PollHostList().Any(h => h.gameName == worldName);
+		}
+		Assert.True(listed, "the host did not start its server:\n" + string.Join("\n", host.output().Where(l => !l.StartsWith("commands:"))));
+		return worldName;
+	}
+
+	// This scene, from the Multiplayer menu: Server List -> that world -> Join; both sides run
+	// frames in turn until this scene's player stands in the host's world.
+	void join(HostProcess host, string worldName)
+	{
+		run("click Server List", "frames 1", "click " + worldName, "click Join");
+		for (int i = 0; i < 60 * 20 && (!Network.isClient || player == null || LoadingScreen.visible) && DateTime.Now < giveUp; i++) {
+			host.run("frames 2");
+			run("frames 1");
+		}
+		Assert.True(Network.isClient);
+		Assert.NotNull(player);
+		Assert.False(LoadingScreen.visible);
+	}
+
+	[Fact]
+	public void aSecondProcessHostsAWorldAndThisOneJoinsIt()
+	{
+		using (HostProcess host = startHost()) {
+			string world = hostWorld(host, "seed1");
 			login();
+			// Direct Connect to an address that does not parse fails, though a server runs here.
 			run("click Multiplayer", "click Direct Connect", "frames 1");
-			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " 127.0.0.1", "click Ok");
-			for (int i = 0; i < 60 * 20 && (player == null || LoadingScreen.visible) && DateTime.Now < giveUp; i++) {
-				host.run("frames 2");
-				run("frames 1");
-			}
-			Assert.True(Network.isClient);
-			Assert.NotNull(player);
-			Assert.False(LoadingScreen.visible);
+			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " 300.1.1.1", "click Ok", "frames 2");
+			Assert.True(shows("Failed to connect"));
+			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+
+			run("click Ok");
+			join(host, world);
 			ScenarioBlock under = Scenario.Singleton.findScenarioBlock(player.wp);
 			Assert.NotNull(under);
 			Assert.True(under.isBlockStateGreaterThanOrEqualTo(eScenarioBlockState.SBST_TerrainVaild));
+			// This side builds its blocks from the host's seed.
+			Assert.Equal("seed1", Scenario.Singleton.seedString);
 
 			// A chat line typed on the host shows here.
 			host.run("key T");
@@ -386,6 +430,39 @@ public class NetMsgTests : SceneTest
 			for (int i = 0; i < 30 && !shows("hostess: hello from the host"); i++)
 				run("frames 1");
 			Assert.True(shows("hostess: hello from the host"));
+		}
+	}
+
+	[Fact]
+	public void leavingAServerDropsItsWorldAndAnotherServerIsJoined()
+	{
+		using (HostProcess host = startHost()) {
+			string world = hostWorld(host, "seed1");
+			login();
+			run("click Multiplayer");
+			join(host, world);
+			WorldObject old = WorldObject.all.Values.First(o => !o.isPlayer);
+
+			// The host stops its server. Its Bye closes this side's socket on the reader thread, and
+			// this side's pause menu Disconnect comes before a frame hears of it.
+			host.disconnect();
+			TcpClient socket = ((NetworkConnection)((System.Collections.IList)typeof(Network).GetField("conns", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0]).client;
+			for (int i = 0; i < 100 && socket.Client != null; i++)
+				Thread.Sleep(100);
+			TDLNetScript.tdlNetScript.DisconnectFromServer();
+			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
+			run("frames 1");
+			Assert.True(shows("Disconnected from the server"));
+			Assert.True(MainMenu.visible);
+			Assert.Null(WorldObject.findWorldObjectByUid(old.uid));
+
+			// The host leaves its world for the main menu and hosts another one; this side joins it.
+			host.run("click Ok");
+			host.disconnect();
+			world = hostWorld(host, "seed2");
+			run("click Ok", "click Multiplayer");
+			join(host, world);
+			Assert.Equal("seed2", Scenario.Singleton.seedString);
 		}
 	}
 }
