@@ -38,6 +38,8 @@ public abstract class SceneTest : IDisposable
 	/// </summary>
 	static void startScene()
 	{
+		// The game seeds its shared generator from the clock; a fixed seed makes each run repeat.
+		RandomGenerator.Singleton.setSeed(1);
 		foreach (Type t in typeof(TheDeadLinger).Assembly.GetTypes()) {
 			FieldInfo f = t.GetField("visible", BindingFlags.Public | BindingFlags.Static);
 			if (f != null && f.FieldType == typeof(bool))
