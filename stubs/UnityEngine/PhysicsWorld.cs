@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: physics over collider bounds. Colliders are axis-aligned boxes (a
-// terrain collider follows the terrain's heights); rays, sphere overlaps and sweeps test the enabled
-// colliders of active objects; rigidbodies integrate velocity and gravity; spring joints pull their
-// connected body; there is no collision response except that a character controller stands on what
-// is under it and is stopped by solid colliders at its sides, and a rigidbody rests on the terrain.
+// terrain collider follows the terrain's heights); rays, sphere overlaps (against the box as it is
+// turned) and sweeps test the enabled colliders of active objects; rigidbodies integrate velocity and
+// gravity; spring joints pull their connected body; there is no collision response except that a
+// character controller stands on what is under it and is stopped by solid colliders at its sides,
+// and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
