@@ -178,11 +178,14 @@ public class TDLPlayer : Persona
 	}
 	
 	/// <summary>
-	/// The finalizer also drops the player from the world table, keyed by uid.
+	/// The finalizer also drops the player from the world table, keyed by uid, unless a newer player
+	/// now stands under that uid.
 	/// </summary>
 	~TDLPlayer()
 	{
-		TheDeadLinger.tdl.players.Remove(uid);
+		TDLPlayer p;
+		if (TheDeadLinger.tdl.players.TryGetValue(uid, out p) && p == this)
+			TheDeadLinger.tdl.players.Remove(uid);
 	}
 
 	

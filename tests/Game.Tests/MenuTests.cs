@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -175,6 +176,13 @@ public class MenuTests : SceneTest
 		Assert.NotNull(control("Solo Mode"));
 		Assert.False(TheDeadLinger.tdl.isInGame);
 		Assert.Null(WorldObject.findWorldObjectByUid(old.uid));
+
+		// In a second world, the player left behind is collected without dropping the new one.
+		enterSoloWorld("second", "seed2");
+		GC.Collect();
+		GC.WaitForPendingFinalizers();
+		TDLPlayer player = LocalPlayerManager.p.tdlPlayer;
+		Assert.Same(player, TheDeadLinger.tdl.players[player.uid]);
 	}
 
 	[Fact]
