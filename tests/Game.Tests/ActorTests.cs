@@ -147,7 +147,6 @@ public class ActorTests : SceneTest
 		enterWorld();
 		ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 10).setAltitude(0), Vector3.forward);
 		zombie.zombieWorldObject.takeDamage(1000, 0, eDamageType.eDamageType_Projectile, player);
-		debug_text_script.d_stats = false; // a static that an earlier test in this process may have turned on
 		if (!DebugConsole.IsOpen)
 			run("key BackQuote");
 		run("type " + indexOf("TextField", "DebugConsoleEntryField") + " d_stats", "key Return");

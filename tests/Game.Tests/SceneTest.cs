@@ -33,8 +33,8 @@ public abstract class SceneTest : IDisposable
 	}
 
 	/// <summary>
-	/// The scene as at boot. The screens keep their static visible flags from one scene to the next,
-	/// which a new process would clear, so they are cleared here.
+	/// The scene as at boot. The screens keep their static visible flags (and the console its debug
+	/// switches) from one scene to the next, which a new process would clear, so they are cleared here.
 	/// </summary>
 	static void startScene()
 	{
@@ -45,6 +45,10 @@ public abstract class SceneTest : IDisposable
 			if (f != null && f.FieldType == typeof(bool))
 				f.SetValue(null, false);
 		}
+		// The console's debug switches (d_stats, ...) are off at start as well.
+		foreach (FieldInfo f in typeof(debug_text_script).GetFields(BindingFlags.Public | BindingFlags.Static))
+			if (f.FieldType == typeof(bool))
+				f.SetValue(null, false);
 		HostScene.build();
 	}
 
