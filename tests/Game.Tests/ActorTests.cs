@@ -27,15 +27,6 @@ public class ActorTests : SceneTest
 		player.avatar.transform.position = w.toClient();
 	}
 
-	// A world object of the entity, once the world has made its avatar.
-	WorldObject spawn(string entityName, WorldPosition w, float yaw = 0)
-	{
-		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), entityName, w, Quaternion.Euler(0, yaw, 0), eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !o.avatar; i++)
-			run("frames 1");
-		return o;
-	}
-
 	// A zombie at w that faces along the given direction (away from the player, so it can't see him).
 	ZombieGameObject spawnZombie(WorldPosition w, Vector3 facing)
 	{

@@ -84,10 +84,7 @@ public class NetMsgTests : SceneTest
 
 	Moveable spawnBoard()
 	{
-		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_wood_board_1", player.wp + new Vector3(2, 1, 2), Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !o.avatar; i++)
-			run("frames 1");
-		return (Moveable)o;
+		return (Moveable)spawn("item_wood_board_1", player.wp + new Vector3(2, 1, 2));
 	}
 
 	[Fact]

@@ -82,9 +82,7 @@ public class PlayerTests : SceneTest
 	{
 		enterWorld();
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
-		WorldObject plank = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_wood_board_1", player.wp + ahead * 3, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !plank.avatar; i++)
-			run("frames 1");
+		WorldObject plank = spawn("item_wood_board_1", player.wp + ahead * 3);
 		run("wait 1");
 		Bounds top = plank.avatar.GetComponentInChildren<Collider>().bounds;
 		rig.position = top.center + Vector3.up * 3;
@@ -162,9 +160,7 @@ public class PlayerTests : SceneTest
 	{
 		enterWorld();
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
-		WorldObject corn = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_food_corn", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !corn.avatar; i++)
-			run("frames 1");
+		WorldObject corn = spawn("item_food_corn", player.wp + ahead * 1.5f);
 		run("wait 1"); // it falls to the ground and lies there
 		pitchUp(-40);
 		run("frames 1");
@@ -181,9 +177,7 @@ public class PlayerTests : SceneTest
 		enterWorld();
 		player.godMode = true; // the walk may pass zombies
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
-		WorldObject plank = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_wood_board_1", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !plank.avatar; i++)
-			run("frames 1");
+		WorldObject plank = spawn("item_wood_board_1", player.wp + ahead * 1.5f);
 		run("wait 1");
 		pitchUp(-40);
 		run("hold C", "wait 1", "release C"); // held past half a second: carried, not taken
@@ -212,9 +206,7 @@ public class PlayerTests : SceneTest
 		enterWorld();
 		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = add("tool_sledgehammer", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT);
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
-		Moveable post = (Moveable)WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), "item_fence_post", player.wp + ahead * 1.5f, Quaternion.identity, eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
-		for (int i = 0; i < 300 && !post.avatar; i++)
-			run("frames 1");
+		Moveable post = (Moveable)spawn("item_fence_post", player.wp + ahead * 1.5f);
 		run("wait 1");
 		pitchUp(-40);
 		run("hold C", "wait 1", "release C");

@@ -68,6 +68,15 @@ public abstract class SceneTest : IDisposable
 			Program.run(c);
 	}
 
+	/// <summary>A world object of the entity, once the world has made its avatar.</summary>
+	protected WorldObject spawn(string entityName, WorldPosition w, float yaw = 0)
+	{
+		WorldObject o = WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), entityName, w, Quaternion.Euler(0, yaw, 0), eWorldObjectGroup.eWorldObjectGroup_NearDynamic);
+		for (int i = 0; i < 300 && !o.avatar; i++)
+			run("frames 1");
+		return o;
+	}
+
 	protected GUIControlRecord control(string text)
 	{
 		return GUIHost.Controls.FirstOrDefault(c => c.text == text);
