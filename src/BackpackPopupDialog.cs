@@ -49,16 +49,9 @@ public class BackpackPopupDialog : MonoBehaviour
 		thisInstance = this;
 	}
 
-	// The component is enabled while the screen is shown (TDLInputController's Reload key reads it).
-	private void Start()
-	{
-		enabled = visible;
-	}
-
 	public static void showBackpack()
 	{
 		thisInstance.gameObject.SetActive(true);
-		thisInstance.enabled = true;
 		checkEquippedBackpack();
 		visible = true;
 	}
@@ -66,7 +59,6 @@ public class BackpackPopupDialog : MonoBehaviour
 	public static void hideBackpack()
 	{
 		visible = false;
-		thisInstance.enabled = false;
 		thisInstance.gameObject.SetActive(false);
 	}
 

@@ -143,13 +143,13 @@ public class TDLCharacterMotor : MonoBehaviour
 		CollisionFlags flags = controller.Move(v * dt);
 
 		// The ground: what the controller stands on, or the terrain height. Below the terrain the
-		// body is put back on top; just above it, when walking down a slope, the body follows it
-		// down.
+		// body is put back on top; just above it with nothing under it, when walking down a slope,
+		// the body follows it down.
 		float groundY = Scenario.Singleton.altitudeAt(WorldPosition.clientToWorld(transform.position)) + feetBelowOrigin;
 		Vector3 pos = transform.position;
 		bool wasGrounded = grounded;
 		grounded = false;
-		if (pos.y <= groundY || (wasGrounded && !ungroundedDueToFlyMode && v.y <= 0.0f && pos.y - groundY < stepDown))
+		if (pos.y <= groundY || (wasGrounded && !ungroundedDueToFlyMode && v.y <= 0.0f && (flags & CollisionFlags.Below) == 0 && pos.y - groundY < stepDown))
 		{
 			pos.y = groundY;
 			transform.position = pos;

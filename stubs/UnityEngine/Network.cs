@@ -1,6 +1,6 @@
 // Stands in for the Unity engine (legacy networking): UnityEngine.Network, over TCP between game
 // processes on this machine. The server listens on 127.0.0.1; a client dials the address the game
-// names (by MasterServer guid: 127.0.0.1). The server is player 0; clients get 1, 2, ... in a
+// names, an IP address or a host name (by MasterServer guid: 127.0.0.1). The server is player 0; clients get 1, 2, ... in a
 // handshake. Socket work runs on reader threads; everything that touches the game happens in Pump
 // (start of each frame).
 // A client reaches only the server: RPCMode.Others from a client goes to the server.
@@ -94,11 +94,7 @@ namespace UnityEngine
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			if (string.IsNullOrEmpty(IP))
 				return NetworkConnectionError.EmptyConnectTarget;
-			IPAddress address;
-			if (IPAddress.TryParse(IP, out address))
-				startConnect(address, remotePort);
-			else
-				failConnect(NetworkConnectionError.ConnectionFailed);
+			startConnect(IP, remotePort);
 			return NetworkConnectionError.NoError;
 		}
 
@@ -109,7 +105,7 @@ namespace UnityEngine
 				return NetworkConnectionError.AlreadyConnectedToAnotherServer;
 			int port = MasterServer.findPort(GUID);
 			if (port >= 0)
-				startConnect(IPAddress.Loopback, port);
+				startConnect(kLoopback, port);
 			else
 				failConnect(NetworkConnectionError.NATTargetNotConnected);
 			return NetworkConnectionError.NoError;
@@ -126,17 +122,19 @@ namespace UnityEngine
 			});
 		}
 
-		static void startConnect(IPAddress address, int port)
+		// An IP address or a host name; a name is resolved on the connecting thread, and one that
+		// does not resolve fails as an unreachable address does.
+		static void startConnect(string host, int port)
 		{
 			s_PeerType = NetworkPeerType.Connecting;
 			string myGuid = newGuid();
-			NetworkConnection c = new NetworkConnection(new TcpClient(address.AddressFamily));
+			NetworkConnection c = new NetworkConnection(new TcpClient());
 			conns.Add(c);
 			Thread t = new Thread(() =>
 			{
 				try
 				{
-					c.client.Connect(address, port);
+					c.client.Connect(host, port);
 					c.noteEndPoints();
 				}
 				catch (Exception e) when (e is SocketException || e is ObjectDisposedException)

@@ -2,8 +2,8 @@
 // terrain collider follows the terrain's heights); rays, sphere overlaps (against the box as it is
 // turned) and sweeps test the enabled colliders of active objects; rigidbodies integrate velocity and
 // gravity; spring joints pull their connected body; there is no collision response except that a
-// character controller stands on what is under it and is stopped by solid colliders at its sides,
-// and a rigidbody rests on the terrain.
+// character controller stands on what is under it, steps onto low colliders and is stopped by
+// higher solid colliders at its sides, and a rigidbody rests on the terrain.
 using System;
 using System.Collections.Generic;
 
@@ -305,7 +305,8 @@ namespace UnityEngine
 
 	/// Move() moves the transform and stands the capsule on the ground under it; other colliders its
 	/// box touches are reported (CollisionFlags.Sides, OnControllerColliderHit). A solid collider it
-	/// newly meets at its sides undoes the move's horizontal part; triggers are passed through.
+	/// newly meets at its sides undoes the move's horizontal part, unless its top is within stepOffset
+	/// of the controller's bottom: then the controller steps up onto it. Triggers are passed through.
 	public class CharacterController : Collider
 	{
 		public Vector3 center;
@@ -351,6 +352,7 @@ namespace UnityEngine
 			Bounds start = box;
 			start.center += before - t.position;
 			bool blocked = false;
+			float step = 0f;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
 				if (!other.live || other.isTrigger || other is TerrainCollider || isOwn(other) || (onGround && ReferenceEquals(other, ground.collider))) continue;
@@ -358,11 +360,17 @@ namespace UnityEngine
 				if (!box.Intersects(ob)) continue;
 				CollisionFlags side = ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
 				flags |= side;
-				blocked |= side == CollisionFlags.Sides && !start.Intersects(ob);
+				// One it newly meets whose top is within stepOffset of the bottom is stepped onto.
+				if (side == CollisionFlags.Sides && !start.Intersects(ob))
+				{
+					if (ob.max.y - box.min.y <= stepOffset) step = Math.Max(step, ob.max.y - box.min.y);
+					else blocked = true;
+				}
 				Vector3 p = new Vector3(Mathf.Clamp(box.center.x, ob.min.x, ob.max.x), Mathf.Clamp(box.center.y, ob.min.y, ob.max.y), Mathf.Clamp(box.center.z, ob.min.z, ob.max.z));
 				hits.Add(makeHit(other, p, dir));
 			}
 			if (blocked) t.position = new Vector3(before.x, t.position.y, before.z);
+			else t.position += Vector3.up * step;
 
 			float dt = Time.deltaTime;
 			m_velocity = dt > 0f ? (t.position - before) / dt : Vector3.zero;

@@ -39,6 +39,18 @@ public class ActorTests : SceneTest
 		return zgo;
 	}
 
+	// In a solo world, the player standing at (x, z) in the frame of the building nearest him, once it is built.
+	Building besideNearestBuilding(float x, float z)
+	{
+		enterWorld();
+		Building b = WorldObject.all.Values.OfType<Building>().OrderBy(o => o.wp.distTo(player.wp)).First();
+		moveTo(new WorldPosition(b.wp, b.rot, x, 0, z, true).setAltitude(1));
+		for (int i = 0; i < 600 && !b.avatar; i++)
+			run("frames 1");
+		run("wait 1");
+		return b;
+	}
+
 	// What the carry key does with the object under the cursor.
 	void carry(Moveable m)
 	{
@@ -147,13 +159,8 @@ public class ActorTests : SceneTest
 	[Fact]
 	public void aZombieThatMeetsAClosedDoorBashesIt()
 	{
-		enterWorld();
-		Building b = WorldObject.all.Values.OfType<Building>().OrderBy(o => o.wp.distTo(player.wp)).First();
 		// Beside the building's front, level with its door and clear of its zones.
-		moveTo(new WorldPosition(b.wp, b.rot, 8, 0, 6, true).setAltitude(1));
-		for (int i = 0; i < 600 && !b.avatar; i++)
-			run("frames 1");
-		run("wait 1");
+		Building b = besideNearestBuilding(8, 6);
 		Transform building = b.avatar.transform;
 		DoorCollisionHandler door = building.Find("doorway/door").GetComponent<DoorCollisionHandler>();
 
@@ -169,6 +176,27 @@ public class ActorTests : SceneTest
 		Assert.True(bashed);
 		Assert.True(door.hitPoints < 100);
 		Assert.True(building.InverseTransformPoint(zombie.transform.position).x < 0, "the zombie went through the door");
+	}
+
+	[Fact]
+	public void aZombieInAHouseStepsOverLootOnTheFloorToAPlayerBesideItAndStrikesHim()
+	{
+		// 5.25 m out from the middle of its 8 x 8 m box, square to a wall.
+		Building b = besideNearestBuilding(5.25f, 0);
+
+		// In the middle of the house, with a mask lying on the floor on its way to the player.
+		spawn("clothing_mask_surgical", new WorldPosition(b.wp, b.rot, 2, 0, 0, true).setAltitude(0.5f));
+		ZombieGameObject zombie = spawnZombie(new WorldPosition(b.wp, b.rot, 0, 0, 0, true).setAltitude(1), b.avatar.transform.right);
+		zombie.targetPlayerHearingGained(player);
+		zombie.forcePathModeRecalc();
+		float health = player.hitPoints;
+		bool struck = false;
+		for (int i = 0; i < 60 * 40 && !(struck && player.hitPoints < health); i++) {
+			run("frames 1");
+			struck |= zombie.aiState == eAIState.Ais_Attacking;
+		}
+		Assert.True(struck, "the zombie stopped at " + zombie.zombieWorldObject.wp.distTo(player.wp) + " m, in " + zombie.aiState);
+		Assert.True(player.hitPoints < health);
 	}
 
 	[Fact]

@@ -387,11 +387,11 @@ public class NetMsgTests : SceneTest
 		return worldName;
 	}
 
-	// This scene, from the Multiplayer menu: Server List -> that world -> Join; both sides run
-	// frames in turn until this scene's player stands in the host's world.
-	void join(HostProcess host, string worldName)
+	// This scene, from the Multiplayer menu, by the given clicks (Server List -> that world -> Join
+	// unless named); both sides run frames in turn until this scene's player stands in the host's world.
+	void join(HostProcess host, string worldName, params string[] clicks)
 	{
-		run("click Server List", "frames 1", "click " + worldName, "click Join");
+		run(clicks.Length > 0 ? clicks : new string[] { "click Server List", "frames 1", "click " + worldName, "click Join" });
 		for (int i = 0; i < 60 * 20 && (!Network.isClient || player == null || LoadingScreen.visible) && DateTime.Now < giveUp; i++) {
 			host.run("frames 2");
 			run("frames 1");
@@ -402,19 +402,22 @@ public class NetMsgTests : SceneTest
 	}
 
 	[Fact]
-	public void aSecondProcessHostsAWorldAndThisOneJoinsIt()
+	public void aSecondProcessHostsAWorldAndThisOneJoinsItByName()
 	{
 		using (HostProcess host = startHost()) {
 			string world = hostWorld(host, "seed1");
 			login();
-			// Direct Connect to an address that does not parse fails, though a server runs here.
+			// Direct Connect to a name that does not resolve fails, though a server runs here; by
+			// the name of this machine it joins.
 			run("click Multiplayer", "click Direct Connect", "frames 1");
-			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " 300.1.1.1", "click Ok", "frames 2");
+			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " nosuchhost.invalid", "click Ok");
+			while (!shows("Failed to connect") && DateTime.Now < giveUp)
+				run("frames 1");
 			Assert.True(shows("Failed to connect"));
 			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 
-			run("click Ok");
-			join(host, world);
+			run("click Ok", "click Direct Connect", "frames 1");
+			join(host, world, "type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " localhost", "click Ok");
 			ScenarioBlock under = Scenario.Singleton.findScenarioBlock(player.wp);
 			Assert.NotNull(under);
 			Assert.True(under.isBlockStateGreaterThanOrEqualTo(eScenarioBlockState.SBST_TerrainVaild));

@@ -162,7 +162,7 @@ public class PlayerTests : SceneTest
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
 		WorldObject corn = spawn("item_food_corn", player.wp + ahead * 1.5f);
 		run("wait 1"); // it falls to the ground and lies there
-		pitchUp(-40);
+		pitchUp(-45);
 		run("frames 1");
 		Assert.NotNull(control("carryCursor"));
 
@@ -179,7 +179,7 @@ public class PlayerTests : SceneTest
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
 		WorldObject plank = spawn("item_wood_board_1", player.wp + ahead * 1.5f);
 		run("wait 1");
-		pitchUp(-40);
+		pitchUp(-45);
 		run("hold C", "wait 1", "release C"); // held past half a second: carried, not taken
 		Transform board = plank.avatar.transform, spring = TDLCarryObjectSpringScript.Instance.transform;
 
@@ -208,7 +208,7 @@ public class PlayerTests : SceneTest
 		Vector3 ahead = new Vector3(rig.forward.x, 0, rig.forward.z).normalized;
 		Moveable post = (Moveable)spawn("item_fence_post", player.wp + ahead * 1.5f);
 		run("wait 1");
-		pitchUp(-40);
+		pitchUp(-45);
 		run("hold C", "wait 1", "release C");
 		Assert.True(player.isCarrying);
 
@@ -220,16 +220,27 @@ public class PlayerTests : SceneTest
 	}
 
 	[Fact]
-	public void rOnAGunWithAnEmptyMagazineAndALoadedOneRacksTheBolt()
+	public void rLoadsLooseRoundsOneASecondAndWithoutThemTakesUpTheLoadedSpareMagazine()
 	{
 		enterWorld();
 		PlayerInventoryItem pistol = add("weapon_pistol", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_WEAPON_RIGHT);
 		BackpackPopupDialog.sets[BackpackPopupDialog.activeSet] = pistol;
-		pistol.ammo = new int[] { 0, 8 };
+		pistol.ammo = new int[] { 0, 2 };
 		pistol.currentMagazineIdx = 0;
-		run("key B", "key B", "key R");
-		Assert.Equal(TDLPlayer.ePlayerState.ePlayerState_Rackbolt, player.PState);
-		Assert.Equal(1, pistol.currentMagazineIdx);
+		add("item_ammo_9mm", eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK).var1 = 4;
+		run("key B", "key B", "key R", "wait 2");
+		Assert.Equal(2, pistol.ammo[0]);
+		run("wait 3");
+		Assert.Equal(new int[] { 4, 2 }, pistol.ammo);
+		Assert.Equal(1, inventory.ItemCount);
+
+		// Both loose rounds and the magazine in use gone: the trigger only clicks until R takes up the spare.
+		pistol.ammo = new int[] { 0, 2 };
+		pistol.currentMagazineIdx = 0;
+		run("key Mouse0", "wait 1");
+		Assert.Equal(new int[] { 0, 2 }, pistol.ammo);
+		run("key R", "key Mouse0");
+		Assert.Equal(new int[] { 0, 1 }, pistol.ammo);
 	}
 
 	[Fact]
