@@ -1,8 +1,8 @@
 // Stands in for the Unity engine (legacy networking): UnityEngine.Network, over TCP between game
 // processes on this machine. The server listens on 127.0.0.1; a client dials the address the game
-// names, an IP address or a host name (by MasterServer guid: 127.0.0.1). The server is player 0; clients get 1, 2, ... in a
-// handshake. Socket work runs on reader threads; everything that touches the game happens in Pump
-// (start of each frame).
+// names, an IP address or a host name (by MasterServer guid: 127.0.0.1). The server is player 0;
+// clients get 1, 2, ... in a handshake. Socket work runs on reader threads; everything that touches
+// the game happens in Pump (start of each frame).
 // A client reaches only the server: RPCMode.Others from a client goes to the server.
 using System;
 using System.Collections.Concurrent;

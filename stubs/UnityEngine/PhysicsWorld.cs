@@ -361,9 +361,10 @@ namespace UnityEngine
 				CollisionFlags side = ob.max.y <= box.min.y + skinWidth ? CollisionFlags.Below : ob.min.y >= box.max.y - skinWidth ? CollisionFlags.Above : CollisionFlags.Sides;
 				flags |= side;
 				// One it newly meets whose top is within stepOffset of the bottom is stepped onto.
+				float rise = ob.max.y - box.min.y;
 				if (side == CollisionFlags.Sides && !start.Intersects(ob))
 				{
-					if (ob.max.y - box.min.y <= stepOffset) step = Math.Max(step, ob.max.y - box.min.y);
+					if (rise <= stepOffset) step = Math.Max(step, rise);
 					else blocked = true;
 				}
 				Vector3 p = new Vector3(Mathf.Clamp(box.center.x, ob.min.x, ob.max.x), Mathf.Clamp(box.center.y, ob.min.y, ob.max.y), Mathf.Clamp(box.center.z, ob.min.z, ob.max.z));

@@ -387,11 +387,16 @@ public class NetMsgTests : SceneTest
 		return worldName;
 	}
 
-	// This scene, from the Multiplayer menu, by the given clicks (Server List -> that world -> Join
-	// unless named); both sides run frames in turn until this scene's player stands in the host's world.
-	void join(HostProcess host, string worldName, params string[] clicks)
+	// This scene, from the Multiplayer menu: Server List -> that world -> Join.
+	void join(HostProcess host, string worldName)
 	{
-		run(clicks.Length > 0 ? clicks : new string[] { "click Server List", "frames 1", "click " + worldName, "click Join" });
+		run("click Server List", "frames 1", "click " + worldName, "click Join");
+		waitUntilJoined(host);
+	}
+
+	// Both sides run frames in turn until this scene's player stands in the host's world.
+	void waitUntilJoined(HostProcess host)
+	{
 		for (int i = 0; i < 60 * 20 && (!Network.isClient || player == null || LoadingScreen.visible) && DateTime.Now < giveUp; i++) {
 			host.run("frames 2");
 			run("frames 1");
@@ -405,7 +410,7 @@ public class NetMsgTests : SceneTest
 	public void aSecondProcessHostsAWorldAndThisOneJoinsItByName()
 	{
 		using (HostProcess host = startHost()) {
-			string world = hostWorld(host, "seed1");
+			hostWorld(host, "seed1");
 			login();
 			// Direct Connect to a name that does not resolve fails, though a server runs here; by
 			// the name of this machine it joins.
@@ -417,7 +422,8 @@ public class NetMsgTests : SceneTest
 			Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 
 			run("click Ok", "click Direct Connect", "frames 1");
-			join(host, world, "type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " localhost", "click Ok");
+			run("type " + GUIHost.Controls.First(c => c.kind == "TextField").index + " localhost", "click Ok");
+			waitUntilJoined(host);
 			ScenarioBlock under = Scenario.Singleton.findScenarioBlock(player.wp);
 			Assert.NotNull(under);
 			Assert.True(under.isBlockStateGreaterThanOrEqualTo(eScenarioBlockState.SBST_TerrainVaild));
