@@ -19,7 +19,11 @@ public class PlayerInventory : IEnumerable
 	{
 		XMLHelpers.currentFileName = "Network Data";
 		XmlDocument doc = new XmlDocument ();
-		doc.LoadXml (xmlString);
+		// Data from a peer: no DTD and no resolver, so no entity is expanded or fetched.
+		XmlReaderSettings settings = new XmlReaderSettings ();
+		settings.DtdProcessing = DtdProcessing.Prohibit;
+		settings.XmlResolver = null;
+		doc.Load (XmlReader.Create (new StringReader (xmlString), settings));
 		loadFromDoc (doc);
 	}
     public PlayerInventory(XmlDocument doc)
@@ -153,7 +157,7 @@ public class PlayerInventory : IEnumerable
                         else
                         {
                             // Entries missing from the loot table keep a null lootEntry. isClear
-                            // logs an error for these.
+                            // logs an error for these; they block no backpack cell.
                             newEntry.lootEntry = null;
                         }
 
@@ -414,7 +418,8 @@ public class PlayerInventory : IEnumerable
     }
 
     /// <summary>
-    /// Only items in the backpack can block a cell. Equipped or unplaced items are skipped.
+    /// Only items in the backpack can block a cell. Equipped or unplaced items, and items missing
+    /// from the loot table, are skipped.
     /// </summary>
     private bool isClear(int x, int y, int dx, int dy)
     {
@@ -423,6 +428,7 @@ public class PlayerInventory : IEnumerable
 			if (otherItem.lootEntry == null)
 			{
 				DebugConsole.LogError("Invalid inventory entry.  Null loot reference");
+				continue;
 			}
 
             if (otherItem.inSlot != eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK)
@@ -991,7 +997,7 @@ public class PlayerInventory : IEnumerable
 
         foreach (PlayerInventoryItem i2 in LocalPlayerManager.p.inventory)
         {
-            if (i2.inSlot != eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK)
+            if (i2.inSlot != eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK || i2.lootEntry == null)
                 continue;
 
             // Logically AND my intervals to see if i2 is not right of me, 

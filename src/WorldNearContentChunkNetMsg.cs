@@ -33,7 +33,7 @@ public class WorldNearContentChunkNetMsg : NetMsg {
             n = "player";
         }
         
-        ushort uIdx = Vocabulary.findWord(entityName);
+        ushort uIdx = Vocabulary.findWord(n);
         writeUShort(uIdx);
         
         writeBool( dynamic );

@@ -350,6 +350,13 @@ public class ActorTests : SceneTest
 		jacket.backpackXIdx = 5;
 		jacket.backpackYIdx = 5;
 		Assert.True(inv.canChangeBackpack(medium, large));
+		// An item whose entity is no longer in the loot table blocks no cell, here or below.
+		PlayerInventoryItem gone = new PlayerInventoryItem();
+		gone.worldObjectUID = WorldObject.getNextUid();
+		gone.entityName = "item_retired";
+		gone.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
+		inv.AddItem(gone);
+		Assert.True(inv.canChangeBackpack(medium, large));
 		inv.RemoveItem(jacket);
 		inv.RemoveItem(medium);
 

@@ -205,6 +205,16 @@ public class NetMsgTests : SceneTest
 	}
 
 	[Fact]
+	public void aChunkSendsThePlayerControllerAsARemotePlayer()
+	{
+		enterWorld();
+		ScenarioBlock b = player.ownerBlock;
+		new WorldNearContentChunkNetMsg(b.m_x, b.m_z, player.entity.entityName, true, 0, 1).prepPacket();
+		// The entity's word follows the message id and the block's two shorts.
+		Assert.Equal(Vocabulary.findWord("player"), (NetMsg.xmitData[5] << 8) | NetMsg.xmitData[6]);
+	}
+
+	[Fact]
 	public void aDeletedObjectLeavesTheWorld()
 	{
 		enterWorld();
