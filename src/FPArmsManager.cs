@@ -155,7 +155,7 @@ public class FPArmsManager : MonoBehaviour
 	}
 	public static void initiateHammer()
 	{
-		Instance.startAttack();
+		Instance.startHammer();
 	}
 	
 	public void startAttack()

@@ -57,8 +57,9 @@ public class LootEntry
             DebugConsole.LogError("Invalid item_type in the loot table. " + lootTableLine[3]);
             throw new TDLFileDataException("Invalid item_type in the loot table. " + lootTableLine[3]);
         }
-        // Durability
-        Int32.TryParse(lootTableLine[4], out durability);
+        // Durability; an empty or unreadable cell keeps the default 100.
+        if (!Int32.TryParse(lootTableLine[4], out durability))
+            durability = 100;
         // Parse out the attributes of the entity		
         String[] attributeList = lootTableLine[5].Split('/');
         foreach (String attr in attributeList)

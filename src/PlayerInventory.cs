@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -73,12 +74,12 @@ public class PlayerInventory : IEnumerable
                         {
                             // An unparsable value leaves 0, because TryParse sets its out value to
                             // 0 on failure.
-                            float.TryParse(itemInfo.Value, out newEntry.var1);
+                            float.TryParse(itemInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out newEntry.var1);
                         }
                         itemInfo = itemNode.Attributes["v2"];
                         if (itemInfo != null)
                         {
-                            float.TryParse(itemInfo.Value, out newEntry.var2);
+                            float.TryParse(itemInfo.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out newEntry.var2);
                         }
 						itemInfo = itemNode.Attributes["mag"];
 						if (itemInfo != null)
@@ -185,8 +186,8 @@ public class PlayerInventory : IEnumerable
         {
             XmlElement itemElement = doc.CreateElement("item");
             itemElement.SetAttribute("entity", i.entityName);
-            itemElement.SetAttribute("v1", i.var1.ToString());
-            itemElement.SetAttribute("v2", i.var2.ToString());
+            itemElement.SetAttribute("v1", i.var1.ToString(CultureInfo.InvariantCulture));
+            itemElement.SetAttribute("v2", i.var2.ToString(CultureInfo.InvariantCulture));
 			itemElement.SetAttribute("mag", i.currentMagazineIdx.ToString());
 			itemElement.SetAttribute("bpX", i.backpackXIdx.ToString());
 			itemElement.SetAttribute("bpY", i.backpackYIdx.ToString());

@@ -51,6 +51,7 @@ public class TDLNetScript : MonoBehaviour
         if (err != NetworkConnectionError.NoError)
         {
             DebugConsole.LogError("Server start error: " + err);
+            return;
         }
 
         MasterServer.RegisterHost(UnityGameType, Scenario.Singleton.scenarioName);

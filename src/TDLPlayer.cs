@@ -1402,8 +1402,8 @@ public class TDLPlayer : Persona
 
 		string key = null;
 		// Keys are tried from most to least specific: biome+terrain+time, then biome+time, then
-		// biome, then terrain+time, then terrain, then plain "ambient". With both parts known, the
-		// method returns after the first key whether or not that key exists.
+		// biome, then terrain+time, then terrain, then plain "ambient". The first key that exists
+		// is played.
 		if (biomePart != null && terrainPart != null) {
 			key = firstPart + "_" + biomePart + "_" + terrainPart + "_" + timePart;
 			if (AudioController.IsValidAudioID(key)) {
@@ -1412,9 +1412,10 @@ public class TDLPlayer : Persona
 				if (! AudioController.IsPlaying(key)) {
 					AudioController.Play(key);
 				}
+				return;
 			}
-			return;
-		} else if (biomePart != null) {
+		}
+		if (biomePart != null) {
 			key = firstPart + "_" + biomePart + "_" + timePart;
 			if (AudioController.IsValidAudioID(key)) {
 				if (! AudioController.IsPlaying(key)) {

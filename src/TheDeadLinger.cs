@@ -273,10 +273,9 @@ public class TheDeadLinger : MonoBehaviour
                 sendRPCSum[sourceKey] = 0;
             }
 
-            // Both dictionaries are bumped by one, so sendRPCSum matches the count rather than a
-            // byte total.
+            // sendRPCCounts counts the messages, sendRPCSum adds up their bytes.
             sendRPCCounts[sourceKey]++;
-            sendRPCSum[sourceKey]++;
+            sendRPCSum[sourceKey] += m.idx;
         }
 
         byte[] b = new byte[m.idx];
