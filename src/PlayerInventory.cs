@@ -755,7 +755,7 @@ public class PlayerInventory : IEnumerable
         // and the stack is removed once it reaches 0 or less.
         foreach (PlayerInventoryItem stackItem in items)
         {
-            int ammoCaliber = stackItem.lootEntry.ammoCaliber;
+            int ammoCaliber = stackItem.lootEntry == null ? -1 : stackItem.lootEntry.ammoCaliber;
             if (ammoCaliber == caliber)
             {
                 DebugConsole.Log("Found bullet, count " + (int)stackItem.var1);

@@ -366,6 +366,10 @@ public class ActorTests : SceneTest
 		int px, py;
 		Assert.True(inv.findFit(LootTable.loots["weapon_pistol"], out px, out py));
 		Assert.Equal(4, py);
+		// Nor is it taken for a round when a gun is reloaded.
+		PlayerInventoryItem pistol = putInBackpack("weapon_pistol", px, py);
+		pistol.ammo = new int[1];
+		Assert.False(inv.reload(pistol, true));
 	}
 
 	[Fact]
