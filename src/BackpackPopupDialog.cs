@@ -188,7 +188,7 @@ public class BackpackPopupDialog : MonoBehaviour
 		}
 		foreach (PlayerInventoryItem i in inv)
 		{
-			if (i.inSlot != eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK)
+			if (i.inSlot != eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK || i.lootEntry == null)
 				continue;
 			Rect r = new Rect(x + i.backpackXIdx * cellSize, y + i.backpackYIdx * cellSize, i.lootEntry.inventoryGridWidth * cellSize, i.lootEntry.inventoryGridHeight * cellSize);
 			if (GUI.Button(r, itemLabel(i) + " [" + i.backpackXIdx + "," + i.backpackYIdx + " " + i.lootEntry.inventoryGridWidth + "x" + i.lootEntry.inventoryGridHeight + "]"))

@@ -357,6 +357,9 @@ public class ActorTests : SceneTest
 		gone.inSlot = eEquipmentSlotType.EQUIPMENT_SLOT_TYPE_INBACKPACK;
 		inv.AddItem(gone);
 		Assert.True(inv.canChangeBackpack(medium, large));
+		run("key B");
+		Assert.NotNull(control("Close"));
+		run("key B");
 		inv.RemoveItem(jacket);
 		inv.RemoveItem(medium);
 
