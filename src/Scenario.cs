@@ -978,8 +978,10 @@ public class Scenario {
 		
 		ScenarioBlock psb = Scenario.Singleton.findScenarioBlock(p);
 		garbageCollectTreeColliders(psb, p);
-		// center must be non-null here, so the player must be in a loaded block; otherwise m_x
-		// throws.
+		// A player outside the loaded blocks (while the world loads) has no neighbours to check.
+		if (psb == null) {
+			return;
+		}
 		ScenarioBlock center = psb;
 		psb = Scenario.Singleton.findScenarioBlock(center.m_x + 1, center.m_z);
 		garbageCollectTreeColliders(psb, p);

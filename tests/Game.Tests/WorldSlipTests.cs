@@ -204,6 +204,15 @@ public class WorldSlipTests : SceneTest
 	}
 
 	[Fact]
+	public void theTreeColliderCheckPassesOverAPlayerOutsideTheLoadedBlocks()
+	{
+		enterSoloWorld();
+		player.wp = new WorldPosition(player.wp, 40 * ScenarioBlock.BLOCK_SIZEF, 0, 0);
+		Assert.Null(Scenario.Singleton.findScenarioBlock(player.wp));
+		Scenario.Singleton.checkSomeTreeColliders();
+	}
+
+	[Fact]
 	public void aWaypointUpstairsMapsToWorldAndBackAtItsHeight()
 	{
 		enterSoloWorld();
