@@ -52,9 +52,9 @@ public class BiomeAttrs
 					biome = eTerrainBiome.Biome_PineForest;
 				}
 			} else if(A.Name == "percent") {
-				// Single.Parse and Int32.Parse throw on bad text and use the current culture's
-				// number format.
-				percent = Single.Parse(A.Value);
+				// Single.Parse and Int32.Parse throw on bad text; the file writes a decimal point
+				// whatever the machine's locale.
+				percent = Single.Parse(A.Value, System.Globalization.CultureInfo.InvariantCulture);
 			} else if(A.Name == "zeds") {
 				// "lo/hi" sets a range, such as "200/400"; a single number sets both ends.
 				int index = A.Value.IndexOf('/');

@@ -58,7 +58,7 @@ public class ContentGenConfig : MonoBehaviour {
                     } else if (conf.Name == "zombies") {
                         XmlNode tmpAggro = conf.Attributes.GetNamedItem("aggro");
                         if (tmpAggro != null) {
-                            zombieAggroRange = float.Parse(tmpAggro.Value);
+                            zombieAggroRange = float.Parse(tmpAggro.Value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                     } else if (conf.Name == "terrain") {
                         foreach (XmlNode terrainNode in conf.ChildNodes) {

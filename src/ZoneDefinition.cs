@@ -32,7 +32,7 @@ public class ZoneBiomeAttrs
         biome = BiomeDefinition.stringToType(at.Value);   
       }
       else if(at.Name == "percent") {
-        percent = System.Single.Parse(at.Value);
+        percent = System.Single.Parse(at.Value, System.Globalization.CultureInfo.InvariantCulture);
       }
       else if(at.Name == "zeds") {          
         // "zeds" takes either "low/high", such as "500/1000", or a single number, which becomes
@@ -130,7 +130,7 @@ public class ZoneDefinition
     
     nt = N.Attributes.GetNamedItem("altitudeMultiplier");
     if(nt != null) {
-      altitudeMultiplier = System.Single.Parse(nt.Value);
+      altitudeMultiplier = System.Single.Parse(nt.Value, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     // Every "biome" child adds one choice. Other child elements are skipped.

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +90,31 @@ public class LoaderAndHelperTests : SceneTest
 			Console.SetOut(console);
 		}
 		Assert.Contains("TDLFileDataException: Missing attribute 'name' on <category> in categories", log.ToString());
+	}
+
+	[Fact]
+	public void theGeneratorConfigReadsItsFractionsWhereTheLocaleWritesADecimalComma()
+	{
+		const string biome = "<biome type=\"town\" percent=\"2.5\"/>";
+		Directory.CreateDirectory(FileOperations.getWorldStoragePathPrefix());
+		File.WriteAllText(FileOperations.getWorldStoragePathPrefix() + "/contentGenConfig.xml", "<contentGeneratorConfig><zombies aggro=\"12.5\"/>"
+			+ "<terrain><zone type=\"hills\" altitudeMultiplier=\"1.5\">" + biome + "</zone></terrain></contentGeneratorConfig>");
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml(biome);
+		BiomeAttrs attrs = new BiomeAttrs();
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try {
+			restart();
+			attrs.parseFromXml(doc.DocumentElement);
+		} finally {
+			CultureInfo.CurrentCulture = culture;
+		}
+		Assert.Equal(12.5f, ContentGenConfig.zombieAggroRange);
+		ZoneDefinition hills = ContentGenConfig.zones[eVPointType.VPT_TERRAIN_HILLS];
+		Assert.Equal(1.5f, hills.altitudeMultiplier);
+		Assert.Equal(2.5f, hills.choices.choices[0].percent);
+		Assert.Equal(2.5f, attrs.percent);
 	}
 
 	[Fact]
