@@ -681,10 +681,10 @@ public class Scenario {
 				
 				float offLinearDist = (vA_to_pt - dif2*τ).magnitude;
 				bool earlyBlend = true;
-				if (offLinearDist > width) {
-					// Past the width the weight falls off over the border. No border at all makes
-					// this divide by zero.
-					withPercent = 1f - (offLinearDist - width)/border;
+				if (offLinearDist > wHalf) {
+					// Past the half width the weight falls off over the border. No border at all
+					// makes this divide by zero.
+					withPercent = 1f - (offLinearDist - wHalf)/border;
 					if (withPercent > 1f) {
 						withPercent = 1f;
 					} else if (withPercent <= 0f) {

@@ -153,6 +153,19 @@ public class WorldSlipTests : SceneTest
 	}
 
 	[Fact]
+	public void aLevelledSpanMarksTheGroundOnlyToHalfItsWidthAndHalfItsBorder()
+	{
+		enterSoloWorld();
+		ScenarioBlock blk = Scenario.Singleton.findOrCreateScenarioBlock(8, 8);
+		WorldPosition c = blk.getWorldPositionOfCenter();
+		Scenario.Singleton.levelLinearSpan(blk, new WorldPosition(c, -30, 0, 0), new WorldPosition(c, 30, 0, 0), 20, 10, 10, 10, 10);
+		// 20 m wide: 10 m each side, then 5 m of border before its weight falls to a half.
+		for (int dx = -20; dx <= 20; dx += 4)
+			for (int dz = 16; dz <= 40; dz += 4)
+				Assert.False(Scenario.Singleton.getGridFlag(new WorldPosition(c, dx, 0, dz)), dx + " " + dz);
+	}
+
+	[Fact]
 	public void aStoredTownGeneratorIsMadeAgainFromTheStream()
 	{
 		string fn = Path.Combine(dataDir, "work.bin");
