@@ -24,8 +24,7 @@ public class TreeDefinition {
         // defaultBend and prefabPrefix are statics set from the trees element, so they must be
         // loaded before any tree is constructed.
         bend = XMLHelpers.getFloatValue(N, "bend", TreeDefinitions.defaultBend);
-        // The attribute read here is spelled "redius", so a "radius" attribute has no effect.
-        radius = XMLHelpers.getFloatValue(N, "redius", 1.0f);
+        radius = XMLHelpers.getFloatValue(N, "radius", 1.0f);
         height = XMLHelpers.getFloatValue(N, "height", 10.0f);
         // treesize sets toughness and wood yield. Size -1 gives 10000 hit points and no wood. Any
         // value outside -1 to 4 gets the same values as the default size 2.

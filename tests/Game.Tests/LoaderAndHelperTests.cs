@@ -143,6 +143,7 @@ public class LoaderAndHelperTests : SceneTest
 			Assert.True(entity(t.entityName) != null && entity(t.entityName).isPrototypedTree, t.name);
 			Assert.NotNull(t.prefab);
 		}
+		Assert.Equal(0.6f, TreeDefinitions.treeDefs["pine1"].radius);
 		foreach (eTerrainBiome b in Enum.GetValues(typeof(eTerrainBiome))) {
 			if (b == eTerrainBiome.Biome_Unknown || b == eTerrainBiome.Biome_Sea || b == eTerrainBiome.Biome_Count)
 				continue;
