@@ -59,7 +59,7 @@ public class Entity {
         }
 
         entityName = N.Attributes.GetNamedItem("name").Value;
-        if(entityName == null) {
+        if(entityName == "") {
             DebugConsole.LogError("Empty name field in entity file");
             throw new TDLFileDataException("Empty name field in entity file");
         }
@@ -490,15 +490,15 @@ public class Entity {
             if(col is MeshCollider) {
                 MeshCollider mc = col as MeshCollider;
 
-                // Mesh bounds are in the mesh's local space, while a box collider's bounds are in
-                // world space.
+                // Both kinds are kept in the collider's own space, as the building's frame turns
+                // them: a collider's world bounds are empty on a prefab that is not in the scene.
                 BBoxData data = new BBoxData(mc.sharedMesh.bounds);
 
                 bboxes.Add(data);
             } else if(col is BoxCollider) {
                 BoxCollider bc = col as BoxCollider;
 
-                BBoxData data = new BBoxData(bc.bounds);
+                BBoxData data = new BBoxData(new Bounds(bc.center, bc.size));
                 bboxes.Add(data);
             }
         }
