@@ -308,13 +308,13 @@ public class GrassBubbleManager : MonoBehaviour
             int[,] newDetailLayer = globalTerrData.GetDetailLayer(mincx, mincy,(maxcx-mincx)+ 1, (maxcy - mincy) + 1, dtIdx);
 
             // for every detail unit in the update area
-            for (int x1 = mincy; x1 < maxcy; ++x1)
+            for (int x1 = mincy; x1 <= maxcy; ++x1)
                 {
 				// Unity detail arrays are indexed [y, x], so here x1 walks rows from mincy and y1
 				// walks columns from mincx.
 				float y1t01 = ((float)x1) / ((float)globalTerrData.detailHeight);
 
-                for (int y1 = mincx; y1 < maxcx; ++y1)
+                for (int y1 = mincx; y1 <= maxcx; ++y1)
                     {
 					float x1t01 = ((float)y1) / ((float)globalTerrData.detailWidth);
 

@@ -10,7 +10,7 @@ public class TDLBinaryReader  {
     private BinaryReader br;
 	
     public TDLBinaryReader(string filePathAndFullName) {
-        fs = File.Open(filePathAndFullName, FileMode.Open);
+        fs = File.Open(filePathAndFullName, FileMode.Open, FileAccess.Read, FileShare.Read);
         br = new BinaryReader(fs);
     }
 	

@@ -390,8 +390,8 @@ public class WorldRect
     {
         WorldPosition c = getCenterWorldPosition();
 
-        // The center's Y is set to 0, so the comparison is really each corner's altitude against
-        // 0. The last constructor argument presumably snaps each corner to terrain height.
+        // setAltitude(0) puts the center on the ground, and the last constructor argument puts
+        // each corner on the ground, so ground heights are compared.
         c.setAltitude(0f);
 
         Quaternion q = Quaternion.Euler(0, 180.0f / (float)Math.PI * m_rotationRad, 0);
