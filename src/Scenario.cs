@@ -681,10 +681,10 @@ public class Scenario {
 				
 				float offLinearDist = (vA_to_pt - dif2*τ).magnitude;
 				bool earlyBlend = true;
-				if (offLinearDist > width) {
-					// Past the width the weight falls off over the border. No border at all makes
-					// this divide by zero.
-					withPercent = 1f - (offLinearDist - width)/border;
+				if (offLinearDist > wHalf) {
+					// Past the half width the weight falls off over the border. No border at all
+					// makes this divide by zero.
+					withPercent = 1f - (offLinearDist - wHalf)/border;
 					if (withPercent > 1f) {
 						withPercent = 1f;
 					} else if (withPercent <= 0f) {
@@ -978,8 +978,10 @@ public class Scenario {
 		
 		ScenarioBlock psb = Scenario.Singleton.findScenarioBlock(p);
 		garbageCollectTreeColliders(psb, p);
-		// center must be non-null here, so the player must be in a loaded block; otherwise m_x
-		// throws.
+		// A player outside the loaded blocks (while the world loads) has no neighbours to check.
+		if (psb == null) {
+			return;
+		}
 		ScenarioBlock center = psb;
 		psb = Scenario.Singleton.findScenarioBlock(center.m_x + 1, center.m_z);
 		garbageCollectTreeColliders(psb, p);

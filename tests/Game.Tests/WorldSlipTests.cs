@@ -153,6 +153,19 @@ public class WorldSlipTests : SceneTest
 	}
 
 	[Fact]
+	public void aLevelledSpanMarksTheGroundOnlyToHalfItsWidthAndHalfItsBorder()
+	{
+		enterSoloWorld();
+		ScenarioBlock blk = Scenario.Singleton.findOrCreateScenarioBlock(8, 8);
+		WorldPosition c = blk.getWorldPositionOfCenter();
+		Scenario.Singleton.levelLinearSpan(blk, new WorldPosition(c, -30, 0, 0), new WorldPosition(c, 30, 0, 0), 20, 10, 10, 10, 10);
+		// 20 m wide: 10 m each side, then 5 m of border before its weight falls to a half.
+		for (int dx = -20; dx <= 20; dx += 4)
+			for (int dz = 16; dz <= 40; dz += 4)
+				Assert.False(Scenario.Singleton.getGridFlag(new WorldPosition(c, dx, 0, dz)), dx + " " + dz);
+	}
+
+	[Fact]
 	public void aStoredTownGeneratorIsMadeAgainFromTheStream()
 	{
 		string fn = Path.Combine(dataDir, "work.bin");
@@ -201,6 +214,15 @@ public class WorldSlipTests : SceneTest
 		Color[] colors = g.grassClone.GetComponent<MeshFilter>().mesh.colors;
 		Assert.Equal(new float[] { 1, 1, 1, 1 }, colors.Select(c => c.r));
 		Assert.Equal(new float[] { 0, 1, 0, 1 }, colors.Select(c => c.a));
+	}
+
+	[Fact]
+	public void theTreeColliderCheckPassesOverAPlayerOutsideTheLoadedBlocks()
+	{
+		enterSoloWorld();
+		player.wp = new WorldPosition(player.wp, 40 * ScenarioBlock.BLOCK_SIZEF, 0, 0);
+		Assert.Null(Scenario.Singleton.findScenarioBlock(player.wp));
+		Scenario.Singleton.checkSomeTreeColliders();
 	}
 
 	[Fact]
