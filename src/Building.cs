@@ -58,7 +58,8 @@ using UnityEngine;
       
       /** destroy the Unity GameObject for this instance */
       public override bool DestroyGameObject(){
-        // The door states are kept so a new avatar can take them back through linkupDoors.
+        // The live door states are kept so a new avatar can take them back through linkupDoors.
+        syncDoorStateFromDoorCollisionHandlers();
         doorwayScripts.Clear();
         return base.DestroyGameObject();
       }

@@ -71,6 +71,10 @@ public class DoorCollisionHandler : MonoBehaviour {
         this.doorZeroAngle = startAngle.y;
         this.doorHingeTransform = this.gameObject.transform.parent.transform;
         closedDoorVector = doorHingeTransform.right;
+        // An angle set before Start (a building restoring its door states) is applied now, and
+        // a door restored open is not latched.
+        this.hingeAngle = this.targetHingeAngle;
+        this.doorLatched &= this.isLatchableHingeAngle();
 
         this.buildingWorldObject = WorldObject.findByGameObject( this.gameObject );
     }
@@ -204,11 +208,13 @@ public class DoorCollisionHandler : MonoBehaviour {
                 // callers wrap with DeltaAngle before clamping.
                 return this.doorHingeTransform.localEulerAngles.y - doorZeroAngle;
             }
-            return 0;
+            return this.targetHingeAngle;
         }
         set {
             if (this.doorHingeTransform != null) {
                 this.doorHingeTransform.localEulerAngles = new Vector3(xAngle, value + doorZeroAngle, zAngle);
+            } else {
+                this.targetHingeAngle = value;  // kept until Start finds the hinge
             }
         }
     }

@@ -179,6 +179,23 @@ public class ActorTests : SceneTest
 	}
 
 	[Fact]
+	public void aKickedOpenDoorStaysSoWhenItsBuildingIsMadeAgain()
+	{
+		Building b = besideNearestBuilding(8, 6);
+		DoorCollisionHandler door = b.avatar.GetComponentInChildren<DoorCollisionHandler>();
+		door.takeImpact(door.transform.position, Vector3.zero, 1, 10); // latched: the kick only hurts it
+		door.setTargetHingeAngle(door.openAngle);
+		run("wait 1");
+		b.DestroyGameObject();
+		bool made = false;
+		b.InstantiateGameObject(ref made);
+		run("frames 2");
+		door = b.avatar.GetComponentInChildren<DoorCollisionHandler>();
+		Assert.Equal(90, door.hitPoints);
+		Assert.Equal(door.openAngle, door.hingeAngle, 3);
+	}
+
+	[Fact]
 	public void aZombieInAHouseStepsOverLootOnTheFloorToAPlayerBesideItAndStrikesHim()
 	{
 		// 5.25 m out from the middle of its 8 x 8 m box, square to a wall.
