@@ -72,9 +72,9 @@ public class Hittable : WorldObject
 		}
 
 
-		// Hit points below zero mean the object is already dying, so further damage is ignored.
-		// Exactly zero still passes.
-		if (this.hitPoints < 0.0f)
+		// Hit points at or below zero mean the object is already dying, so further damage is
+		// ignored.
+		if (this.hitPoints <= 0.0f)
 			return;
 
 		if (!this.entity.invincible)

@@ -157,6 +157,18 @@ public class ActorTests : SceneTest
 	}
 
 	[Fact]
+	public void aCrateHitToExactlyNoHitPointsBreaksIntoItsBoardsOnce()
+	{
+		enterWorld();
+		Moveable crate = (Moveable)spawn("prop_crate_wood", player.wp + Vector3.forward * 3);
+		Func<int> boards = () => WorldObject.all.Values.Count(o => o.entity.entityName.StartsWith("item_wood_board"));
+		int before = boards();
+		for (int i = 0; i < 3; i++)
+			crate.takeDamage(15, 0, eDamageType.eDamageType_Blunt, player, false);
+		Assert.Equal(before + 2, boards());
+	}
+
+	[Fact]
 	public void aZombieThatMeetsAClosedDoorBashesIt()
 	{
 		// Beside the building's front, level with its door and clear of its zones.
