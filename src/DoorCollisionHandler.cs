@@ -125,11 +125,11 @@ public class DoorCollisionHandler : MonoBehaviour {
 
     /// <summary>
     /// Closed within 2 degrees either way counts as latchable, so with closeAngle 0 any angle from
-    /// -2 to 2 latches.
+    /// -2 to 2 (or 358 to 362, as the hinge angle may read) latches.
     /// </summary>
     public bool isLatchableHingeAngle() {
         // within 2 degrees.
-        return Mathf.Abs( hingeAngle - closeAngle ) < 2;
+        return Mathf.Abs( Mathf.DeltaAngle( closeAngle, hingeAngle ) ) < 2;
     }
 
     // make sure we're in latch state if we're near the closed angle.
@@ -158,8 +158,8 @@ public class DoorCollisionHandler : MonoBehaviour {
     }
 
     /// <summary>
-    /// A packet sets the angle at once with no swing, and the door stops sending its own updates
-    /// until local input or an impact takes it back.
+    /// A packet sets the angle at once with no swing, ending any local one, and the latch follows
+    /// it. The door stops sending its own updates until local input or an impact takes it back.
     /// </summary>
     public void updateDoorFromPacket( float targetHingeDeg, bool forceHingeAngle ) {
         this.isLocalOwnedDoor = false;
@@ -167,6 +167,12 @@ public class DoorCollisionHandler : MonoBehaviour {
             return;
         }
         this.hingeAngle = targetHingeDeg;
+        this.isMoving = false;
+        if ( this.hasAddedHinge ) {
+            hasAddedHinge = false;
+            activeDoors.Remove( this );
+        }
+        updateLatchState();
     }
 
     public void toggleDoor() {
@@ -180,12 +186,16 @@ public class DoorCollisionHandler : MonoBehaviour {
     public void takeImpact( Vector3 hitPoint, Vector3 impactorVelocity, float impactorRelativeMass, float damage ) {
         this.isLocalOwnedDoor = true;
         // A latched door, or a hit with zero relative mass, takes damage and never swings;
-        // reaching 0 hit points plays the shatter sound and deactivates the door.
+        // reaching 0 hit points plays the shatter sound, deactivates the door and ends its swing.
         if (this.doorLatched || impactorRelativeMass == 0) {
             this.hitPoints -= damage;
             if ( this.hitPoints <= 0 ) {
                 SfxScripts.PlaySfx( this.doorShatterSfxName );
                 this.gameObject.SetActive( false );
+                if ( hasAddedHinge ) {
+                    hasAddedHinge = false;
+                    activeDoors.Remove( this );
+                }
             }
         } else {
             // The sign of the cross product's Y tells which way to swing, and a hit aims 90

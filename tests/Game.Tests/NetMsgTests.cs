@@ -244,6 +244,13 @@ public class NetMsgTests : SceneTest
 		DoorCollisionHandler door = b.avatar.GetComponentInChildren<DoorCollisionHandler>();
 		deliver(new DoorUpdateNetMsg(b.uid, 0, 75, false), bob);
 		Assert.Equal(75, door.hingeAngle, 3);
+		Assert.False(door.doorLatched);
+		// A packet during a local swing takes over from it.
+		door.setTargetHingeAngle(door.closeAngle);
+		run("frames 2");
+		deliver(new DoorUpdateNetMsg(b.uid, 0, 40, false), bob);
+		run("wait 1");
+		Assert.Equal(40, door.hingeAngle, 3);
 
 		ReplaceableCollisionHandler window = b.avatar.transform.Find("window").GetComponent<ReplaceableCollisionHandler>();
 		ReplaceableCollisionHandler blinds = b.avatar.transform.Find("blinds").GetComponent<ReplaceableCollisionHandler>();
