@@ -104,6 +104,7 @@ public class Scenario {
 	
 	public void Destroy() {
 		WorldObject.all.Clear();
+		Zombie.allZombies.Clear();
 		SuburbanContentGen.neighborhoodBlock = null;
 	}
 	

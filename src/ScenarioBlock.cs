@@ -825,6 +825,7 @@ public class ScenarioBlock
 						WorldObject.all.Remove(wo.uid);
 					}
 					wo.ownerBlock = null;
+					Zombie.allZombies.Remove(wo as Zombie);
 				}
 			}
 		}

@@ -211,6 +211,9 @@ public class WorldObject {
 		if (o is Moveable) {
 			Moveable.lerpingWorldObjects.Remove(o.uid);
 		}
+		if (o is Zombie) {
+			Zombie.allZombies.Remove((Zombie)o);
+		}
 		if (o is TDLPlayer) {
 			TDLPlayer p = (TDLPlayer)o;
 			Scenario.Singleton.removeAllInterest(p);

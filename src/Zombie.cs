@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Undead enemy. Every constructed instance with a type is registered in allZombies; removal
-/// happens only in the finalizer.
+/// Undead enemy. Every constructed instance with a type is registered in allZombies; it leaves the
+/// list when it leaves the world (WorldObject.removeFromWorld, a dropped block, a destroyed scenario).
 /// </summary>
 public class Zombie : Persona
 {

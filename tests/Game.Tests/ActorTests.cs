@@ -150,10 +150,12 @@ public class ActorTests : SceneTest
 		enterWorld();
 		ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 10).setAltitude(0), Vector3.forward);
 		zombie.zombieWorldObject.takeDamage(1000, 0, eDamageType.eDamageType_Projectile, player);
+		WorldObject.removeFromWorld(zombie.zombieWorldObject); // as the body is taken away 30 s later
 		if (!DebugConsole.IsOpen)
 			run("key BackQuote");
 		run("type " + indexOf("TextField", "DebugConsoleEntryField") + " d_stats", "key Return");
 		Assert.True(shows("Stats: World Objects"));
+		Assert.True(shows(",  Zombies " + WorldObject.all.Values.OfType<Zombie>().Count() + ","));
 	}
 
 	[Fact]
