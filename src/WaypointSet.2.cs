@@ -52,11 +52,13 @@ public class WaypointSet
         if (!this.waypoints.ContainsKey(uidA))
             {
             DebugConsole.Log("Unknown waypoint id " + uidA + " in " + this.entityName);
+            return;
             }
 
         if (!this.waypoints.ContainsKey(uidB))
             {
             DebugConsole.Log("Unknown waypoint id " + uidB + " in " + this.entityName);
+            return;
             }
 
         // Links go on both waypoints with the same type and cost. The route readout takes costs
@@ -300,13 +302,13 @@ public class WaypointSet
                     foreach(WaypointLink link in endWaypoint.links)
                         {
                         // After solveMesh, every currentCost holds the cost from fromWaypoint, so
-                        // the neighbor with the lowest one is taken as the next hop from
-                        // endWaypoint toward it. The strict comparison keeps the first link on
-                        // ties and never picks a neighbor still at WPT_COST_INFINITE.
+                        // the neighbor whose cost plus this link's is lowest is taken as the next
+                        // hop from endWaypoint toward it. The strict comparison keeps the first link
+                        // on ties and never picks a neighbor still at WPT_COST_INFINITE.
                         WaypointData endWaypointNeighbor = waypoints[link.toUid];
-                        if (endWaypointNeighbor.currentCost < lowestLinkOutCost)
+                        if (endWaypointNeighbor.currentCost + link.cost < lowestLinkOutCost)
                             {
-                            lowestLinkOutCost = endWaypointNeighbor.currentCost;
+                            lowestLinkOutCost = endWaypointNeighbor.currentCost + link.cost;
                             cheapestLinkOut = link;
                             }
                         }
@@ -624,7 +626,7 @@ public class WaypointSet
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[1] == 1, "Waypoint 2 Expected route to 1 to be 1");
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[3] == 3, "Waypoint 2 Expected route to 3 to be 3");
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[4] == 3, "Waypoint 2 Expected route to 4 to be 3");
-		DebugConsole.Assert(wpt.routesToOtherWaypoints[5] == 6, "Waypoint 2 Expected route to 5 to be 6");
+		DebugConsole.Assert(wpt.routesToOtherWaypoints[5] == 3, "Waypoint 2 Expected route to 5 to be 3");
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[6] == 6, "Waypoint 2 Expected route to 6 to be 6");
 
 		wpt = waypoints.waypoints[3];
@@ -634,7 +636,7 @@ public class WaypointSet
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[2] == 2, "Waypoint 3 Expected route to 2 to be 2");
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[4] == 4, "Waypoint 3 Expected route to 4 to be 4");
 		DebugConsole.Assert(wpt.routesToOtherWaypoints[5] == 5, "Waypoint 3 Expected route to 5 to be 5");
-		DebugConsole.Assert(wpt.routesToOtherWaypoints[6] == 5, "Waypoint 3 Expected route to 6 to be 5");
+		DebugConsole.Assert(wpt.routesToOtherWaypoints[6] == 2, "Waypoint 3 Expected route to 6 to be 2");
 
 		wpt = waypoints.waypoints[4];
 		DebugConsole.Assert(wpt.links.Count == 1, "Waypoint 4 Expected 1 links");

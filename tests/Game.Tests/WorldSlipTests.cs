@@ -218,6 +218,23 @@ public class WorldSlipTests : SceneTest
 	}
 
 	[Fact]
+	public void aRouteGoesRoundAWindowWhenThatIsCheaper()
+	{
+		WaypointSet s = new WaypointSet();
+		s.addWaypoint(1, Vector3.zero);
+		s.addWaypoint(2, new Vector3(1, 0, 0));
+		s.addWaypoint(3, new Vector3(1, 0, 10));
+		s.addWaypoint(4, new Vector3(0, 0, 5));
+		s.addWaypointLinkPair(1, 2, eWaypointLinkType.eWaypointLinkType_None, 1);
+		s.addWaypointLinkPair(2, 3, eWaypointLinkType.eWaypointLinkType_Window, 1);
+		s.addWaypointLinkPair(1, 4, eWaypointLinkType.eWaypointLinkType_None, 1);
+		s.addWaypointLinkPair(4, 3, eWaypointLinkType.eWaypointLinkType_None, 1);
+		s.solveAllRoutes();
+		// From 3 towards 1: the window and then 1 m, or two open 5 m stretches.
+		Assert.Equal(4, s.waypoints[3].routesToOtherWaypoints[1]);
+	}
+
+	[Fact]
 	public void anotherWorldDoesNotGetTheLastWorldsObjects()
 	{
 		enterSoloWorld("first", "seed1");
