@@ -405,6 +405,7 @@ public class Moveable : Hittable
 	{
 		wp = new WorldPosition(w);
 		rot = q;
+		rotInverseIsValid = false;
 		isNailed = nailedFlag;
 
 		if (avatar)

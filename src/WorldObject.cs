@@ -138,6 +138,7 @@ public class WorldObject {
 	public virtual void updateFromNet(ref WorldPosition w, ref Quaternion q, ref Vector3 velocity, NetworkMessageInfo info) {
 		wp = new WorldPosition(w);
 		rot = q;
+		rotInverseIsValid = false;
 		if (avatar) {
 			avatar.transform.position = w.toClient();
 			avatar.transform.rotation = q;

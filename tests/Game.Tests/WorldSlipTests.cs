@@ -215,6 +215,15 @@ public class WorldSlipTests : SceneTest
 		Assert.Equal(upstairs.x, back.x, 3);
 		Assert.Equal(upstairs.y, back.y, 3);
 		Assert.Equal(upstairs.z, back.z, 3);
+
+		// The same after the building is turned by a network update.
+		WorldPosition at = b.wp;
+		Quaternion turned = Quaternion.Euler(0, 120, 0);
+		Vector3 still = Vector3.zero;
+		b.updateFromNet(ref at, ref turned, ref still, new NetworkMessageInfo());
+		back = b.toRelativeCoords(b.toWorldCoords(upstairs));
+		Assert.Equal(upstairs.x, back.x, 3);
+		Assert.Equal(upstairs.z, back.z, 3);
 	}
 
 	[Fact]
