@@ -71,6 +71,10 @@ public class DoorCollisionHandler : MonoBehaviour {
         this.doorZeroAngle = startAngle.y;
         this.doorHingeTransform = this.gameObject.transform.parent.transform;
         closedDoorVector = doorHingeTransform.right;
+        // An angle set before Start (a building restoring its door states) is applied now, and
+        // a door restored open is not latched.
+        this.hingeAngle = this.targetHingeAngle;
+        this.doorLatched &= this.isLatchableHingeAngle();
 
         this.buildingWorldObject = WorldObject.findByGameObject( this.gameObject );
     }
@@ -121,11 +125,11 @@ public class DoorCollisionHandler : MonoBehaviour {
 
     /// <summary>
     /// Closed within 2 degrees either way counts as latchable, so with closeAngle 0 any angle from
-    /// -2 to 2 latches.
+    /// -2 to 2 (or 358 to 362, as the hinge angle may read) latches.
     /// </summary>
     public bool isLatchableHingeAngle() {
         // within 2 degrees.
-        return Mathf.Abs( hingeAngle - closeAngle ) < 2;
+        return Mathf.Abs( Mathf.DeltaAngle( closeAngle, hingeAngle ) ) < 2;
     }
 
     // make sure we're in latch state if we're near the closed angle.
@@ -154,8 +158,8 @@ public class DoorCollisionHandler : MonoBehaviour {
     }
 
     /// <summary>
-    /// A packet sets the angle at once with no swing, and the door stops sending its own updates
-    /// until local input or an impact takes it back.
+    /// A packet sets the angle at once with no swing, ending any local one, and the latch follows
+    /// it. The door stops sending its own updates until local input or an impact takes it back.
     /// </summary>
     public void updateDoorFromPacket( float targetHingeDeg, bool forceHingeAngle ) {
         this.isLocalOwnedDoor = false;
@@ -163,6 +167,12 @@ public class DoorCollisionHandler : MonoBehaviour {
             return;
         }
         this.hingeAngle = targetHingeDeg;
+        this.isMoving = false;
+        if ( this.hasAddedHinge ) {
+            hasAddedHinge = false;
+            activeDoors.Remove( this );
+        }
+        updateLatchState();
     }
 
     public void toggleDoor() {
@@ -176,12 +186,16 @@ public class DoorCollisionHandler : MonoBehaviour {
     public void takeImpact( Vector3 hitPoint, Vector3 impactorVelocity, float impactorRelativeMass, float damage ) {
         this.isLocalOwnedDoor = true;
         // A latched door, or a hit with zero relative mass, takes damage and never swings;
-        // reaching 0 hit points plays the shatter sound and deactivates the door.
+        // reaching 0 hit points plays the shatter sound, deactivates the door and ends its swing.
         if (this.doorLatched || impactorRelativeMass == 0) {
             this.hitPoints -= damage;
             if ( this.hitPoints <= 0 ) {
                 SfxScripts.PlaySfx( this.doorShatterSfxName );
                 this.gameObject.SetActive( false );
+                if ( hasAddedHinge ) {
+                    hasAddedHinge = false;
+                    activeDoors.Remove( this );
+                }
             }
         } else {
             // The sign of the cross product's Y tells which way to swing, and a hit aims 90
@@ -204,11 +218,13 @@ public class DoorCollisionHandler : MonoBehaviour {
                 // callers wrap with DeltaAngle before clamping.
                 return this.doorHingeTransform.localEulerAngles.y - doorZeroAngle;
             }
-            return 0;
+            return this.targetHingeAngle;
         }
         set {
             if (this.doorHingeTransform != null) {
                 this.doorHingeTransform.localEulerAngles = new Vector3(xAngle, value + doorZeroAngle, zAngle);
+            } else {
+                this.targetHingeAngle = value;  // kept until Start finds the hinge
             }
         }
     }

@@ -138,6 +138,7 @@ public class WorldObject {
 	public virtual void updateFromNet(ref WorldPosition w, ref Quaternion q, ref Vector3 velocity, NetworkMessageInfo info) {
 		wp = new WorldPosition(w);
 		rot = q;
+		rotInverseIsValid = false;
 		if (avatar) {
 			avatar.transform.position = w.toClient();
 			avatar.transform.rotation = q;
@@ -210,6 +211,9 @@ public class WorldObject {
 
 		if (o is Moveable) {
 			Moveable.lerpingWorldObjects.Remove(o.uid);
+		}
+		if (o is Zombie) {
+			Zombie.allZombies.Remove((Zombie)o);
 		}
 		if (o is TDLPlayer) {
 			TDLPlayer p = (TDLPlayer)o;

@@ -150,10 +150,24 @@ public class ActorTests : SceneTest
 		enterWorld();
 		ZombieGameObject zombie = spawnZombie((player.wp + Vector3.forward * 10).setAltitude(0), Vector3.forward);
 		zombie.zombieWorldObject.takeDamage(1000, 0, eDamageType.eDamageType_Projectile, player);
+		WorldObject.removeFromWorld(zombie.zombieWorldObject); // as the body is taken away 30 s later
 		if (!DebugConsole.IsOpen)
 			run("key BackQuote");
 		run("type " + indexOf("TextField", "DebugConsoleEntryField") + " d_stats", "key Return");
 		Assert.True(shows("Stats: World Objects"));
+		Assert.True(shows(",  Zombies " + WorldObject.all.Values.OfType<Zombie>().Count() + ","));
+	}
+
+	[Fact]
+	public void aCrateHitToExactlyNoHitPointsBreaksIntoItsBoardsOnce()
+	{
+		enterWorld();
+		Moveable crate = (Moveable)spawn("prop_crate_wood", player.wp + Vector3.forward * 3);
+		Func<int> boards = () => WorldObject.all.Values.Count(o => o.entity.entityName.StartsWith("item_wood_board"));
+		int before = boards();
+		for (int i = 0; i < 3; i++)
+			crate.takeDamage(15, 0, eDamageType.eDamageType_Blunt, player, false);
+		Assert.Equal(before + 2, boards());
 	}
 
 	[Fact]
@@ -176,6 +190,23 @@ public class ActorTests : SceneTest
 		Assert.True(bashed);
 		Assert.True(door.hitPoints < 100);
 		Assert.True(building.InverseTransformPoint(zombie.transform.position).x < 0, "the zombie went through the door");
+	}
+
+	[Fact]
+	public void aKickedOpenDoorStaysSoWhenItsBuildingIsMadeAgain()
+	{
+		Building b = besideNearestBuilding(8, 6);
+		DoorCollisionHandler door = b.avatar.GetComponentInChildren<DoorCollisionHandler>();
+		door.takeImpact(door.transform.position, Vector3.zero, 1, 10); // latched: the kick only hurts it
+		door.setTargetHingeAngle(door.openAngle);
+		run("wait 1");
+		b.DestroyGameObject();
+		bool made = false;
+		b.InstantiateGameObject(ref made);
+		run("frames 2");
+		door = b.avatar.GetComponentInChildren<DoorCollisionHandler>();
+		Assert.Equal(90, door.hitPoints);
+		Assert.Equal(door.openAngle, door.hingeAngle, 3);
 	}
 
 	[Fact]
