@@ -90,7 +90,7 @@ public static class HostScene
 		// The player rig.
 		GameObject rig = new GameObject("TDLPlayerControllerGameObject");
 		// The tag Scenario.canPathBetween lets through; tagged "Player", the login screen would turn
-		// the rig off and nothing turns it back on.
+		// the rig off, and on again at height 300 in the main menu.
 		rig.tag = "TDLPlayerControllerGameObject";
 		rig.SetActive(false);
 		add<CharacterController>(rig);

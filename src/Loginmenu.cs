@@ -295,7 +295,10 @@ public class Loginmenu : MonoBehaviour
 	/// </summary>
 	void startMainMenuEntry()
 	{
-		visible = false;
+		// The exit is ended on the next GUI pass, which turns the player back on; the panel does
+		// not slide out under the main menu.
+		startExit();
+		currentHPos = targetHPos;
 		MainMenu.activateGUI();
 		if( rememberMe && userName.Length > 0)
 			saveUserName( userName);

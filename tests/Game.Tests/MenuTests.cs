@@ -34,6 +34,16 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void loginGivesThePlayerViewBackWhenItsScreenHasSlidOut()
+	{
+		GameObject view = new GameObject("view");
+		view.tag = "Player";
+		login();
+		Assert.True(view.activeSelf);
+		Assert.Equal(300, view.transform.position.y);
+	}
+
+	[Fact]
 	public void everyMainMenuScreenIsReachedByClick()
 	{
 		login();
