@@ -69,8 +69,8 @@ public class CameraFade : MonoBehaviour
         // TDL Edit - Push us below the pause menu (which is at GUI Depth 0)
         GUI.depth = GuiDepth;
 
-        // If fading is in progress...
-        if (m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
+        // If fading is in progress... (stepped in the Repaint pass alone, which comes once a frame)
+        if (Event.current.type == EventType.Repaint && m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
         {
             // ... if the difference is very small, set the fade to the target value...
             if (Mathf.Abs(m_CurrentScreenOverlayColor.a - m_TargetScreenOverlayColor.a) < Mathf.Abs(m_DeltaColor.a) * Time.deltaTime)

@@ -143,6 +143,19 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void theFadeAfterLoadingTakesItsFiveSeconds()
+	{
+		login();
+		// As the loading screen hands over to the game.
+		CameraFade.thisInstance.SetScreenOverlayColor(Color.white);
+		CameraFade.thisInstance.StartFade(new Color(1, 1, 1, 0), 5);
+		run("wait 4");
+		Assert.True(CameraFade.visible);
+		run("wait 2");
+		Assert.False(CameraFade.visible);
+	}
+
+	[Fact]
 	public void advancedGraphicsInGameFreesTheCursor()
 	{
 		enterSoloWorld();
