@@ -75,16 +75,14 @@ public class PopupDialog : MonoBehaviour {
 		visible = true;
 	}
 	
-	/// <summary>
-	/// Leaves useTimeout and useEditTextBox as they were, so settings from an earlier dialog can
-	/// carry over.
-	/// </summary>
 	public static void showMessageOk(String mess)
 	{
 		activateGUI();
 		message = mess;
 		yesButtonText = "Ok";
 		noButtonText = String.Empty;
+		useTimeout = false;
+		useEditTextBox = false;
 		visible = true;
 	}
 	

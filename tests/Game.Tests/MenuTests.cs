@@ -106,6 +106,10 @@ public class MenuTests : SceneTest
 		run("click Multiplayer", "click Direct Connect", "frames 1");
 		run("type " + first("TextField").index + " 10.0.0`.1");
 		Assert.Equal("10.0.0.1", first("TextField").text);
+		// An Ok message after the text dialog shows no text box of its own.
+		run("click Cancel", "click Server List", "click Join", "frames 1");
+		Assert.True(shows("You must select a server."));
+		Assert.False(shows("IP or Domain Name"));
 	}
 
 	[Fact]
