@@ -149,6 +149,7 @@ public class GraphicOptionsMenu : MonoBehaviour {
 		GUILayout.Label("Quality: " + this.selected, TDLMenuCommon.thisInstance.tdlStyleSmallBlack);
 		
         GUILayout.EndScrollView();
+        GUILayout.EndVertical();
         GUILayout.EndHorizontal();
 
 		GUILayout.EndVertical();
