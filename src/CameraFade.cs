@@ -50,6 +50,11 @@ public class CameraFade : MonoBehaviour
         SetScreenOverlayColor(m_CurrentScreenOverlayColor);
     }
 
+    void OnDestroy()
+    {
+        Destroy(m_FadeTexture);
+    }
+
     /// <summary>
     /// Once alpha reaches 0 the whole object is switched off. Update and OnGUI then stop until
     /// StartFade calls activateGUI again.
@@ -143,9 +148,10 @@ public class CameraFade : MonoBehaviour
         // and all fade effects would complete in 0 time anyway.
         if (fadeDuration <= 0)
         {
-	        // A zero or negative duration applies the color at once. The target and delta stay
-	        // unchanged, so OnGUI may keep fading toward an older target.
+	        // A zero or negative duration applies the color at once and makes it the target, so an
+	        // earlier fade stops there.
 	        SetScreenOverlayColor(newScreenOverlayColor);
+	        m_TargetScreenOverlayColor = newScreenOverlayColor;
         }
         else
         {

@@ -397,8 +397,6 @@ public class DebugConsole : MonoBehaviour
 
 	void Awake()
 	{
-		thisInstance = this;
-
 		if (_instance != null && _instance != this) {
 			// Removes only this component, not its GameObject, so a single console keeps the log
 			// and command table.
@@ -406,6 +404,7 @@ public class DebugConsole : MonoBehaviour
 			return;
 		}
 
+		thisInstance = this;
 		_instance = this;
 
 		// Simple delete.
@@ -541,8 +540,12 @@ public class DebugConsole : MonoBehaviour
 				justOpened = true;
 			}
 		}
-		if (!_isOpen)
+		if (!_isOpen) {
+			if (_scaled) {
+				GUI.matrix = restoreMatrix;
+			}
 			return;
+		}
 
 		this.labelStyle = GUI.skin.label;
 		this.innerRect.width = this.messageLine.width;
@@ -953,6 +956,7 @@ public class DebugConsole : MonoBehaviour
 
 		for (; argidx < args.Length; ++argidx) {
 			List<string> myspawns = new List<string>();
+			int times = count;
 			if (args[argidx].IndexOf("*") >= 0) {
 				foreach (Entity e in Entity.entities.Values) {
 					if (TDLStringHelpers.WildcardMatch(e.entityName, args[argidx], false)) {
@@ -971,7 +975,7 @@ public class DebugConsole : MonoBehaviour
 					myspawns = tmp;
 				}
 				// Each picked or matched name then spawns once.
-				count = 1;
+				times = 1;
 			} else {
 				myspawns.Add(args[argidx]);
 			}
@@ -993,7 +997,7 @@ public class DebugConsole : MonoBehaviour
 						return "spawn: No such entity or category: " + entity;
 					}
 
-					for (int j = 0; j < count; j++) {
+					for (int j = 0; j < times; j++) {
 						WorldPosition wp = LocalPlayerManager.p.tdlPlayer.wp + LocalPlayerManager.p.tdlPlayer.avatar.transform.forward * spawnnumberdist + LocalPlayerManager.p.tdlPlayer.avatar.transform.right * spawnnumberdist2;
 						// Spawns step 0.8 forward, starting 2 units ahead. Once past 10 the row
 						// restarts at 2 and shifts 0.8 to the right, about ten objects per row.
@@ -1005,7 +1009,7 @@ public class DebugConsole : MonoBehaviour
 						// keep the spawn above the ground
 						float alt = Scenario.Singleton.altitudeAt(wp);
 						// Only lifts; a point already above the ground keeps its height.
-						if (alt > wp.y + 1) {
+						if (alt > wp.y) {
 							wp.y = alt + 1;
 						}
 
@@ -1030,7 +1034,8 @@ public class DebugConsole : MonoBehaviour
 			Log("Must have a weather number: 1 fog, 2 light rain, 3 storm, 4 Partly CLoudy, 5 PC 2, 6 PC 3, 7 Clear 1, 8 C 2, 9 Cloudy, 10 Butteflies, 11 Mostly Clouds, 12 Heavy Rain, 13 Leaves.");
 		} else {
 			int num = 4;
-			int.TryParse(args[1], out num);
+			if (!int.TryParse(args[1], out num))
+				num = 4;
 			UniStormWeatherSystem_C.Instance.weatherForecaster = (eWeatherStyle)num;
 			// An optional third word, "lock" or "unlock", sets staticWeather; the number is
 			// applied either way.

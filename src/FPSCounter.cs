@@ -6,7 +6,7 @@ public class FPSCounter {
 
 	private float accum;
 	private float timeleft;
-	private int frames = 1;
+	private int frames = 0;
 	private float delta;
 	public float updateInterval = 0.5f;
 	

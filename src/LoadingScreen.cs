@@ -367,7 +367,8 @@ public class LoadingScreen : MonoBehaviour
 		
 		// Spin rate is 30 degrees per second. GUI.matrix is saved and restored so the rotation
 		// affects only the spinner.
-		spinnerAngle += Time.deltaTime * 30.0f;
+		if( Event.current.type == EventType.Repaint)
+			spinnerAngle += Time.deltaTime * 30.0f;
 		
 		Matrix4x4 m = GUI.matrix; 
 		GUIUtility.RotateAroundPivot( spinnerAngle, spinnerPivot);

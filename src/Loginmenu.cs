@@ -153,7 +153,7 @@ public class Loginmenu : MonoBehaviour
 				startMainMenuEntry();
 			}			
 		}
-		else if( returnIsHeld && e.keyCode != KeyCode.Return)
+		else if( returnIsHeld && e.isKey && e.keyCode != KeyCode.Return)
 		{
 			returnIsHeld = false;
 		}

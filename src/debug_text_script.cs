@@ -168,8 +168,7 @@ public class debug_text_script : MonoBehaviour
   			debugText += "   Zombie Rays " + ZombieGameObject.zombieRaySolves + "\n";
   		}
 
-  		if (d_player) {
-			// LocalPlayerManager.p.tdlPlayer is not null-checked here, unlike the position block.
+  		if (d_player && LocalPlayerManager.p.tdlPlayer != null) {
 			// Hunger and stamina are scaled to percent, so 0.42 shows as "42.0".
 			debugText += "Player: HP=" + LocalPlayerManager.p.tdlPlayer.hitPoints.ToString("##0.0") +
 					"  Hunger=" + (LocalPlayerManager.p.tdlPlayer.hungerZeroToOne * 100.0f).ToString("##0.0") +
@@ -182,14 +181,16 @@ public class debug_text_script : MonoBehaviour
   		}
 		
 		if (temporaryDisplayStringTimeLeft > 0.0f) {
-			// The timer counts down in OnGUI, which can run more than once per frame, so the
-			// string may disappear sooner than the duration given.
-			temporaryDisplayStringTimeLeft -= Time.deltaTime;
+			// The timer counts down in OnGUI, which can run more than once per frame, so only the
+			// Repaint pass, which comes once a frame, counts.
+			if (Event.current.type == EventType.Repaint)
+				temporaryDisplayStringTimeLeft -= Time.deltaTime;
 		  	debugText += temporaryDisplayString + "\n";
 		}
 
 		if (temporaryDisplayStringTimeLeft2 > 0.0f) {
-			temporaryDisplayStringTimeLeft2 -= Time.deltaTime;
+			if (Event.current.type == EventType.Repaint)
+				temporaryDisplayStringTimeLeft2 -= Time.deltaTime;
 		  	debugText += temporaryDisplayString2 + "\n";
 		}
 
