@@ -335,10 +335,11 @@ public class NetMsgTests : SceneTest
 			return int.Parse(l.Substring(1, l.IndexOf(' ') - 1));
 		}
 
-		// Pause menu > Disconnect, pressing Escape until the game opens the menu.
+		// Pause menu > Disconnect, pressing Escape until the game opens the menu (once the player
+		// has control, after the 5 s fade that follows loading).
 		public void disconnect()
 		{
-			for (int i = 0; i < 60; i++) {
+			for (int i = 0; i < 240; i++) {
 				int from = output().Length;
 				run("screen");
 				if (output().Skip(from).Any(l => l.Contains("Button \"Disconnect\"")))
