@@ -50,6 +50,11 @@ public class CameraFade : MonoBehaviour
         SetScreenOverlayColor(m_CurrentScreenOverlayColor);
     }
 
+    void OnDestroy()
+    {
+        Destroy(m_FadeTexture);
+    }
+
     /// <summary>
     /// Once alpha reaches 0 the whole object is switched off. Update and OnGUI then stop until
     /// StartFade calls activateGUI again.
@@ -69,8 +74,8 @@ public class CameraFade : MonoBehaviour
         // TDL Edit - Push us below the pause menu (which is at GUI Depth 0)
         GUI.depth = GuiDepth;
 
-        // If fading is in progress...
-        if (m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
+        // If fading is in progress... (stepped in the Repaint pass alone, which comes once a frame)
+        if (Event.current.type == EventType.Repaint && m_CurrentScreenOverlayColor != m_TargetScreenOverlayColor)
         {
             // ... if the difference is very small, set the fade to the target value...
             if (Mathf.Abs(m_CurrentScreenOverlayColor.a - m_TargetScreenOverlayColor.a) < Mathf.Abs(m_DeltaColor.a) * Time.deltaTime)
@@ -143,9 +148,10 @@ public class CameraFade : MonoBehaviour
         // and all fade effects would complete in 0 time anyway.
         if (fadeDuration <= 0)
         {
-	        // A zero or negative duration applies the color at once. The target and delta stay
-	        // unchanged, so OnGUI may keep fading toward an older target.
+	        // A zero or negative duration applies the color at once and makes it the target, so an
+	        // earlier fade stops there.
 	        SetScreenOverlayColor(newScreenOverlayColor);
+	        m_TargetScreenOverlayColor = newScreenOverlayColor;
         }
         else
         {

@@ -34,6 +34,16 @@ public class MenuTests : SceneTest
 	}
 
 	[Fact]
+	public void loginGivesThePlayerViewBackWhenItsScreenHasSlidOut()
+	{
+		GameObject view = new GameObject("view");
+		view.tag = "Player";
+		login();
+		Assert.True(view.activeSelf);
+		Assert.Equal(300, view.transform.position.y);
+	}
+
+	[Fact]
 	public void everyMainMenuScreenIsReachedByClick()
 	{
 		login();
@@ -96,6 +106,10 @@ public class MenuTests : SceneTest
 		run("click Multiplayer", "click Direct Connect", "frames 1");
 		run("type " + first("TextField").index + " 10.0.0`.1");
 		Assert.Equal("10.0.0.1", first("TextField").text);
+		// An Ok message after the text dialog shows no text box of its own.
+		run("click Cancel", "click Server List", "click Join", "frames 1");
+		Assert.True(shows("You must select a server."));
+		Assert.False(shows("IP or Domain Name"));
 	}
 
 	[Fact]
@@ -130,6 +144,19 @@ public class MenuTests : SceneTest
 		Assert.True(shows("Quality: Good"));
 		run("click Reset");
 		Assert.Equal("Fast", QualitySettings.names[QualitySettings.GetQualityLevel()]);
+	}
+
+	[Fact]
+	public void theFadeAfterLoadingTakesItsFiveSeconds()
+	{
+		login();
+		// As the loading screen hands over to the game.
+		CameraFade.thisInstance.SetScreenOverlayColor(Color.white);
+		CameraFade.thisInstance.StartFade(new Color(1, 1, 1, 0), 5);
+		run("wait 4");
+		Assert.True(CameraFade.visible);
+		run("wait 2");
+		Assert.False(CameraFade.visible);
 	}
 
 	[Fact]
