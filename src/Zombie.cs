@@ -182,7 +182,7 @@ public class Zombie : Persona
         if (!Moveable.lerpingWorldObjects.ContainsKey(uid))
         {
             Moveable.lerpingWorldObjects.Remove(uid);
-            Moveable.lerpingWorldObjects.Add(uid, (Moveable)this);
+            Moveable.lerpingWorldObjects.Add(uid, this);
         }
     }
 

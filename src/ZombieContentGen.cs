@@ -20,7 +20,7 @@ public class ZombieContentGen : ContentGen
       // The +1 on the high end lets the configured maximum itself be chosen when the range's top
       // is exclusive.
       int num = R.nextInRange(blk.vp.m_zombiesPerSqKmLow, blk.vp.m_zombiesPerSqKmHigh+1);
-      WorldRect sblkRect = new WorldRect((ScenarioBlock)blk);
+      WorldRect sblkRect = new WorldRect(blk);
       
       // Large counts are cut to a third by integer division, so 30 gives 10 and 11 gives 3. Counts
       // up to 10 stay as they are.

@@ -127,7 +127,7 @@ public class ZombieGameObject : MonoBehaviour
 
 	void Start()
 	{
-		cc = GetComponent<CharacterController>() as CharacterController;
+		cc = GetComponent<CharacterController>();
 		zombieWorldObject = WorldObject.findByGameObject( gameObject ) as Zombie;
 		animatorObject = GetComponentInChildren<Animator>();
 
@@ -1218,7 +1218,7 @@ public class ZombieGameObject : MonoBehaviour
 			}
 			else if (inanimateAttackTargetGameObject != null)
 			{
-				ReplaceableCollisionHandler replaceable = inanimateAttackTargetGameObject.GetComponent<ReplaceableCollisionHandler>() as ReplaceableCollisionHandler;
+				ReplaceableCollisionHandler replaceable = inanimateAttackTargetGameObject.GetComponent<ReplaceableCollisionHandler>();
 
 				if (replaceable != null)
 				{
@@ -1226,7 +1226,7 @@ public class ZombieGameObject : MonoBehaviour
 				}
 				else
 				{
-					DoorCollisionHandler door = inanimateAttackTargetGameObject.GetComponent<DoorCollisionHandler>() as DoorCollisionHandler;
+					DoorCollisionHandler door = inanimateAttackTargetGameObject.GetComponent<DoorCollisionHandler>();
 					door.takeImpact(Vector3.zero, Vector3.zero, 0, 10.0f);
 				}
 			}
