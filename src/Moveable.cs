@@ -229,7 +229,7 @@ public class NetPositionData
 	public Quaternion rot = Quaternion.identity;
 	public Vector3 velocity = Vector3.zero;
 	public Vector3 rotationalVelocity = Vector3.zero;
-	public bool needsRemovealFromLerpingList;
+	public bool needsRemovalFromLerpingList;
 	
 	public NetPositionData()
 	{

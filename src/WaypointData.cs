@@ -109,9 +109,9 @@ public class WaypointData
 public class WaypointNearToFarComparer : IComparer<WaypointData>
 {
 	WaypointData refPt;
-	public WaypointNearToFarComparer (WaypointData refrencePoint)
+	public WaypointNearToFarComparer (WaypointData referencePoint)
 	{
-		refPt = refrencePoint;
+		refPt = referencePoint;
 	}
 
 	/// <summary>

@@ -90,7 +90,7 @@ public class ZombieGameObject : MonoBehaviour
 	/// <summary>
 	/// Non-zero start delays the first network send by 1 s.
 	/// </summary>
-	private float			timeUnitlNextSend = 1.0f;	// unconditional 1 sec added in because I can't initialize
+	private float			timeUntilNextSend = 1.0f;	// unconditional 1 sec added in because I can't initialize
 
 	[NonSerialized] public Vector3			desiredVelocity = Vector3.zero;
 	[NonSerialized] public Quaternion		desiredFacing = RandomGenerator.Singleton.randomPlanarRotation();
@@ -433,7 +433,7 @@ public class ZombieGameObject : MonoBehaviour
 		// Deactivate or activate zombie
 		if (nextInterval < 6)
 		{
-			setIncative();
+			setInactive();
 		}
 		else
 		{
@@ -505,7 +505,7 @@ public class ZombieGameObject : MonoBehaviour
 		}
 	}
 
-	public void setIncative()
+	public void setInactive()
 	{
 	}
 
@@ -576,12 +576,12 @@ public class ZombieGameObject : MonoBehaviour
 	void processNetIO()
 	{
 		// ZOMBIE NET IO, Send for peers if I am server or send for server if Im peer
-		timeUnitlNextSend -= nextInterval;
+		timeUntilNextSend -= nextInterval;
 
-		if (timeUnitlNextSend <= 0)
+		if (timeUntilNextSend <= 0)
 		{
 			// The next send comes half a second after the next decision.
-			timeUnitlNextSend = timeOfNextDecision - Time.time + 0.5f;
+			timeUntilNextSend = timeOfNextDecision - Time.time + 0.5f;
 			zombieSends++;
 
 			// Only the owner sends. The server sends to all others; a client owner sends to the
@@ -779,8 +779,8 @@ public class ZombieGameObject : MonoBehaviour
 	{
 		if (aiState != s)
 		{
-			// Lower timeUnitlNextSend so big latency at last state doesn't accidently transfer
-			timeUnitlNextSend = Mathf.Min(0.2f, timeUnitlNextSend);
+			// Lower timeUntilNextSend so big latency at last state doesn't accidently transfer
+			timeUntilNextSend = Mathf.Min(0.2f, timeUntilNextSend);
 
 			// Reset ledge climb point if was in root motion vault state
 			if (isVaultState)
@@ -956,7 +956,7 @@ public class ZombieGameObject : MonoBehaviour
 		}
 		
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(1.0f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(1.0f, timeUntilNextSend);
 
 		// IF TARGET WAS DEAD, LOST INTEREST
 		if (targetPlayer.attackable == false)
@@ -1000,7 +1000,7 @@ public class ZombieGameObject : MonoBehaviour
 		}
 
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(2.0f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(2.0f, timeUntilNextSend);
 
 		// If it isnt clear if I can get to target player, or the aggro watchdog has run out, then give up
 		if (targetPlayer == null || pathMode != eZedPathMode.eZedPathMode_SeekWorldPoint || movementWatchdogTimeout < Time.time)
@@ -1182,7 +1182,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doAttacking()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(0.2f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(0.2f, timeUntilNextSend);
 
 		// If time has passed delay from animation start, but still less than animation length, and has not fired off hit, then hit
 		if (stateFireFlag == false && stateAge > 0.75f)
@@ -1206,7 +1206,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doAttackingDoorOrWindow()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(2.0f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(2.0f, timeUntilNextSend);
 
 		// If time has passed delay from animation start, but still less than animation length, and has not fired off hit, then hit
 		if (stateAge > 1 && stateFireFlag == false)
@@ -1245,7 +1245,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doBiting()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(0.2f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(0.2f, timeUntilNextSend);
 
 		// If time has passed delay from animation start, but still less than animation length, and has not fired off hit, then hit
 		if (stateFireFlag == false && stateAge > 0.75f)
@@ -1282,7 +1282,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doKnockbacking()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(0.2f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(0.2f, timeUntilNextSend);
 
 		// Once animation finished, revert back to default
 		float zeroTime = 0.5f;
@@ -1301,7 +1301,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doVaulting()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(0.8f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(0.8f, timeUntilNextSend);
 
 		DebugConsole.Assert(ledgeClimbPointValid == true, "Vault AI state with no ledge climb point.");
 
@@ -1343,7 +1343,7 @@ public class ZombieGameObject : MonoBehaviour
 	public void doDying()
 	{
 		// Override frequency around states
-		timeUnitlNextSend = Mathf.Min(0.5f, timeUnitlNextSend);
+		timeUntilNextSend = Mathf.Min(0.5f, timeUntilNextSend);
 
 		// Just wait until animation finished, then go to dead
 		if (animationHasFinished(1.0f))
