@@ -883,15 +883,15 @@ public class Persona : Moveable
 		{
 			Collider[] hitColliders = Physics.OverlapSphere(avatar.transform.position, 1.0f); // could add another clause based on whether or not we are riding on something
 
-			bool foundBuildingOne = false;
-			bool foundBuildingTwo = false;
+			bool foundWaypointZone = false;
+			bool foundBuildingInterior = false;
 			int bestUid = 0;
 			// A wbox collider marks a waypoint zone and a bbox collider marks the building
 			// interior. If several buildings overlap the 1 m sphere, the last one found wins.
 			foreach (Collider col in hitColliders)
 			{
-				foundBuildingOne |= col.gameObject.CompareTag("wbox");
-				foundBuildingTwo |= col.gameObject.CompareTag("bbox");
+				foundWaypointZone |= col.gameObject.CompareTag("wbox");
+				foundBuildingInterior |= col.gameObject.CompareTag("bbox");
 
 				WorldObject who = WorldObject.findByGameObject(col.gameObject);
 				if (who != null)
@@ -907,11 +907,11 @@ public class Persona : Moveable
 			if (bestUid != 0)
 			{
 				wo = WorldObject.findWorldObjectByUid(bestUid);
-				if (foundBuildingOne)
+				if (foundWaypointZone)
 				{
 					currentBuildingWaypointZoneUid = bestUid;
 				}
-				if (foundBuildingTwo)
+				if (foundBuildingInterior)
 				{
 					currentBuildingUid = bestUid;
 				}

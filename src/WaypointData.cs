@@ -122,14 +122,14 @@ public class WaypointNearToFarComparer : IComparer<WaypointData>
 	public int Compare (WaypointData x, WaypointData y)
 	{
 		// Calculate square magnitude of the (vector1 - vector2) to compute shorter distances
-		float ivl = (x.position - refPt.position).sqrMagnitude;
-		float ivh = (y.position - refPt.position).sqrMagnitude;
+		float xDistSquared = (x.position - refPt.position).sqrMagnitude;
+		float yDistSquared = (y.position - refPt.position).sqrMagnitude;
 
-		x.distFromRefSquared = ivl;
-		y.distFromRefSquared = ivh;
+		x.distFromRefSquared = xDistSquared;
+		y.distFromRefSquared = yDistSquared;
 
 		// comparison will be smaller distance to larger distance (near to far).
-		return ivl.CompareTo (ivh);
+		return xDistSquared.CompareTo (yDistSquared);
 	}
 }
 

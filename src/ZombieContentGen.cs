@@ -19,17 +19,17 @@ public class ZombieContentGen : ContentGen
       RandomGenerator R = new RandomGenerator(blk.seed, blk.m_x*99417, blk.m_z*4115);
       // The +1 on the high end lets the configured maximum itself be chosen when the range's top
       // is exclusive.
-      int num = R.nextInRange(blk.vp.m_zombiesPerSqKmLow, blk.vp.m_zombiesPerSqKmHigh+1);
+      int zombieCount = R.nextInRange(blk.vp.m_zombiesPerSqKmLow, blk.vp.m_zombiesPerSqKmHigh+1);
       WorldRect sblkRect = new WorldRect(blk);
       
       // Large counts are cut to a third by integer division, so 30 gives 10 and 11 gives 3. Counts
       // up to 10 stay as they are.
-      if(num > 10) {
-       num /= 3;
+      if(zombieCount > 10) {
+       zombieCount /= 3;
       }
       
       try {
-       for(int k=0; k < num; k++) {
+       for(int k=0; k < zombieCount; k++) {
           WorldPosition wp = sblkRect.randomPositionInRectangle(R, true, eDistributionStyle.DistribStyle_ClumpyDistributionKm);
           // Each zombie starts between 2 and 17 units above the picked point.
           wp.y += 2.0f + R.nextFloatInRange(0f, 15f);  
