@@ -133,7 +133,8 @@ public class WorldObjectList : Dictionary<Int32, WorldObject>
             bw.Close();
         }
 
-        // This runs after Close so it sees the finished file, and it still runs if a write threw.
+        // This runs after Close so it sees the finished file; a write that throws leaves store
+        // before this point.
         TDLBinaryWriter.WriteValidation(fn, tmpFail);
 
         needsWrite = false;

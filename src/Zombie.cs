@@ -64,7 +64,7 @@ public class Zombie : Persona
     }
 
     /// <summary>
-    /// Any value other than Medium or Slow, including Zed_UNUSED_COUNT, maps to the fast entity.
+    /// Any value other than Medium or Slow maps to the fast entity.
     /// </summary>
     public static string levelToEntityName(eZombieType z)
     {
