@@ -1482,9 +1482,7 @@ public class ZombieGameObject : MonoBehaviour
 
 			if (clipInfos.Length == 1)
 			{
-				string name = clipInfos[0].clip.name;
-				
-				return name;
+				return clipInfos[0].clip.name;
 			}
 			else if (clipInfos.Length > 1)
 			{
