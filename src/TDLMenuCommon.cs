@@ -124,9 +124,7 @@ public class TDLMenuCommon : MonoBehaviour {
 	public static string sanitize(string s, string badChars)
 	{
 		StringBuilder sb = new StringBuilder(s.Length);
-		char c;
-		foreach (char ch in s) {
-			c = ch;
+		foreach (char c in s) {
 			if (badChars.IndexOf(c) < 0) {
 				sb.Append(c);
 			}
