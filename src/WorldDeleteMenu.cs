@@ -103,9 +103,9 @@ private static WorldDeleteMenu thisInstance = null;
 		}
 		GUIStyle borderStyle = new GUIStyle ();
 		borderStyle.border = new RectOffset (20, 20, 20, 20);
-		GUIStyle tempStyle;
-		GUIStyle tempStyle2;
-		GUIStyle tempStyle3;
+		GUIStyle buttonStyle;
+		GUIStyle labelStyle;
+		GUIStyle textFieldStyle;
 
 		TDLMenuCommon.thisInstance.fillMenuBackground();
 	
@@ -118,17 +118,17 @@ private static WorldDeleteMenu thisInstance = null;
 		GUILayout.Space (100);
 		
 		// isEnabled is false while a popup is open, and every button below is ignored until then.
-		bool isEnabled = TDLMenuCommon.thisInstance.adjustForPopup(out tempStyle, out tempStyle2, out tempStyle3);
-		GUILayout.Label ("Delete Worlds", tempStyle2);
+		bool isEnabled = TDLMenuCommon.thisInstance.adjustForPopup(out buttonStyle, out labelStyle, out textFieldStyle);
+		GUILayout.Label ("Delete Worlds", labelStyle);
 		GUILayout.Space (20);
 		
-		GUILayout.Label ("Worlds", tempStyle2);
+		GUILayout.Label ("Worlds", labelStyle);
 		GUILayout.BeginHorizontal ();
 		GUILayout.Space (5);
 		worldListPos = GUILayout.BeginScrollView (worldListPos, GUILayout.Width (600), GUILayout.Height (200));
 		foreach (string s in worldNames) {
 
-			if (GUILayout.Button (s,  tempStyle) && isEnabled) {
+			if (GUILayout.Button (s,  buttonStyle) && isEnabled) {
 				SfxScripts.PlaySfx ("menu_click");
 				deleteWorldName = FileOperations.getWorldStoragePathPrefix() + "/" + s;
    
@@ -147,7 +147,7 @@ private static WorldDeleteMenu thisInstance = null;
 		
 		GUILayout.Space (20);
 		
-		if (GUILayout.Button ("Back",  tempStyle) && isEnabled) {
+		if (GUILayout.Button ("Back",  buttonStyle) && isEnabled) {
 			SfxScripts.PlaySfx ("menu_click");
 			deactivateGUI ();
 			MainMenu.activateGUI ();

@@ -92,11 +92,11 @@ private static WorldSetupMenu thisInstance = null;
 		GUIStyle borderStyle = new GUIStyle ();
 		borderStyle.border = new RectOffset (20, 20, 20, 20);
 
-		GUIStyle tempStyle;
-		GUIStyle tempStyle2;
-		GUIStyle tempStyle3;
+		GUIStyle buttonStyle;
+		GUIStyle labelStyle;
+		GUIStyle textFieldStyle;
 
-		bool isEnabled = TDLMenuCommon.thisInstance.adjustForPopup (out tempStyle, out tempStyle2, out tempStyle3);
+		bool isEnabled = TDLMenuCommon.thisInstance.adjustForPopup (out buttonStyle, out labelStyle, out textFieldStyle);
 
 		TDLMenuCommon.thisInstance.fillMenuBackground ();
 
@@ -108,11 +108,11 @@ private static WorldSetupMenu thisInstance = null;
 		GUILayout.Space (100);
 		
 		GUILayout.BeginHorizontal ();
-		GUILayout.Label ("Create New World", tempStyle2);
+		GUILayout.Label ("Create New World", labelStyle);
 		GUILayout.EndHorizontal ();
 		
 		GUILayout.BeginHorizontal ();
-		GUILayout.Label ("Name", tempStyle2);
+		GUILayout.Label ("Name", labelStyle);
 		GUILayout.Space (5);
 		newScenarioName = GUILayout.TextField (newScenarioName, GUILayout.Width (300));
 		// Slashes are stripped because the name becomes a folder under the world storage path.
@@ -121,7 +121,7 @@ private static WorldSetupMenu thisInstance = null;
 		GUILayout.EndHorizontal ();
 	
 		GUILayout.BeginHorizontal ();
-		GUILayout.Label ("Seed", tempStyle2);
+		GUILayout.Label ("Seed", labelStyle);
 		GUILayout.Space (5);
 		newSeed = GUILayout.TextField (newSeed, GUILayout.Width (300));
 		// Caps the seed at 255 characters.
@@ -136,7 +136,7 @@ private static WorldSetupMenu thisInstance = null;
 		GUILayout.Space (150);
 		// Under fast start this runs on its own every frame until isInGame is set, but the body
 		// only acts when isEnabled is true, that is when no popup is open.
-		if ((GUILayout.Button ("Create", tempStyle) && isEnabled)
+		if ((GUILayout.Button ("Create", buttonStyle) && isEnabled)
 			|| ((TheDeadLinger.tdl.fastStart.getFastStartupFlag ()) && TheDeadLinger.tdl.isInGame == false)
 		) {
  
@@ -166,12 +166,12 @@ private static WorldSetupMenu thisInstance = null;
 	
 		GUILayout.Space (10);
 		
-		GUILayout.Label ("Saved Worlds", tempStyle2);
+		GUILayout.Label ("Saved Worlds", labelStyle);
 		GUILayout.BeginHorizontal ();
 		GUILayout.Space (5);
 		worldListPos = GUILayout.BeginScrollView (worldListPos, GUILayout.Width (600), GUILayout.Height (200));
 		foreach (string s in worldNames) {
-			if (GUILayout.Button (s, tempStyle) && isEnabled) {
+			if (GUILayout.Button (s, buttonStyle) && isEnabled) {
 				SfxScripts.PlaySfx ("menu_click");
 				if (gamePlayMode == eGamePlayMode.eGamePlayMode_Host) {
 					// The seed is passed as "0" here because a saved world is loaded from disk and
@@ -195,7 +195,7 @@ private static WorldSetupMenu thisInstance = null;
 		
 		GUILayout.Space (10);
 		
-		if (GUILayout.Button ("Back", tempStyle) && isEnabled) {
+		if (GUILayout.Button ("Back", buttonStyle) && isEnabled) {
 			SfxScripts.PlaySfx ("menu_click");
 			deactivateGUI ();
 			MainMenu.activateGUI ();
