@@ -77,11 +77,11 @@ public class InGameMainMenu : MonoBehaviour {
 
 		GUILayout.Space(100);
 		
-		GUIStyle menuStyle, menuWideStyle;
-		GUIStyle cancelMenuStyle;
+		GUIStyle menuStyle, labelStyle;
+		GUIStyle textFieldStyle;
 		// When a popup is showing, it swaps in other styles and reports that button presses should
 		// be ignored.
-		bool allowButtonPress = TDLMenuCommon.thisInstance.adjustForPopup(out menuStyle, out menuWideStyle, out cancelMenuStyle);
+		bool allowButtonPress = TDLMenuCommon.thisInstance.adjustForPopup(out menuStyle, out labelStyle, out textFieldStyle);
 
 		// The button is drawn before allowButtonPress is checked, so the layout stays the same
 		// while a popup blocks clicks.
