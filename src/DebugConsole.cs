@@ -1097,7 +1097,7 @@ public class DebugConsole : MonoBehaviour
 		}
 		// Arguments are scaled by 100, with the axes swapped and z negated. "tp 3 2" gives world x
 		// -200, z 300. The reply prints the resulting x, then z.
-		WorldPosition p = new WorldPosition(-z * 100.0, 200.0f, (double)(x * 100.0f));
+		WorldPosition p = new WorldPosition(-z * 100.0, 200.0f, x * 100.0f);
 		p.setAltitude(1.5f);
 		LocalPlayerManager.p.tdlPlayer.setPlayerPosition(p);
 		TheDeadLinger.tdl.CheckLocalPlayerPositionAgainstGraphicsOrigin();
