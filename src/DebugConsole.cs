@@ -984,8 +984,8 @@ public class DebugConsole : MonoBehaviour
 				return "spawn: No such entity or category name: " + args[argidx];
 			}
 
-			foreach (string arg_ in myspawns) {
-				string entity = CategoryReader.resolveName(arg_);
+			foreach (string spawnName in myspawns) {
+				string entity = CategoryReader.resolveName(spawnName);
 				// Names that resolve to "none" are skipped without a message.
 				if (entity != "none") {
 
@@ -1033,10 +1033,10 @@ public class DebugConsole : MonoBehaviour
 		if (args.Length == 1) {
 			Log("Must have a weather number: 1 fog, 2 light rain, 3 storm, 4 Partly CLoudy, 5 PC 2, 6 PC 3, 7 Clear 1, 8 C 2, 9 Cloudy, 10 Butteflies, 11 Mostly Clouds, 12 Heavy Rain, 13 Leaves.");
 		} else {
-			int num = 4;
-			if (!int.TryParse(args[1], out num))
-				num = 4;
-			UniStormWeatherSystem_C.Instance.weatherForecaster = (eWeatherStyle)num;
+			int weatherNumber = 4;
+			if (!int.TryParse(args[1], out weatherNumber))
+				weatherNumber = 4;
+			UniStormWeatherSystem_C.Instance.weatherForecaster = (eWeatherStyle)weatherNumber;
 			// An optional third word, "lock" or "unlock", sets staticWeather; the number is
 			// applied either way.
 			if (args.Length > 2 && args[2] == "lock") {
