@@ -120,7 +120,7 @@ public class AdvancedGraphicOptionsMenu : MonoBehaviour {
 
         // Only the size is used, to size the scroll view. Example: at 1920x1080 it is 1700 wide by
         // 960 high.
-        Rect rect1 = new Rect(leftScrollPad, topScrollPad, Screen.width - leftScrollPad - 20, Screen.height - topScrollPad - 20);
+        Rect scrollRect = new Rect(leftScrollPad, topScrollPad, Screen.width - leftScrollPad - 20, Screen.height - topScrollPad - 20);
 
         GUILayout.BeginHorizontal();
         GUILayout.BeginVertical();
@@ -164,7 +164,7 @@ public class AdvancedGraphicOptionsMenu : MonoBehaviour {
         GUILayout.Label("Value");
         GUILayout.EndHorizontal();
 
-        scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Width(rect1.width), GUILayout.Height(rect1.height));
+        scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Width(scrollRect.width), GUILayout.Height(scrollRect.height));
 
         GUILayout.BeginVertical();
 

@@ -115,7 +115,7 @@ public class AudioOptionsMenu : MonoBehaviour {
         GUILayout.Label("Audio Options");
 		GUILayout.Space(10);
 
-        Rect rect1 = new Rect(leftScrollPad, topScrollPad, Screen.width - leftScrollPad - 20, Screen.height - topScrollPad - 20);
+        Rect scrollRect = new Rect(leftScrollPad, topScrollPad, Screen.width - leftScrollPad - 20, Screen.height - topScrollPad - 20);
 
         GUILayout.BeginHorizontal();
         GUILayout.BeginVertical();
@@ -151,7 +151,7 @@ public class AudioOptionsMenu : MonoBehaviour {
         GUILayout.Label("Value");
         GUILayout.EndHorizontal();
 
-        scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Width(rect1.width), GUILayout.Height(rect1.height));
+        scrollPos = GUILayout.BeginScrollView(scrollPos, GUILayout.Width(scrollRect.width), GUILayout.Height(scrollRect.height));
 
         GUILayout.BeginVertical();
 
