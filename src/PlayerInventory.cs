@@ -44,7 +44,7 @@ public class PlayerInventory : IEnumerable
 	/// </summary>
 	public System.Collections.IEnumerator GetEnumerator()
 	{
-		return (System.Collections.IEnumerator) items.GetEnumerator();
+		return items.GetEnumerator();
 	}
     public void loadFromDoc(XmlDocument doc)
     {

@@ -93,7 +93,7 @@ public class TDLPlayer : Persona
 	public float lastDizzySpellTime = 0;	// last time started a dizzy spell for the infection.
 
 	public TDLPlayer(NetworkPlayer np, string prefabNameOverride, int u, WorldPosition pos, Quaternion q, string gamerTag) : 
-		base((int)u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
+		base(u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
 	{
 
 		DebugConsole.Log("Player " + u + " created " + prefabNameOverride + " " + gamerTag + " " + pos.ToString());
@@ -122,7 +122,7 @@ public class TDLPlayer : Persona
 		this.gamerTag = gamerTag;
 	}
 	public TDLPlayer(string prefabNameOverride, int u, WorldPosition pos, Quaternion q, string gamerTag) : 
-		base((int)u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
+		base(u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
 	{
 
 		DebugConsole.Log("Player " + u + " created " + prefabNameOverride + " " + gamerTag + " " + pos.ToString());
@@ -252,7 +252,7 @@ public class TDLPlayer : Persona
 			LocalPlayerManager.p.localCamera.nearClipPlane = 0.1f;
 			// Far clip reaches the outermost spiral block plus half a block. For example, 4 blocks
 			// of 64 give 256 + 32 = 288.
-			LocalPlayerManager.p.localCamera.farClipPlane = ((float)SpiralGenerator.farBlockCount)*ScenarioBlock.BLOCK_SIZEF  + ScenarioBlock.HALF_BLOCK_SIZEF;
+			LocalPlayerManager.p.localCamera.farClipPlane = SpiralGenerator.farBlockCount*ScenarioBlock.BLOCK_SIZEF  + ScenarioBlock.HALF_BLOCK_SIZEF;
 		}
 		return;
 	}
