@@ -31,9 +31,7 @@ public class DeathReason
 		{
 			if (n.Name == "text")
 			{
-				string t = n.InnerText;
-
-				text.Add(t);
+				text.Add(n.InnerText);
 			}
 		}
 	}

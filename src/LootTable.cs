@@ -266,26 +266,22 @@ public class LootEntry
             || c == eItemAttributeCode.ITEM_ATTRIBUTE_CODE_CALIBER
         )
         {
-            int t = convertStringToIndex(itemAttributeAmmoStrings, val);
-            fHi = f = (float)t;
+            fHi = f = convertStringToIndex(itemAttributeAmmoStrings, val);
             return true;
         }
         else if (c == eItemAttributeCode.ITEM_ATTRIBUTE_CODE_MAP)
         {
-            int t = convertStringToIndex(itemAttributeMapStrings, val);
-            fHi = f = (float)t;
+            fHi = f = convertStringToIndex(itemAttributeMapStrings, val);
             return true;
         }
         else if (c == eItemAttributeCode.ITEM_ATTRIBUTE_CODE_LOCKED_QUALITY)
         {
-            int t = convertStringToIndex(itemQualityStrings, val);
-            fHi = f = (float)t;
+            fHi = f = convertStringToIndex(itemQualityStrings, val);
             return true;
         }
         else if (c == eItemAttributeCode.ITEM_ATTRIBUTE_CODE_OBSCURE_VISION)
         {
-            int t = convertStringToIndex(itemAttributeObscureVisionStrings, val);
-            fHi = f = (float)t;
+            fHi = f = convertStringToIndex(itemAttributeObscureVisionStrings, val);
             return true;
         }
         int h = val.IndexOf(';');

@@ -599,8 +599,7 @@ public class TDLInputController : MonoBehaviour
         if (LocalPlayerManager.p.cursorTargetGameObject != null && LocalPlayerManager.p.cursorTargetGameObject.GetComponent<DoorCollisionHandler>() != null)
         {
             isGraspingDoor = true;
-            DoorCollisionHandler dch = LocalPlayerManager.p.cursorTargetGameObject.GetComponent<DoorCollisionHandler>();
-            LocalPlayerManager.p.grabedDoorScript = dch;
+            LocalPlayerManager.p.grabedDoorScript = LocalPlayerManager.p.cursorTargetGameObject.GetComponent<DoorCollisionHandler>();
         }
         else if (p.isCarrying)
         {

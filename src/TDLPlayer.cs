@@ -419,8 +419,7 @@ public class TDLPlayer : Persona
 			return 0;
 		} else if (isLocalPlayer) {
 			TDLCharacterMotor theMotor = avatar.GetComponent<TDLCharacterMotor>();			
-			float speed = theMotor.movement.velocity.magnitude;
-			return speed;
+			return theMotor.movement.velocity.magnitude;
 		} else if (proxyScript == null || proxyScript.cc == null) {
 			return 0;
 		} else {

@@ -106,7 +106,7 @@ public class TheDeadLinger : MonoBehaviour
         NetMsg.initHandlers();
 
         //  Setup.
-        Scenario s = new Scenario("42", "My Scenario");
+        new Scenario("42", "My Scenario");
         if (Scenario.Singleton == null)
             DebugConsole.LogError("Failed to create Scenario.");
         else
