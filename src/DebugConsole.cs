@@ -1102,7 +1102,7 @@ public class DebugConsole : MonoBehaviour
 		LocalPlayerManager.p.tdlPlayer.setPlayerPosition(p);
 		TheDeadLinger.tdl.CheckLocalPlayerPositionAgainstGraphicsOrigin();
 		LocalPlayerManager.p.tdlPlayer.avatar.transform.position = p.toClient();
-		LocalPlayerManager.p.tdlPlayer.sprial.resetGenerator();
+		LocalPlayerManager.p.tdlPlayer.spiral.resetGenerator();
 		return "tp " + (-z) + " " + x;
 	}
 
@@ -1119,7 +1119,7 @@ public class DebugConsole : MonoBehaviour
 		LocalPlayerManager.p.tdlPlayer.setPlayerPosition(p);
 		TheDeadLinger.tdl.CheckLocalPlayerPositionAgainstGraphicsOrigin();
 		LocalPlayerManager.p.tdlPlayer.avatar.transform.position = p.toClient();
-		LocalPlayerManager.p.tdlPlayer.sprial.resetGenerator();
+		LocalPlayerManager.p.tdlPlayer.spiral.resetGenerator();
 		return "tp block " + x + " " + z;
 	}
 

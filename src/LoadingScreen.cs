@@ -292,7 +292,7 @@ public class LoadingScreen : MonoBehaviour
 
 		if( LocalPlayerManager.p.tdlPlayer != null)
 		{
-			progressFrac = LocalPlayerManager.p.tdlPlayer.sprial.initialProgress();
+			progressFrac = LocalPlayerManager.p.tdlPlayer.spiral.initialProgress();
 		}
 
 		if( progressFrac < 0.0f)

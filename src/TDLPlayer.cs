@@ -70,7 +70,7 @@ public class TDLPlayer : Persona
 	private eMovementStyle _currentMovementStyle; // the movement style currently applied to the animator
 
 	public Moveable carryObject = null; // this is the object that is being carried (can they even drag it?  Maybe: "pistol pull" requires it)
-	public SpiralGenerator sprial;
+	public SpiralGenerator spiral;
 
 	public string DeathReason = "You Died."; // Need to initialize this here for proxy instances that don't set this.
 
@@ -109,7 +109,7 @@ public class TDLPlayer : Persona
 		netGuid = np.guid;
 		netPlayerIsValid = true;
 
-		sprial = new SpiralGenerator(this);
+		spiral = new SpiralGenerator(this);
 
 		//add this player to the world's dictionary of all players 
 		//so that when this player is deleted, the world also forgets about the player.
@@ -133,7 +133,7 @@ public class TDLPlayer : Persona
 		setupPlayerMoveStyleToChoices();
 		
 
-		sprial = new SpiralGenerator(this);
+		spiral = new SpiralGenerator(this);
 
 		//add this player to the world's dictionary of all players 
 		//so that when this player is deleted, the world also forgets about the player.
@@ -259,7 +259,7 @@ public class TDLPlayer : Persona
 
 	public void updateSpiral() {
 		try {
-			sprial.updatePlayerSpiral();
+			spiral.updatePlayerSpiral();
 		} catch (System.IO.IOException e) {
 			DebugConsole.LogError("Spiral error: " + e.Message);
 		}

@@ -154,7 +154,7 @@ public class TheDeadLinger : MonoBehaviour
            //Just needs to be done on the server.
             foreach (TDLPlayer player in this.players.Values)
             {
-                player.sprial.enabled = true;
+                player.spiral.enabled = true;
                 player.updateSpiral();
             }
         }
