@@ -26,24 +26,24 @@ public class LootEntry
         entityName = lootTableLine[0];
         itemName = lootTableLine[1];
         // Parse out the grid width,height
-        int T = lootTableLine[2].IndexOf("x");
+        int sep = lootTableLine[2].IndexOf("x");
         // The "x" must have at least one character on each side; "x3" or "2x" keep the default 1x1
         // size.
-        if ((T > 0) && (T < lootTableLine[2].Length - 1))
+        if ((sep > 0) && (sep < lootTableLine[2].Length - 1))
         {
-            String widthStr = lootTableLine[2].Substring(0, T);
-            String heightStr = lootTableLine[2].Substring(T + 1);
-            int i, j;
-            if (Int32.TryParse(widthStr, out i))
+            String widthStr = lootTableLine[2].Substring(0, sep);
+            String heightStr = lootTableLine[2].Substring(sep + 1);
+            int width, height;
+            if (Int32.TryParse(widthStr, out width))
             {
                 // Width and height are only applied together and only when both are positive, so
                 // "0x2" or "2xabc" leave the item at 1x1 rather than half-set.
-                if ((i > 0) && (Int32.TryParse(heightStr, out j)))
+                if ((width > 0) && (Int32.TryParse(heightStr, out height)))
                 {
-                    if (j > 0)
+                    if (height > 0)
                     {
-                        inventoryGridWidth = i;
-                        inventoryGridHeight = j;
+                        inventoryGridWidth = width;
+                        inventoryGridHeight = height;
                     }
                 }
             }
@@ -291,9 +291,9 @@ public class LootEntry
         if (h>0)
         {
             String lo = val.Substring(0, h);
-            String h1 = val.Substring(h + 1);
+            String hi = val.Substring(h + 1);
             Single.TryParse(lo, out f);
-            Single.TryParse(h1, out fHi);
+            Single.TryParse(hi, out fHi);
             return true;
         }
 

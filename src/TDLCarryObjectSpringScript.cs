@@ -37,13 +37,13 @@ public class TDLCarryObjectSpringScript : MonoBehaviour {
 			//flag, critera met to nail now
 		}
 		
-		float springDist = (transform.position - carryObject.transform.position).sqrMagnitude;
+		float springDistSq = (transform.position - carryObject.transform.position).sqrMagnitude;
 		
 		
-		if(springDist > 4)
+		if(springDistSq > 4)
 		{
 			_endCarry();
-			DebugConsole.LogTemporary("Carry spring overstretched, "+Mathf.Sqrt(springDist)+" meters (limit is 2 meters).");
+			DebugConsole.LogTemporary("Carry spring overstretched, "+Mathf.Sqrt(springDistSq)+" meters (limit is 2 meters).");
 			return;
 		}
 		
