@@ -214,10 +214,10 @@ public class FreeLookScript : MonoBehaviour
 		//distortion of decay between minimum/maximum y angle limits by yaw.
 		float p = freeLookPitch+TDLMouseLook.Instance.currentPitchDeg;
 		float mn =TDLMouseLook.Instance.minimumY;
-		float yarg = Mathf.Clamp01 (Mathf.Abs (freeLookYaw)/70f);
+		float yawFrac = Mathf.Clamp01 (Mathf.Abs (freeLookYaw)/70f);
 		//we lose our minimum y decrement capability as we circle around left or right - not the most precise clamp but it'll do.
 
-		mn *= (1-yarg);
+		mn *= (1-yawFrac);
 
 		if(p > TDLMouseLook.Instance.maximumY) //mn is a negative number but we wanna check it's magnitude
 		{

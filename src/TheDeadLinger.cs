@@ -523,19 +523,19 @@ public class QuadCutter
                 //Upper trianle part
                 Triangle q = new Triangle(ul, ur, lr);
 
-                List <Triangle> tMsg;
-                tMsg = TriangleCutter.fractureToTriangle(tri1, q);
-                r.AddRange(tMsg);
-                tMsg = TriangleCutter.fractureToTriangle(tri2, q);
-                r.AddRange(tMsg);
+                List <Triangle> pieces;
+                pieces = TriangleCutter.fractureToTriangle(tri1, q);
+                r.AddRange(pieces);
+                pieces = TriangleCutter.fractureToTriangle(tri2, q);
+                r.AddRange(pieces);
 
                 //Lower trianle part
                 q = new Triangle(ul, lr, ll);
 
-                tMsg = TriangleCutter.fractureToTriangle(tri1, q);
-                r.AddRange(tMsg);
-                tMsg = TriangleCutter.fractureToTriangle(tri2, q);
-                r.AddRange(tMsg);
+                pieces = TriangleCutter.fractureToTriangle(tri1, q);
+                r.AddRange(pieces);
+                pieces = TriangleCutter.fractureToTriangle(tri2, q);
+                r.AddRange(pieces);
             }
         }
     }
