@@ -70,7 +70,7 @@ public class TDLPlayer : Persona
 	private eMovementStyle _currentMovementStyle; // the movement style currently applied to the animator
 
 	public Moveable carryObject = null; // this is the object that is being carried (can they even drag it?  Maybe: "pistol pull" requires it)
-	public SpiralGenerator sprial;
+	public SpiralGenerator spiral;
 
 	public string DeathReason = "You Died."; // Need to initialize this here for proxy instances that don't set this.
 
@@ -93,7 +93,7 @@ public class TDLPlayer : Persona
 	public float lastDizzySpellTime = 0;	// last time started a dizzy spell for the infection.
 
 	public TDLPlayer(NetworkPlayer np, string prefabNameOverride, int u, WorldPosition pos, Quaternion q, string gamerTag) : 
-		base((int)u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
+		base(u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
 	{
 
 		DebugConsole.Log("Player " + u + " created " + prefabNameOverride + " " + gamerTag + " " + pos.ToString());
@@ -109,7 +109,7 @@ public class TDLPlayer : Persona
 		netGuid = np.guid;
 		netPlayerIsValid = true;
 
-		sprial = new SpiralGenerator(this);
+		spiral = new SpiralGenerator(this);
 
 		//add this player to the world's dictionary of all players 
 		//so that when this player is deleted, the world also forgets about the player.
@@ -122,7 +122,7 @@ public class TDLPlayer : Persona
 		this.gamerTag = gamerTag;
 	}
 	public TDLPlayer(string prefabNameOverride, int u, WorldPosition pos, Quaternion q, string gamerTag) : 
-		base((int)u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
+		base(u, Vocabulary.findOrAddWord(prefabNameOverride), pos, q, eWorldObjectGroup.eWorldObjectGroup_NearDynamic)
 	{
 
 		DebugConsole.Log("Player " + u + " created " + prefabNameOverride + " " + gamerTag + " " + pos.ToString());
@@ -133,7 +133,7 @@ public class TDLPlayer : Persona
 		setupPlayerMoveStyleToChoices();
 		
 
-		sprial = new SpiralGenerator(this);
+		spiral = new SpiralGenerator(this);
 
 		//add this player to the world's dictionary of all players 
 		//so that when this player is deleted, the world also forgets about the player.
@@ -252,14 +252,14 @@ public class TDLPlayer : Persona
 			LocalPlayerManager.p.localCamera.nearClipPlane = 0.1f;
 			// Far clip reaches the outermost spiral block plus half a block. For example, 4 blocks
 			// of 64 give 256 + 32 = 288.
-			LocalPlayerManager.p.localCamera.farClipPlane = ((float)SpiralGenerator.farBlockCount)*ScenarioBlock.BLOCK_SIZEF  + ScenarioBlock.HALF_BLOCK_SIZEF;
+			LocalPlayerManager.p.localCamera.farClipPlane = SpiralGenerator.farBlockCount*ScenarioBlock.BLOCK_SIZEF  + ScenarioBlock.HALF_BLOCK_SIZEF;
 		}
 		return;
 	}
 
 	public void updateSpiral() {
 		try {
-			sprial.updatePlayerSpiral();
+			spiral.updatePlayerSpiral();
 		} catch (System.IO.IOException e) {
 			DebugConsole.LogError("Spiral error: " + e.Message);
 		}
@@ -419,8 +419,7 @@ public class TDLPlayer : Persona
 			return 0;
 		} else if (isLocalPlayer) {
 			TDLCharacterMotor theMotor = avatar.GetComponent<TDLCharacterMotor>();			
-			float speed = theMotor.movement.velocity.magnitude;
-			return speed;
+			return theMotor.movement.velocity.magnitude;
 		} else if (proxyScript == null || proxyScript.cc == null) {
 			return 0;
 		} else {

@@ -106,7 +106,7 @@ public class TheDeadLinger : MonoBehaviour
         NetMsg.initHandlers();
 
         //  Setup.
-        Scenario s = new Scenario("42", "My Scenario");
+        new Scenario("42", "My Scenario");
         if (Scenario.Singleton == null)
             DebugConsole.LogError("Failed to create Scenario.");
         else
@@ -154,7 +154,7 @@ public class TheDeadLinger : MonoBehaviour
            //Just needs to be done on the server.
             foreach (TDLPlayer player in this.players.Values)
             {
-                player.sprial.enabled = true;
+                player.spiral.enabled = true;
                 player.updateSpiral();
             }
         }
@@ -523,19 +523,19 @@ public class QuadCutter
                 //Upper trianle part
                 Triangle q = new Triangle(ul, ur, lr);
 
-                List <Triangle> tMsg;
-                tMsg = TriangleCutter.fractureToTriangle(tri1, q);
-                r.AddRange(tMsg);
-                tMsg = TriangleCutter.fractureToTriangle(tri2, q);
-                r.AddRange(tMsg);
+                List <Triangle> pieces;
+                pieces = TriangleCutter.fractureToTriangle(tri1, q);
+                r.AddRange(pieces);
+                pieces = TriangleCutter.fractureToTriangle(tri2, q);
+                r.AddRange(pieces);
 
                 //Lower trianle part
                 q = new Triangle(ul, lr, ll);
 
-                tMsg = TriangleCutter.fractureToTriangle(tri1, q);
-                r.AddRange(tMsg);
-                tMsg = TriangleCutter.fractureToTriangle(tri2, q);
-                r.AddRange(tMsg);
+                pieces = TriangleCutter.fractureToTriangle(tri1, q);
+                r.AddRange(pieces);
+                pieces = TriangleCutter.fractureToTriangle(tri2, q);
+                r.AddRange(pieces);
             }
         }
     }
