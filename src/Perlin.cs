@@ -76,7 +76,7 @@ public class Perlin
 	{
 		float ft = x * 3.1415927f;
 		float f = (1.0f - Mathf.Cos(ft)) * 0.5f;
-		return (float)(a*(1.0f-f) + b*f);
+		return a*(1.0f-f) + b*f;
 	}
 
 
@@ -86,7 +86,7 @@ public class Perlin
 	{
 		// Weights 1/2 for the centre and 1/4 for each neighbour add up to 1, so the range stays
 		// about -1..1.
-		return (float)(noise(x)/2.0f  +  (noise(x-1)+noise(x+1))/4.0f);
+		return noise(x)/2.0f  +  (noise(x-1)+noise(x+1))/4.0f;
 	}
 
 	// A smooth noise function

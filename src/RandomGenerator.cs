@@ -92,7 +92,7 @@ public class RandomGenerator
 
 	public double nextDoubleInRange(double low, double high)
 	{
-		return (double) (low + nextReal() * (high-low));
+		return low + nextReal() * (high-low);
 	}
 
 	// gets the next number between -1, and 1

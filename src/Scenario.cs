@@ -211,26 +211,26 @@ public class Scenario {
 			float β = dX/ScenarioBlock.heightMapMetersPerPoint;
 			
 			float bH = altitudeAtRaw(b);
-			float α = (float)aH + (bH - aH)*β;
+			float α = aH + (bH - aH)*β;
 			
 			float cH = altitudeAtRaw(c);
-			float ca = (float)aH + (cH - aH)*β;
+			float ca = aH + (cH - aH)*β;
 			
 			float τ = dZ/dX;
 			
-			float p = (float)α + (ca - α)*τ;
+			float p = α + (ca - α)*τ;
 			return p;
 		} else {				//  Z dominant.. start final interpolation along Z
 			float β = dZ/ScenarioBlock.heightMapMetersPerPoint;
 			float dH = altitudeAtRaw(d);
-			float α = (float)aH + (dH - aH)*β;
+			float α = aH + (dH - aH)*β;
 			
 			float cH = altitudeAtRaw(c);
-			float ca = (float)aH + (cH - aH)*β;
+			float ca = aH + (cH - aH)*β;
 			
 			float τ = dX/dZ;
 			
-			float p = (float)α + (ca - α)*τ;
+			float p = α + (ca - α)*τ;
 			return p;
 		}
 	}
@@ -380,7 +380,7 @@ public class Scenario {
 		// Bit 15 is the sign of the 16-bit x index; filling the upper half restores a negative
 		// index, so key 0x0002FFFF gives 0xFFFFFFFF, which casts back to int -1.
 		if ((retVal & 0x8000) != 0) {
-			retVal = retVal | (uint)0xffff0000;
+			retVal = retVal | 0xffff0000;
 		}
 		return retVal;
 	}
@@ -390,7 +390,7 @@ public class Scenario {
 		// result is cast back to int.
 		uint retVal = (key >> 16) & 0xffff;
 		if ((retVal & 0x8000) != 0) {
-			retVal = retVal | (uint)0xffff0000;
+			retVal = retVal | 0xffff0000;
 		}
 		return retVal;
 	}

@@ -65,7 +65,7 @@ public class TownContentGen : ContentGen
         
        } else if(r.m_useFlag == eWorldRectUseFlags.WorldRectUseFlag_WaterTower) {
          string asset="prop_watertower_modern";
-         WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), asset, r.getCenterWorldPosition(), r.getRotationQuat(), eWorldObjectGroup.eWorldObjectGroup_NearStatic, (float)0);     
+         WorldObjectFactory.makeWorldObject(WorldObject.getNextUid(), asset, r.getCenterWorldPosition(), r.getRotationQuat(), eWorldObjectGroup.eWorldObjectGroup_NearStatic, 0f);     
          
        } else if((r.m_useFlag == eWorldRectUseFlags.WorldRectUseFlag_ParkSmall) && (ContentGen.doForests)) {
         // The seed mixes the block seed with the lot corner, so each park gets its own repeatable
