@@ -10,14 +10,10 @@ public class RoadMeshMaker
 	{
 		List<Triangle> roadTriangles = new List<Triangle>();
 
-		Vector2 lRB;
-		lRB = new Vector2();
-		Vector2 rRB;
-		rRB = new Vector2();
-		Vector2 lRF;
-		lRF = new Vector2();
-		Vector2 rRF;
-		rRF = new Vector2();
+		Vector2 lRB = new Vector2();
+		Vector2 rRB = new Vector2();
+		Vector2 lRF = new Vector2();
+		Vector2 rRF = new Vector2();
 		UVCoordinateDefinition u = new UVCoordinateDefinition();
 
 		bool firstTime = true;

@@ -86,7 +86,7 @@ public class SPRoad : WorldObject
 				string poleName = CategoryReader.resolveName(telephonePoleCategory);
 				if(poleName != "none")
 				{
-					WorldObject po = WorldObjectFactory.makeWorldObject(
+					WorldObjectFactory.makeWorldObject(
 						WorldObject.getNextUid(), poleName, pw, orientation, eWorldObjectGroup.eWorldObjectGroup_FarStatic);
 				}
 			}
