@@ -80,7 +80,7 @@ public class NearPartList : System.Collections.IEnumerable
 		return objs.ToArray();
 	}
 
-	public void UnIninstanceAll()
+	public void UninstanceAll()
 	{
 		foreach(WorldObject o in parts.Values) {
 			if( o.avatar ) {
