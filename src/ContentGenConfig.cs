@@ -45,9 +45,9 @@ public class ContentGenConfig : MonoBehaviour {
             PopupDialog.showDeferredBootError("Error parsing Content Generator file " + contentGenConfig.name + " : " + e.Message);
             DebugConsole.LogError("Error parsing Content Generator file " + contentGenConfig.name + " : " + e.Message);
         }
-        foreach (XmlNode node2 in xdoc.ChildNodes) {
-            if (node2.Name == "contentGeneratorConfig") {
-                foreach (XmlNode conf in node2.ChildNodes) {
+        foreach (XmlNode root in xdoc.ChildNodes) {
+            if (root.Name == "contentGeneratorConfig") {
+                foreach (XmlNode conf in root.ChildNodes) {
                     if (conf.Name == "grass") {
                         XmlNode tmpCount = conf.Attributes.GetNamedItem("count");
                         if (tmpCount != null) {

@@ -308,15 +308,15 @@ public class GrassBubbleManager : MonoBehaviour
             int[,] newDetailLayer = globalTerrData.GetDetailLayer(mincx, mincy,(maxcx-mincx)+ 1, (maxcy - mincy) + 1, dtIdx);
 
             // for every detail unit in the update area
-            for (int x1 = mincy; x1 <= maxcy; ++x1)
+            for (int cy = mincy; cy <= maxcy; ++cy)
                 {
-				// Unity detail arrays are indexed [y, x], so here x1 walks rows from mincy and y1
+				// Unity detail arrays are indexed [y, x], so here cy walks rows from mincy and cx
 				// walks columns from mincx.
-				float y1t01 = ((float)x1) / ((float)globalTerrData.detailHeight);
+				float y1t01 = ((float)cy) / ((float)globalTerrData.detailHeight);
 
-                for (int y1 = mincx; y1 <= maxcx; ++y1)
+                for (int cx = mincx; cx <= maxcx; ++cx)
                     {
-					float x1t01 = ((float)y1) / ((float)globalTerrData.detailWidth);
+					float x1t01 = ((float)cx) / ((float)globalTerrData.detailWidth);
 
 					// find containing scenario to adjust density (nearest block -> is outside of all z.blocks if == nullptr)
                     WorldPosition wp = ScenarioBlock.terrainPositionToWorldPosition(new Vector2(x1t01,y1t01));
@@ -327,12 +327,12 @@ public class GrassBubbleManager : MonoBehaviour
                     if(blk == null)
                         {
                         // if the spot is outside of the scenario blocks, just turn it off
-                        newDetailLayer[x1 - mincy, y1 - mincx] = 0;
+                        newDetailLayer[cy - mincy, cx - mincx] = 0;
                         }
                     else
                         {
 						// adjust the detail value of this detail by this scenario block's density setting
-                        newDetailLayer[x1 - mincy, y1 - mincx] = (int)(blk.getDetailValue(wp, dtIdx) * DetailMutiplier);
+                        newDetailLayer[cy - mincy, cx - mincx] = (int)(blk.getDetailValue(wp, dtIdx) * DetailMutiplier);
                         }
                     }
                 }

@@ -185,19 +185,19 @@ public class RoadMeshMaker
 		Dictionary<XYUV,int> indexForXYUV = new Dictionary<XYUV, int>();
 		int nextOut = 0;
 		foreach(Triangle tri in roadTriangles) {
-			XYUV index = new XYUV(ref tri.A);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			XYUV key = new XYUV(ref tri.A);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
-			index = new XYUV(ref tri.B);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			key = new XYUV(ref tri.B);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
-			index = new XYUV(ref tri.C);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			key = new XYUV(ref tri.C);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
 		}

@@ -38,9 +38,9 @@ public class TerrainBiomeDefLoader : MonoBehaviour {
 			PopupDialog.showDeferredBootError("Error parsing category file " + terrainBiomeDefinitions.name + " : " + e.Message);
 			DebugConsole.LogError("Error parsing category file " + terrainBiomeDefinitions.name + " : " + e.Message);
 		}
-		foreach (XmlNode node2 in xdoc.ChildNodes) {
-			if (node2.Name == "terrains") {
-				foreach (XmlNode terrainNode in node2.ChildNodes) {
+		foreach (XmlNode root in xdoc.ChildNodes) {
+			if (root.Name == "terrains") {
+				foreach (XmlNode terrainNode in root.ChildNodes) {
 					if (terrainNode.Name == "biome") {
 						TerrainBiomeTexture tbt = new TerrainBiomeTexture(); // the base doesn't really do much
 						tbt.parse(terrainNode);

@@ -212,26 +212,25 @@ public class WorldRect
     }
 
     /// <summary>
-    /// This overload's temporaries are named with swapped axes (ox is really the z offset and wx
-    /// the world z), but it produces the same point as the out-parameter overload. Keep the two in
-    /// step if either changes.
+    /// Produces the same point as the out-parameter overload. Keep the two in step if either
+    /// changes.
     /// </summary>
     public WorldPosition pointRectRelativeToWorld(float rrX, float rrZ, bool setYToAltitude)
     {
-        double ox = rrZ * m_cosa - rrX * m_sina;
-        double oz = rrX * m_cosa + rrZ * m_sina;
-        double wx = m_z + ox;
-        double wz = m_x + oz;
+        double oz = rrZ * m_cosa - rrX * m_sina;
+        double ox = rrX * m_cosa + rrZ * m_sina;
+        double wz = m_z + oz;
+        double wx = m_x + ox;
 
         // Without the altitude lookup Y stays at the fixed 100.
         float ald = 100f;
         if(setYToAltitude)
         {
-            ald = Scenario.Singleton.altitudeAt(new WorldPosition(wz,
-                ald, wx));
+            ald = Scenario.Singleton.altitudeAt(new WorldPosition(wx,
+                ald, wz));
         }
 
-        return new WorldPosition(wz, ald, wx);
+        return new WorldPosition(wx, ald, wz);
     }
 
     public void pointToRectRelative(double worldX, double worldZ, 
