@@ -51,7 +51,6 @@ public class WorldPosition
         z = wp.z + dz;
     }
 
-    // TREE 2025
     public WorldPosition(int xidx, int zidx, Vector3 pos)
     {
         // Block index times block size plus a local offset; with a BLOCK_SIZE of 100, index 3 and
@@ -61,7 +60,6 @@ public class WorldPosition
         z = zidx * ScenarioBlock.BLOCK_SIZE + pos.z;
     }
 
-    // TREE 2025
     public WorldPosition(int xidx, int zidx, float xx, float yy, float zz)
     {
         x = xidx * ScenarioBlock.BLOCK_SIZE + xx;
@@ -69,7 +67,6 @@ public class WorldPosition
         z = zidx * ScenarioBlock.BLOCK_SIZE + zz;
     }
 
-    // TREE 2025
     public WorldPosition(WorldPosition origin, Quaternion quat, float dx, float dy, float dz, bool setAltitudeFlag)
     {
         Vector3 vec = new Vector3(dx, dy, dz);
