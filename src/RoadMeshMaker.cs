@@ -180,8 +180,8 @@ public class RoadMeshMaker
 
 		Mesh m = new Mesh();
 
-		// Vertices with identical position and UV share one index; differing UV at the same spot
-		// stays separate so texture seams are kept.
+		// Vertices at the same position share one index (XYUV compares position only), so a shared
+		// vertex keeps the UV of the last triangle that writes it below.
 		Dictionary<XYUV,int> indexForXYUV = new Dictionary<XYUV, int>();
 		int nextOut = 0;
 		foreach(Triangle tri in roadTriangles) {

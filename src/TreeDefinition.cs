@@ -71,7 +71,7 @@ public class TreeDefinition {
 
 public class TreeDefinitions {
     public static Dictionary<string, TreeDefinition> treeDefs = new Dictionary<string, TreeDefinition>();        // Indexed by name of definition
-    public static Dictionary<int, TreeDefinition> treeDefsByPrototypeIndex = new Dictionary<int, TreeDefinition>();        // Indexed by name of prototype index
+    public static Dictionary<int, TreeDefinition> treeDefsByPrototypeIndex = new Dictionary<int, TreeDefinition>();        // Indexed by prototype index
     public static float defaultBend;
     public static string prefabPrefix;
 	
