@@ -74,7 +74,7 @@ public class Perlin
 	// producing smooth perlin noise
 	public float smoothInterpolate(float a, float b, float x)
 	{
-		float ft = x * 3.1415927f;
+		float ft = x * Mathf.PI;
 		float f = (1.0f - Mathf.Cos(ft)) * 0.5f;
 		return a*(1.0f-f) + b*f;
 	}
