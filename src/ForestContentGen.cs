@@ -19,8 +19,8 @@ public class ForestContentGen : ContentGen {
 		RandomGenerator rand = new RandomGenerator(43721ul, blk.m_x, blk.m_z);
 		if (rand.percent(50)) {
 			// Half of forest blocks get a cabin with a random heading on a 50 by 50 lot.
-			WorldRect wr2 = new WorldRect(blk.vp.m_world.x, blk.vp.m_world.z, 50, 50, rand.nextFloatInRange(-180f, 180f), eWorldRectUseFlags.WorldRectUseFlag_Cabin);
-			blk.pushToFarWorkList(new BuildingContentGen(wr2, eBuildingType.BLDGT_Cabin));
+			WorldRect wr = new WorldRect(blk.vp.m_world.x, blk.vp.m_world.z, 50, 50, rand.nextFloatInRange(-180f, 180f), eWorldRectUseFlags.WorldRectUseFlag_Cabin);
+			blk.pushToFarWorkList(new BuildingContentGen(wr, eBuildingType.BLDGT_Cabin));
 		}
 		decorateRoads(blk, rand);
 		string nm = "mixed_category";

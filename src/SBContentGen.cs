@@ -67,14 +67,14 @@ public class SBContentGen : ContentGen {
 			for (int i = 0; i < POWER_TOWER_COUNT; i++) {
 				// Towers sit 300 units into the block from its corner, at x offsets 30, 371.3 and
 				// 712.7.
-				WorldPosition wpn2 = new WorldPosition(cp.x + (i * POWER_TOWER_SPACE) + POWER_TOWER_OFFSET, ScenarioBlock.DEFAULT_ALTITUDEF, cp.z + 300d);
+				WorldPosition towerWp = new WorldPosition(cp.x + (i * POWER_TOWER_SPACE) + POWER_TOWER_OFFSET, ScenarioBlock.DEFAULT_ALTITUDEF, cp.z + 300d);
 				// Towers are placed only in open or forest biomes, so lines break over farms,
 				// towns and prisons.
 				if (blk.vp.m_biome == eTerrainBiome.Biome_AspenForest || blk.vp.m_biome == eTerrainBiome.Biome_MapleForest 
 					|| blk.vp.m_biome == eTerrainBiome.Biome_MixedForest || blk.vp.m_biome == eTerrainBiome.Biome_PineForest  
 					|| blk.vp.m_biome == eTerrainBiome.Biome_RockLands || blk.vp.m_biome == eTerrainBiome.Biome_Grassland) {
-					wpn2.setAltitude(0.5f);
-					ContentGen.simpleGameObject(player, wpn2, Quaternion.identity, 0f, "prop_transtower", eWorldObjectGroup.eWorldObjectGroup_FarStatic);
+					towerWp.setAltitude(0.5f);
+					ContentGen.simpleGameObject(player, towerWp, Quaternion.identity, 0f, "prop_transtower", eWorldObjectGroup.eWorldObjectGroup_FarStatic);
 				}
 			}
 		}
