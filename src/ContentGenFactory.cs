@@ -16,7 +16,7 @@ public class ContentGenFactory {
     /// Factory that creates ContentGen classes based upon an input binary stream.  Uses the first 4 bytes to determine what
     /// kind of ContentGen will be created, from then passes it's own stream to the classes load method.
     /// </summary>
-    /// <param name="br">TDLBinaryStream object data streamed from another TDLBinaryStream object, possibly coming from disk or remote location.</param>
+    /// <param name="br">TDLBinaryReader over data written by a TDLBinaryWriter, possibly coming from disk or remote location.</param>
     /// <returns>something that inherits from a ContentGen</returns>
     public static ContentGen make(TDLBinaryReader br) {
         // The first 4 bytes are the type id that each subclass writes from m_genId; everything
