@@ -10,14 +10,10 @@ public class RoadMeshMaker
 	{
 		List<Triangle> roadTriangles = new List<Triangle>();
 
-		Vector2 lRB;
-		lRB = new Vector2();
-		Vector2 rRB;
-		rRB = new Vector2();
-		Vector2 lRF;
-		lRF = new Vector2();
-		Vector2 rRF;
-		rRF = new Vector2();
+		Vector2 lRB = new Vector2();
+		Vector2 rRB = new Vector2();
+		Vector2 lRF = new Vector2();
+		Vector2 rRF = new Vector2();
 		UVCoordinateDefinition u = new UVCoordinateDefinition();
 
 		bool firstTime = true;
@@ -184,24 +180,24 @@ public class RoadMeshMaker
 
 		Mesh m = new Mesh();
 
-		// Vertices with identical position and UV share one index; differing UV at the same spot
-		// stays separate so texture seams are kept.
+		// Vertices at the same position share one index (XYUV compares position only), so a shared
+		// vertex keeps the UV of the last triangle that writes it below.
 		Dictionary<XYUV,int> indexForXYUV = new Dictionary<XYUV, int>();
 		int nextOut = 0;
 		foreach(Triangle tri in roadTriangles) {
-			XYUV index = new XYUV(ref tri.A);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			XYUV key = new XYUV(ref tri.A);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
-			index = new XYUV(ref tri.B);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			key = new XYUV(ref tri.B);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
-			index = new XYUV(ref tri.C);
-			if(!indexForXYUV.ContainsKey(index)) {
-				indexForXYUV[index] = nextOut;
+			key = new XYUV(ref tri.C);
+			if(!indexForXYUV.ContainsKey(key)) {
+				indexForXYUV[key] = nextOut;
 				nextOut++;
 			}
 		}
