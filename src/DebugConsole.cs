@@ -1033,7 +1033,7 @@ public class DebugConsole : MonoBehaviour
 		if (args.Length == 1) {
 			Log("Must have a weather number: 1 fog, 2 light rain, 3 storm, 4 Partly CLoudy, 5 PC 2, 6 PC 3, 7 Clear 1, 8 C 2, 9 Cloudy, 10 Butteflies, 11 Mostly Clouds, 12 Heavy Rain, 13 Leaves.");
 		} else {
-			int weatherNumber = (int)eWeatherStyle.eWeatherStyle_PartlyCloudy1;
+			int weatherNumber;
 			if (!int.TryParse(args[1], out weatherNumber))
 				weatherNumber = (int)eWeatherStyle.eWeatherStyle_PartlyCloudy1;
 			UniStormWeatherSystem_C.Instance.weatherForecaster = (eWeatherStyle)weatherNumber;
