@@ -135,9 +135,9 @@ public class Loginmenu : MonoBehaviour
 			return;
 		}
 
-		// returnIsHeld lets a held Return act only once, until another key event clears it. On the
-		// username field Return moves focus to password; on the password field it logs in only if
-		// something was typed.
+		// returnIsHeld lets a held Return act only once, until it is released or another key event
+		// clears it. On the username field Return moves focus to password; on the password field it
+		// logs in only if something was typed.
 		if( (e.keyCode == KeyCode.Return) && ! returnIsHeld)
 		{
 			returnIsHeld = true;
@@ -153,7 +153,7 @@ public class Loginmenu : MonoBehaviour
 				startMainMenuEntry();
 			}			
 		}
-		else if( returnIsHeld && e.isKey && e.keyCode != KeyCode.Return)
+		else if( returnIsHeld && ((e.isKey && e.keyCode != KeyCode.Return) || ! Input.GetKey( KeyCode.Return)))
 		{
 			returnIsHeld = false;
 		}

@@ -31,6 +31,10 @@ public class MenuTests : SceneTest
 		run("frames 3");
 		Assert.Equal("Alice", GUIHost.Controls[indexOf("TextField", "username")].text);
 		Assert.Equal("true", control("Remember Me").value);
+
+		// Return on the name goes to the password; a second Return there logs in.
+		run("type " + indexOf("PasswordField", "password") + " pw", "type " + indexOf("TextField", "username") + " Alice", "key Return", "key Return", "frames 2");
+		Assert.NotNull(control("Solo Mode"));
 	}
 
 	[Fact]
