@@ -410,7 +410,7 @@ namespace UnityEngine
 	}
 
 	/// Integrates velocity, forces, drag and gravity each fixed step unless kinematic; nothing collides.
-	/// A body at rest sleeps until a force is added or its velocity, angular velocity or gravity is set.
+	/// A body at rest (with gravity, only on the terrain) sleeps until a force is added or its velocity, angular velocity or gravity is set.
 	public class Rigidbody : Component
 	{
 		Vector3 m_velocity;
@@ -454,14 +454,14 @@ namespace UnityEngine
 			t.position += m_velocity * dt;
 			if (m_angularVelocity.sqrMagnitude > 0f)
 				t.rotation = Quaternion.AngleAxis(m_angularVelocity.magnitude * dt * Mathf.Rad2Deg, m_angularVelocity) * t.rotation;
-			restOnTerrain();
-			m_sleeping = m_velocity.magnitude < 0.14f && m_angularVelocity.magnitude < 0.14f;
+			bool grounded = restOnTerrain();
+			m_sleeping = (grounded || !m_useGravity) && m_velocity.magnitude < 0.14f && m_angularVelocity.magnitude < 0.14f;
 		}
 
-		/// A body whose colliders reach below the terrain is put back on top of it and stops there.
-		void restOnTerrain()
+		/// A body whose colliders reach below the terrain is put back on top of it and stops there; true when it was.
+		bool restOnTerrain()
 		{
-			if (!detectCollisions) return;
+			if (!detectCollisions) return false;
 			bool any = false;
 			Bounds box = new Bounds();
 			foreach (Collider c in m_gameObject.GetComponentsInChildren<Collider>())
@@ -470,7 +470,7 @@ namespace UnityEngine
 				if (!any) box = c.bounds; else { box.Encapsulate(c.bounds.min); box.Encapsulate(c.bounds.max); }
 				any = true;
 			}
-			if (!any) return;
+			if (!any) return false;
 			foreach (Collider other in Physics.s_colliders.ToArray())
 			{
 				TerrainCollider tc = other as TerrainCollider;
@@ -479,8 +479,9 @@ namespace UnityEngine
 				transform.position += Vector3.up * (ground - box.min.y);
 				m_velocity = Vector3.zero;
 				m_angularVelocity = Vector3.zero;
-				return;
+				return true;
 			}
+			return false;
 		}
 
 		/// Sweeps the box around this body's colliders along direction; the nearest other collider hit.

@@ -193,6 +193,8 @@ public class PlayerTests : SceneTest
 		Assert.InRange(Quaternion.Angle(before, board.rotation), 10f, 30f);
 
 		float held = board.position.y;
+		plank.avatar.rigidbody.angularVelocity = Vector3.zero;
+		plank.avatar.rigidbody.velocity = new Vector3(0, 0.09f, 0); // drifting slowly upward when dropped
 		run("key C", "wait 2");
 		Assert.False(player.isCarrying);
 		Bounds lying = plank.avatar.GetComponent<Collider>().bounds;
